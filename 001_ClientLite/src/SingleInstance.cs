@@ -1,0 +1,14 @@
+using System.Runtime.InteropServices;
+using System.Windows;
+
+namespace ClientLite;
+
+internal static class SingleInstance
+{
+    public const int HWND_BROADCAST = 0xffff;
+    [DllImport( "user32" )]
+    public static extern bool PostMessage( IntPtr hwnd, int msg, IntPtr wparam, IntPtr lparam );
+    [DllImport( "user32" )]
+    public static extern int RegisterWindowMessage( string message );
+    public static readonly int WM_SHOWME = RegisterWindowMessage( "WM_SHOWME" );
+}
