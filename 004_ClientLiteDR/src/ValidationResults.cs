@@ -4,6 +4,7 @@
  * its check found, and its defaults keep strings non-null and collections empty rather than null.
  */
 using ClientLiteDR.Data;
+using ClientLiteDR.Models;
 
 namespace ClientLiteDR
 {
