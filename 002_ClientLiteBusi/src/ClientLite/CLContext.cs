@@ -1,4 +1,5 @@
 using ClientLiteBusi;
+using ClientLiteBusi.Common;
 using ClientLiteBusi.Service;
 using ClientLiteDevice;
 using Microsoft.AspNetCore.SignalR.Client;
@@ -47,7 +48,7 @@ namespace ClientLite
         /// <summary>
         /// Safely call UiServiceDetailsUpdate if it's set.
         /// </summary>
-        public void UpdateServiceDetailsUI(string message, bool addToLLF = false, ClientLiteUtils.LogLevel level = ClientLiteUtils.LogLevel.Normal)
+        public void UpdateServiceDetailsUI(string message, bool addToLLF = false, ClientLiteUtils.LogLevel level = ClientLiteUtils.LogLevel.Info)
         {
             if (UiServiceDetailsUpdate != null)
                 UiServiceDetailsUpdate.Invoke(message, addToLLF, level);

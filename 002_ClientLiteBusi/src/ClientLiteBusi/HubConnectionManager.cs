@@ -2,7 +2,7 @@ using ClientLiteUtils;
 using ClientLiteDevice;
 using ClientLite;
 using ClientLiteDR;
-using ClientLiteDR.cServerResponse;
+using static ClientLiteDR.cServerResponse;
 using Microsoft.AspNetCore.SignalR.Client;
 using System.Text.Json;
 using System.Windows;
@@ -53,11 +53,11 @@ namespace ClientLiteBusi
                     .ToList();
 
                 m_oContext.UpdateServiceDetailsUI(
-                    $"UI Service Steps ({serviceResults.Count}):", toUserLog: false);
+                    $"UI Service Steps ({serviceResults.Count}):", addToLLF: false);
                 foreach (ServiceStepModel s in orderedDistinct)
                 {
                     m_oContext.UpdateServiceDetailsUI(
-                        $"  • {s.StepName} [{s.StepAbbreviation}]  type={s.StepStatusType}", toUserLog: false);
+                        $"  • {s.StepName} [{s.StepAbbreviation}]  type={s.StepStatusType}", addToLLF: false);
                 }
 
                 return orderedDistinct;
@@ -294,7 +294,7 @@ namespace ClientLiteBusi
                             if (ctx.m_oService._isServiceRunning)
                             {
                                 ctx.UpdateServiceDetailsUI("A service is still running. Waiting for cancellation before creating a new service.", true);
-                                await ctx.m_oService.CancelServiceAsync(toServer: true, reason: "Cancelling current service before preparing a new one.");
+                                await ctx.m_oService.CancelServiceAsync(bSendUIMessage: true, sUIMessage: "Cancelling current service before preparing a new one.");
                             }
                             // always new service prep / connection
                             ctx.UpdateServiceDetailsUI("Discarding previous service instance and preparing a new service.", true);
@@ -420,7 +420,7 @@ namespace ClientLiteBusi
 
                 if (ctx.m_oService != null)
                 {
-                    await ctx.m_oService.CancelServiceAsync(toServer:false, reason:"Service was cancelled by ClientLite.");
+                    await ctx.m_oService.CancelServiceAsync(bSendUIMessage:false, sUIMessage:"Service was cancelled by ClientLite.");
                 }
                 else
                 {

@@ -1,7 +1,7 @@
 using ClientLiteDevice;
 using ClientLiteUtils;
 using L250_DLL;
-using L250_DLL.Protocol;
+using static L250_DLL.Protocol;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -53,7 +53,7 @@ namespace ClientLiteDevice
 
         public override void WriteLLF(string sMessage, bool bFormat = true)
         {
-            _logger.Log(sMessage, LogLevel.INFO);
+            _logger.Log(sMessage, LogLevel.Info);
         }
 
         public override bool isConnected

@@ -7,7 +7,7 @@ namespace ClientLiteDevice
 	{
 		public static Device GetIID(ILogger logger)
 		{
-			return new IID_250Managed();
+			return new IID_250Managed(logger);
 		}
 
 		public static Device GetVMS(ILogger logger)

@@ -1,5 +1,5 @@
 using FTD2XX_NET;
-using Protocol;
+using static L250_DLL.Protocol;
 using ClientLiteUtils;
 using Newtonsoft.Json;
 
@@ -539,7 +539,7 @@ namespace L250_DLL
             AppDescriptor info = new AppDescriptor();
             RemoteFirmwareInfo report = new RemoteFirmwareInfo();
             //Loop from RELAY_A to MMU_B
-            for(RemoteFirmwareInfo.RemoteDevice device = RemoteFirmwareInfo.RemoteDevice.REMOTE_FIRMWARE_DEVICE_RELAY_A; device < RemoteFirmwareInfo.RemoteDevice.REMOTE_FIRMWARE_DEVICE_QTY; device++)
+            for(RemoteFirmwareInfo.RemoteDevice device = RemoteFirmwareInfo.RemoteDevice.REMOTE_FIRMWARE_DEVICE_RELAY_A; device < RemoteFirmwareInfo.RemoteDevice.REMOTE_FIRMWARE_NUM_DEVICES; device++)
             {
                 if (0 < GetCommandedPacketAsMaster(DeviceType.PRO_FC250_HANDSET_DEVICE, Commands.PRO_CMD_GET_SD_FIRMARE_IMAGE_INFO, PacketType.PRO_PKT_TYPE_APP_DESCRIPTOR, (ushort)device, 0, 0))
                 {
@@ -592,7 +592,7 @@ namespace L250_DLL
 
         public int DeleteRemoteFirmwareFile(RemoteFirmwareInfo.RemoteDevice device)
         {
-            if(device >= RemoteFirmwareInfo.RemoteDevice.REMOTE_FIRMWARE_DEVICE_QTY || device <= RemoteFirmwareInfo.RemoteDevice.REMOTE_FIRMWARE_DEVICE_CONTROLLER)
+            if(device >= RemoteFirmwareInfo.RemoteDevice.REMOTE_FIRMWARE_NUM_DEVICES || device <= RemoteFirmwareInfo.RemoteDevice.REMOTE_FIRMWARE_DEVICE_NONE)
             {
                 return LogReturn(0, "Failed to delete remote firmware file " + device.ToString() + " is invalid.");
             }

@@ -1,5 +1,5 @@
 using ClientLiteDevice;
-using Protocol;
+using static L250_DLL.Protocol;
 using ClientLiteUtils;
 using System;
 using Newtonsoft.Json;

@@ -4,13 +4,7 @@ using System.Drawing.Imaging;
 using System.Threading;
 using System.ComponentModel;
 
-using B250_NCC;
-using Common._Base.Devices._Base_Xilinx_Board.C_DLLs;
 using FTD2XX_NET;
-using L250_NCC.Enums;
-using L250_NCC.Structures;
-using L250_NCC.Constants;
-using L250_NCC;
 
 namespace L250_DLL
 {
@@ -476,8 +470,8 @@ namespace L250_DLL
 
         private void StartMastering()
         {
-            StartMasteringThread();
             m_continueMaster = true;
+            StartMasteringThread();
         }
 
         private void StartMasteringThread()

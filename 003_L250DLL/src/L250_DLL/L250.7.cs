@@ -7,7 +7,6 @@ using System.Drawing.Imaging;
 using System.IO;
 using Newtonsoft.Json;
 
-using ClientLiteUtilities;
 using FTD2XX_NET;
 
 using DeviceInfo = L250_DLL.L250.DeviceInfo;
@@ -1299,6 +1298,7 @@ namespace L250_DLL
         public enum TestType:ushort
         {
             CALIBRATION = 0,
+            LOW_SENSITIVITY = 1,
             STABILITY = 2,
             CONFIRMATION = 3,
             SIMULATOR = 4,
@@ -1437,7 +1437,6 @@ namespace L250_DLL
                 lock (_lock)
                 {
                         rxPackets[type] = true;
-                     desiredDevice[type] = preamble.sourceDevice;
                     // it is desired and either from the expected device or any device is ok
                     if (desiredPackets[type] &&
                         (preamble.sourceDevice == desiredDevice[type] ||
@@ -1447,6 +1446,9 @@ namespace L250_DLL
                         desiredPkts[type] = new Protocol.GenericPkt(pkt);
                         gotDesiredPacket = true;
                     }
+                    // the source is kept once no wait for another device's packet is pending
+                    if (!desiredPackets[type])
+                        desiredDevice[type] = preamble.sourceDevice;
                 }
 
                 if (gotDesiredPacket)

@@ -1,6 +1,6 @@
 using FTD2XX_NET;
 using Newtonsoft.Json;
-using Protocol;
+using static L250_DLL.Protocol;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -12,7 +12,7 @@ using System.Threading;
 using System.Timers;
 using static FTD2XX_NET.FTDI;
 using static L250_DLL.L250;
-using static Protocol.HandsetStatus;
+using static L250_DLL.Protocol.HandsetStatus;
 using Timer = System.Timers.Timer;
 
 namespace L250_DLL

@@ -11,10 +11,9 @@ using System.Xml.Serialization;
 using FTD2XX_NET;
 using Newtonsoft.Json;
 using System.Security.Cryptography;
-using Protocol;
+using static L250_DLL.Protocol;
 
 
-using static L250_DLL.L250_Taskkill;
 
 namespace L250_DLL
 {

@@ -522,10 +522,10 @@ namespace L250_DLL
                 // Protocol Layout >= 11
                 if (preamble.layout >= 11)
                 {
-                    // For layout 11 and above, a zero-filled array of Protocol.MAX_EVENT_MASK
+                    // For layout 11 and above, a zero-filled array of MAX_EVENT_MASK
                     // bytes is appended after the last setting. It does not depend on any property
                     // value.
-                    byte[] eventMask = new byte[Protocol.MAX_EVENT_MASK];
+                    byte[] eventMask = new byte[MAX_EVENT_MASK];
                     b.Write(eventMask);
                 }
 

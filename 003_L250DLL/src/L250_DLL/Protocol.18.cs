@@ -1,8 +1,5 @@
 #if CLIENTLITE
-using Dallatia;
 #else
-using L250_DLL.Model;
-using L250_DLL.Utils;
 #endif
 using PlusDeviceHandler;
 using System;

@@ -4,7 +4,7 @@ using System.Collections;
 using System.IO;
 using System.Reflection;
 using System.Text;
-using static PlusDeviceHandler;
+using PlusDeviceHandler;
 
 namespace L250_DLL
 {

@@ -3,7 +3,7 @@ namespace L250_DLL;
 ///*******************************************************************
 /// [Begin] Class: Protocol
 ///*******************************************************************
-public class Protocol {
+public partial class Protocol {
 	public enum MagicNumber : uint {
 		PRO_MAGIC_NUMBER_HANDSET_STATUS = 0x49223983,
 		PRO_MAGIC_NUMBER_HANDSET_OPTIONS = 0x413443AD,
@@ -84,6 +84,8 @@ public class Protocol {
 		PRO_PKT_TYPE_HANDSET_OPTIONS = 7,
 		PRO_PKT_TYPE_RELAY_OPTION = 8,
 		PRO_PKT_TYPE_USER = 9,
+		PRO_PKT_TYPE_CUSTOMER_RESERVED_1 = 10,
+		PRO_PKT_TYPE_EVT_LOG = 11,
 		PRO_PKT_TYPE_COMMAND = 12,
 		PRO_PKT_TYPE_COMMAND_2 = 13,
 		PRO_PKT_TYPE_EVT_LOG_MASTER = 14,

@@ -368,140 +368,6 @@ public partial class Protocol
 //-------------------------------- CAMERA -----------------------------------------  
     public partial class CameraStatus
     {
-        public enum eHwIdentifier : byte
-        {
-            Hw3G = 0,
-            Hw3GNorth = 1,
-            Hw4G = 2
-        };
-
-        public enum eClientState
-        {
-            eClientState_Idle,
-            eClientState_ReadImage,
-            eClientState_QueryDownloadStatus,
-            eClientState_AdvanceReadPointer
-        };
-
-        public enum eClientStatus
-        {
-            eClientStatus_Ok,
-            eClientStatus_FailedToSendTlsPacket,
-            eClientStatus_ReceivedNoResponsePacket,
-            eClientStatus_BadReadImagePacketDestId,
-            eClientStatus_CouldNotDecryptReadImagePacket,
-            eClientStatus_ReadImagePacketIsRejected,
-            eClientStatus_BadQueryDownloadStatusPayload,
-            eClientStatus_NotAllImagesDownloaded,
-            eClientStatus_NotImageNumberConfirmed,
-            eClientStatus_BadAdvanceReadPointer,
-            eClientStatus_FailedToReadOutOfCameraMemTable,
-            eClientStatus_Num
-        };
-
-        public enum eCellState
-        {
-            CellState_ComModFalse,
-            CellState_ComModInitWait,
-            CellState_ComModIdleWait,
-            CellState_ComModWaitForOpenOK,
-            CellState_ComModWaitForOpenFail,
-            CellState_ComModCommOpen,
-            CellState_ComModReopenWait,
-            CellState_ComModReopenFail,
-            CellState_ComModCloseWaiting
-        };
-
-        public enum eCellStatus
-        {
-            CellStatus_Ok,
-            CellStatus_InitPcTimeout,
-            CellStatus_InitTimeout,
-            CellStatus_IdleQueryTimeout,
-            CellStatus_ReopenFailed,
-            CellStatus_ReopenRetriesExceeded,
-            CellStatus_OpenTimeout,
-            CellStatus_OpenCommandFailed,
-        };
-
-        public enum eCellMode
-        {
-            CellMode_Disabled,
-            CellMode_AutoDetect,
-            CellMode_Disconnected,
-            CellMode_UpgradePending,
-            CellMode_Connected,
-            CellMode_DfuModeInpProg,
-            CellMode_DfuModeSuccess,
-            CellMode_DfuModeFail,
-            CellMode_AppDfuModeSuccess,
-            CellMode_AppDfuModeFail,
-            CellMode_Upgrading,
-            CellMode_UpgradeFailed,
-            CellMode_CheckUpgradeFile,
-            CellMode_StartUpgrade
-        };
-
-        public enum eGpsState
-        {
-            GpsState_Ok,
-            GpsState_InitTimeout,
-            GpsState_InitSuccess,
-            GpsState_IdleStatusTimeout,
-            GpsState_IdleDataTimeout,
-            GpsState_OpenGpsDataStreamTimeout,
-            GpsState_CloseGpsDataStreamTimeout,
-            GpsState_ReopenGpsDataStreamDelay,
-            GpsState_CloseGpsForPowerDown
-        };
-
-        public enum eGpsAssist
-        {
-            GpsAssist_Ok,
-            GpsAssist_InvalidChecksum,
-            GpsAssist_SendingFailed,
-            GpsAssist_AnalyzeFailed,
-            GpsAssist_CheckChecksumFailed,
-            GpsAssist_CreateFailed,
-            GpsAssist_NoData,
-            GpsAssist_NoPacketReceived,
-            GpsAssist_OpenGpsFileFailed,
-            GpsAssist_WriteChecksuFailed,
-            GpsAssist_InitializeFailed
-        };
-
-        public enum eIrLedState
-        {
-            IrLedState_Idle,
-            IrLedState_WireInactiveCount,
-            IrLedState_WireActiveCount,
-            IrLedState_ManualSetPeriodicTest,
-            IrLedState_ManualPeriodicTest,
-            IrLedState_WirePeriodicTest,
-            IrLedState_PulseOnTest
-        };
-
-        public enum CameraFailures
-        {
-            FAILED_ORD_CAMERA_CELL_SIGNAL = 0,
-            FAILED_ORD_CAMERA_APP_SFIL_POINTERS = 1,
-            FAILED_ORD_CAMERA_APP_SFIL_INIT = 2,
-            FAILED_ORD_CAMERA_GPS_INVALID = 3,
-
-            FAILED_ORD_CAMERA_COM_INITITIALIZE = 4,
-            FAILED_ORD_CAMERA_DEF_SFIL_POINTERS = 5,
-            FAILED_ORD_CAMERA_DEF_SFIL_INIT = 6,
-            FAILED_ORD_CAMERA_DEBUG_SFIL_POINTERS = 7,
-
-            FAILED_ORD_CAMERA_DEBUG_SFIL_INIT = 8,
-            FAILED_ORD_CAMERA_FRERR_SFIL_POINTERS = 9,
-            FAILED_ORD_CAMERA_FRERR_SFIL_INIT = 10,
-            FAILED_ORD_CAMERA_SD_INITITIALIZE = 11,
-
-            FAILED_ORD_CAMERA_APP_DFU_FILE = 12,
-            FAILED_ORD_CAMERA_APP_DFU_FILE_CORRUPTED = 13,
-            FAILED_NUMBER_CAMERA_FAULTS
-        };
 
 
         //-----------------------------------------------
@@ -582,7 +448,7 @@ public partial class Protocol
         public CameraStatus()
         {
             preamble = new BlockPreamble();
-            failures = new bool[(int)CameraFailures.FAILED_NUMBER_CAMERA_FAULTS];
+            failures = new bool[(int)CameraFailures.FAILED_NUMBER_CAMERA_ORDINALS];
             ipAddress = new byte[4];
             currentDateTime = new DateTime250();
             newEventForRelay = new Event();
@@ -756,7 +622,7 @@ public partial class Protocol
         public List<CameraFailures> GetFailureList()
         {
             List<CameraFailures> fList = new List<CameraFailures>();
-            for (int i = 0; i < (int)CameraFailures.FAILED_NUMBER_CAMERA_FAULTS; i++)
+            for (int i = 0; i < (int)CameraFailures.FAILED_NUMBER_CAMERA_ORDINALS; i++)
             {
                 if (failures[i]) fList.Add((CameraFailures)i);
             }

@@ -253,7 +253,10 @@ namespace L250_DLL
                 WAIT_FOR_START,
                 IN_PROGRESS,
                 SERVER_CONFIRMATION,
-                FINISH
+                FINISH,
+                IDLE,
+                COMPLETE,
+                FAILED
             };
 
             public enum eProgramTestState
@@ -261,7 +264,9 @@ namespace L250_DLL
                 FIND_NEXT_TEST,
                 IN_PROGRESS,
                 SERVER_CONFIRMATION,
-                FINISHED
+                FINISHED,
+                IDLE,
+                COMPLETE
             };
         }
 

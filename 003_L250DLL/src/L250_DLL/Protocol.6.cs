@@ -10,9 +10,7 @@ using System;
 using System.Collections.Generic;
 
 using PlusDeviceHandler;
-using DAL_9700_HID;
 
-using static ClientLite.Logger;
 
 namespace L250_DLL
 {
@@ -23,8 +21,7 @@ namespace L250_DLL
         /// own tag. Bool and byte properties start at false and zero. DateTime250 properties start
         /// at that type's default, because nothing here initialises them.
         /// </summary>
-        [UnifiedOptions]
-        public class HandsetOptions
+        public partial class HandsetOptions
         {
             /// <summary>
             /// The label strings do not always echo the property names. For example,

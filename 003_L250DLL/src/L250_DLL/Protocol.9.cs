@@ -459,6 +459,21 @@ namespace L250_DLL
                 powerDisconnectedVioTimeMinutes = 5;
                 soundHornOnOverrideExpire = false;
             }
+
+            /// <summary>
+            /// Copy constructor, as the other options classes have: every settable property is
+            /// taken from opt, and each DateTime250 is copied so the two instances share none.
+            /// </summary>
+            public HandsetOptions(HandsetOptions opt) : this()
+            {
+                foreach (var info in GetType().GetProperties())
+                {
+                    if (!info.CanWrite || info.GetIndexParameters().Length != 0)
+                        continue;
+                    var value = info.GetValue(opt, null);
+                    info.SetValue(this, value is DateTime250 date ? new DateTime250(date) : value, null);
+                }
+            }
             #endregion
         }
         #endregion

@@ -1,6 +1,6 @@
 using System.Security.Cryptography;
 using L250_DLL;
-using L250_DLL.Protocol;
+using static L250_DLL.Protocol;
 using PlusDomain;
 
 namespace PlusDeviceHandler

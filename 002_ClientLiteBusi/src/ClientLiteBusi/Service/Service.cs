@@ -4,7 +4,7 @@ using ClientLiteDR;
 using static ClientLiteDR.cServerResponse;
 using ClientLiteUtils;
 using L250_DLL;
-using L250_DLL.Protocol;
+using static L250_DLL.Protocol;
 using Microsoft.AspNetCore.SignalR.Client;
 using Newtonsoft.Json;
 using System;
@@ -131,7 +131,7 @@ namespace ClientLiteBusi.Service
         {
             _deviceStatusUpdate?.Invoke(msg);
         }
-        private void UpdateServiceDetails(string msg, bool addToLLF = false, LogLevel oLogLevel = LogLevel.Information)
+        private void UpdateServiceDetails(string msg, bool addToLLF = false, LogLevel oLogLevel = LogLevel.Info)
         {
             _serviceDetailsUpdate?.Invoke(msg, addToLLF, oLogLevel);
         }
@@ -311,7 +311,7 @@ namespace ClientLiteBusi.Service
             UpdateServiceStatus("Running " + ServiceType.ToString());
             UpdateServiceDetails("Running: " + ServiceType.ToString(), true);
 
-            UpdateServiceDetails("VMSM Connected: " + Environment.NewLine + (((VMSManaged)ConnectedDevice).VMSInfo).ToString() + Environment.NewLine , true,  LogLevel.Information);
+            UpdateServiceDetails("VMSM Connected: " + Environment.NewLine + (((VMSManaged)ConnectedDevice).VMSInfo).ToString() + Environment.NewLine , true,  LogLevel.Info);
 
             m_oDataRefreshTimer = new DispatcherTimer()
             {
@@ -2071,10 +2071,10 @@ namespace ClientLiteBusi.Service
                     return Task.CompletedTask;
                 }
                 //Trigger device brake cal
-                ((VMSManaged)ConnectedDevice).VmsSetCalibrationStep(VmsCalibrationStep.FullBrakeBegin);
+                ((VMSManaged)ConnectedDevice).VmsSetCalibrationStep(VmsCalibrationStep.CAL_BRAKE_PEDAL);
                 await Task.Delay(500);
 
-                ((VMSManaged)ConnectedDevice).VmsSetCalibrationStep(VmsCalibrationStep.NoCalibration);
+                ((VMSManaged)ConnectedDevice).VmsSetCalibrationStep(VmsCalibrationStep.NOT_ACTIVE);
                 await Task.Delay(500);
 
 
@@ -2257,7 +2257,7 @@ namespace ClientLiteBusi.Service
                     return Task.CompletedTask;
                 }
 
-                ((VMSManaged)ConnectedDevice).VmsSetCalibrationStep(VmsCalibrationStep.ThrottleMaxBegin);
+                ((VMSManaged)ConnectedDevice).VmsSetCalibrationStep(VmsCalibrationStep.CAL_ACCEL_PEDAL);
                 await Task.Delay(500);
 
                 L250_DLL.Protocol.VmsCalibrationStatus oCalStatus2 = ((VMSManaged)ConnectedDevice).VmsGetCalibration();
@@ -2342,7 +2342,7 @@ namespace ClientLiteBusi.Service
             }
             if (m_SkipValidation)
             {
-                ((VMSManaged)ConnectedDevice).VmsSetCalibrationStep(VmsCalibrationStep.Finalize);
+                ((VMSManaged)ConnectedDevice).VmsSetCalibrationStep(VmsCalibrationStep.SKIP_VALIDATION);
                 ServiceStepTracker.SetResult(eServiceStepMethod.ISAVerifyCal, eServiceStepResult.Success);
                 return Task.CompletedTask;
             }
@@ -2444,7 +2444,7 @@ namespace ClientLiteBusi.Service
 
                 await Task.Delay(2000);
 
-                ((VMSManaged)ConnectedDevice).VmsSetCalibrationStep(VmsCalibrationStep.VerifySet);
+                ((VMSManaged)ConnectedDevice).VmsSetCalibrationStep(VmsCalibrationStep.VALIDATE_IDLE_RPM);
                 await Task.Delay(500);
                 oCalStatus = ((VMSManaged)ConnectedDevice).VmsGetCalibration();
                 oStatus = ((VMSManaged)ConnectedDevice).VmsGetStatus();
@@ -2499,7 +2499,7 @@ namespace ClientLiteBusi.Service
                     UpdateServiceDetails("SSE Sent - " + oSSE0.ToString(), false);
                 }
 
-                ((VMSManaged)ConnectedDevice).VmsSetCalibrationStep(VmsCalibrationStep.VerifyThrottle);
+                ((VMSManaged)ConnectedDevice).VmsSetCalibrationStep(VmsCalibrationStep.VALIDATE_PEDAL_GOVERNING);
                 await Task.Delay(500);
                 oCalStatus = ((VMSManaged)ConnectedDevice).VmsGetCalibration();
                 oStatus = ((VMSManaged)ConnectedDevice).VmsGetStatus();
@@ -2568,7 +2568,7 @@ namespace ClientLiteBusi.Service
                     oCalStatus = ((VMSManaged)ConnectedDevice).VmsGetCalibration();
                     oStatus = ((VMSManaged)ConnectedDevice).VmsGetStatus();
                 }
-                ((VMSManaged)ConnectedDevice).VmsSetCalibrationStep(VmsCalibrationStep.VerifyFullThrottle);
+                ((VMSManaged)ConnectedDevice).VmsSetCalibrationStep(VmsCalibrationStep.VALIDATE_NO_PEDAL_GOVERNING);
                 await Task.Delay(500);
                 oCalStatus = ((VMSManaged)ConnectedDevice).VmsGetCalibration();
                 oStatus = ((VMSManaged)ConnectedDevice).VmsGetStatus();
@@ -3210,15 +3210,15 @@ namespace ClientLiteBusi.Service
                 eInstallChangeType oAction;
                 if (ServiceType == eServiceType.VMS_Install || ServiceType == eServiceType.VMS_Test)
                 {
-                    oAction = eInstallChangeType.change;
+                    oAction = eInstallChangeType.INSTALL_ONLY;
                 }
                 else if (ServiceType == eServiceType.VMS_Deinstall)
                 {
-                    oAction = eInstallChangeType.remove;
+                    oAction = eInstallChangeType.REMOVE;
                 }
                 else
                 {
-                    oAction = eInstallChangeType.serviced;
+                    oAction = eInstallChangeType.NO_CHANGE;
                 }
                 var oInstallChange = new cInstallChangeDR()
                 {
