@@ -50,7 +50,7 @@ namespace L250_DLL
                 m_continueProcessing = true;
                 connectingTimer.Start();
                 StartReadThread();
-                KeepDevicesAwake(null, null);
+                SendCommand(DeviceType.PRO_BROADCAST_DEVICE, Commands.PRO_CMD_NOP, false, 0, 0, 0, false, true);
                 VmsSendHello();
                 m_thrdReadData.Join();
                 connectingTimer.Stop();
@@ -391,7 +391,7 @@ namespace L250_DLL
             {
                 if (DateTime.Now > end || !m_ftdiConnected)
                     return false;
-                Thread.Sleep(5);
+                Thread.Sleep(1);
             }
             return true;
         }

@@ -171,7 +171,7 @@ namespace ClientLite.Tests.Device
             var replies = Answer?.Invoke(pkt_in)?.ToList();
             if (replies == null || replies.Count == 0)
                 return;
-            Thread.Sleep(5);
+            Thread.Sleep(20);
             Send(replies.ToArray());
         }
 
