@@ -17,6 +17,7 @@ namespace ClientLite.Tests
                 Assert.StartsWith(sTemp, sPath);
                 Assert.Contains("Test", sPath);
                 Assert.EndsWith("1234567_" + DateTime.Now.ToString("dd_MM_yyyy") + ".llf", sPath);
+                Directory.Delete(Path.GetDirectoryName(sPath), true);
             }
             finally
             {
