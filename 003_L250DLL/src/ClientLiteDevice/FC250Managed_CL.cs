@@ -37,10 +37,57 @@ namespace ClientLiteDevice
 			public DateTime NextServiceDate { get; set; }
 		}
 
-		public abstract bool ForceRecall { get; set; }
-
 		private L250 m_oDevice;
 		private FlexField m_oFlexFieldCache;
+		protected ILogger m_oLogger;
+
+		/// <summary>
+		/// The L250 and the device whose client record (flex field) and service date the class keeps.
+		/// </summary>
+		protected virtual L250 L250Device => m_oDevice;
+		protected virtual Protocol.DeviceType FlexDeviceType => Protocol.DeviceType.PRO_FC250_HANDSET_DEVICE;
+
+		public override bool isConnected
+		{
+			get { return L250Device.DeviceIsConnected(FlexDeviceType); }
+		}
+
+		public override long ClientID
+		{
+			get { return ReadFlexField().ClientId; }
+			set { var oFlex = ReadFlexField(); oFlex.ClientId = value; WriteFlexField(oFlex); }
+		}
+
+		public virtual bool ForceRecall
+		{
+			get { return ReadFlexField().ForceRecall; }
+			set { var oFlex = ReadFlexField(); oFlex.ForceRecall = value; WriteFlexField(oFlex); }
+		}
+
+		public override DateTime NextServiceDate
+		{
+			get { return L250Device.GetDates(FlexDeviceType)?.serviceDate.ToSystemDateTime() ?? new DateTime(2000, 1, 1); }
+			set { L250Device.SetServiceDate(value, FlexDeviceType); }
+		}
+
+		public override void WriteLLF(string s, bool bFormat = true)
+		{
+			m_oLogger?.Log(s, LogLevel.Info);
+		}
+
+		private FlexField ReadFlexField()
+		{
+			string sJson = L250Device.GetFlexField(FlexDeviceType);
+			return (string.IsNullOrWhiteSpace(sJson) ? null : Newtonsoft.Json.JsonConvert.DeserializeObject<FlexField>(sJson)) ?? new FlexField();
+		}
+
+		private void WriteFlexField(FlexField oFlex_in)
+		{
+			oFlex_in.TimeStamp = DateTime.Now;
+			string sJson = Newtonsoft.Json.JsonConvert.SerializeObject(oFlex_in);
+			if (L250Device.SetFlexField(ref sJson, FlexDeviceType) <= 0)
+				WriteLLF("Failed to write flexfield to device");
+		}
 
 
 		public FC250Managed_CL()
