@@ -9,6 +9,11 @@ namespace ClientLiteDR
         /// Starts as an empty user, so reading its ID gives null rather than throwing.
         /// </summary>
         public cWebUserDR User { get; set; } = new();
+
+        /// <summary>
+        /// The token grant the sign-in answered with; TokenRefresher reads and renews it.
+        /// </summary>
+        public tokenGrant? TokenGrant { get; set; }
     }
 
     /// <summary>
