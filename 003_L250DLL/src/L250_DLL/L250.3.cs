@@ -125,14 +125,16 @@ namespace L250_DLL
         public void ClearHandsetFailures()
     {
         DeviceType deviceType = DeviceType.PRO_FC250_HANDSET_DEVICE;
+        HandsetStatus status = m_HandsetStatus;
         if (pamV3SamplerInfo.isConnected == true)
         {
           deviceType = DeviceType.PRO_PAMV3_SAMPLER_DEVICE;
+          status = m_PamV3SamplerStatus;
         }
         bool bFirst = false;
-        for (ushort i = 0; i < m_HandsetStatus.failures.Length; i++)
+        for (ushort i = 0; i < status.failures.Length; i++)
         {
-            if (m_HandsetStatus.failures[i] == true)
+            if (status.failures[i] == true)
             {
                 SendCommand(deviceType, Commands.PRO_CMD_CLR_FAILED, bFirst, i, 0, 0, sendImmediately: true);
                 if (true == WaitForTxPacket(2000))
@@ -649,7 +651,7 @@ namespace L250_DLL
             // for mms, device = DeviceType.PRO_CELL_APP_DEVICE
             if (device == DeviceType.PRO_CELL_APP_DEVICE)
             {
-                if (0 >= SendCommand(device, Commands.PRO_CAM_CMD_STORE_CLIENT_IMAGE, false, bIsPlusM))
+                if (0 < SendCommand(device, Commands.PRO_CAM_CMD_STORE_CLIENT_IMAGE, false, bIsPlusM))
                 {
                     return 1;
                 }
@@ -662,7 +664,7 @@ namespace L250_DLL
                 PreparePhotoDownload(1, true);
                 // setup receive variables -- start at 0 by default
 
-                if (0 >= SendCommand(device, Commands.PRO_CAM_CMD_STORE_CLIENT_IMAGE))
+                if (0 < SendCommand(device, Commands.PRO_CAM_CMD_STORE_CLIENT_IMAGE, false, 0, 0, 0, false, true))
                 {
                     m_logTargetDevice = device;
                     m_streamClientImage = streamImage;

@@ -417,6 +417,13 @@ namespace L250_DLL
                         break;
 
                     case PacketType.PRO_PKT_TYPE_MMU_OPTIONS:
+                        // the handset holds the PAMv2 options, the PAMv3 controller and sampler the PAMv3 options
+                        if (m_rxPkt.pktPreamble.sourceDevice == DeviceType.PRO_FC250_HANDSET_DEVICE)
+                        {
+                            m_PamV2Options.ParseBlock(ref m_rxPkt);
+                            Log(LogLevel.VERBOSE, m_PamV2Options.ToString());
+                            break;
+                        }
                         m_PamV3Options.ParseBlock(ref m_rxPkt);
                         Log(LogLevel.VERBOSE, m_PamV3Options.ToString());
                         break;

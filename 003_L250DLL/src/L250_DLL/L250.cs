@@ -526,7 +526,7 @@ namespace L250_DLL
                 if (!WaitForRxPacket(PacketType.PRO_PKT_TYPE_MMU_STATUS, DeviceType.PRO_NULL_DEVICE, waitTime))
                 {
                     if (0 >= GetCommandedPacket(DeviceType.PRO_MMU_BASE_DEVICE, Commands.PRO_CMD_READ_HANDSET_STATUS_PKT,
-                                                                   PacketType.PRO_PKT_TYPE_PAMV3_SAMPLER_STATUS, 0, 0, 0))
+                                                                   PacketType.PRO_PKT_TYPE_MMU_STATUS, 0, 0, 0))
                         return null;
                 }
             }
@@ -547,17 +547,17 @@ namespace L250_DLL
         {
             if (forceNew)
             {
-                if (!WaitForRxPacket(PacketType.PRO_PKT_TYPE_MMU_STATUS, DeviceType.PRO_NULL_DEVICE, waitTime))
+                if (!WaitForRxPacket(PacketType.PRO_PKT_TYPE_PAMV3_SAMPLER_STATUS, DeviceType.PRO_NULL_DEVICE, waitTime))
                 {
                     if (0 >= GetCommandedPacket(DeviceType.PRO_PAMV3_SAMPLER_DEVICE, Commands.PRO_HMB_CMD_READ_STATUS_PKT,
-                                                                   PacketType.PRO_PKT_TYPE_MMU_STATUS, 0, 0, 0))
+                                                                   PacketType.PRO_PKT_TYPE_PAMV3_SAMPLER_STATUS, 0, 0, 0))
                         return null;
                 }
             }
 
             //We have started to receive the requested packet
             //IF that packet is complete, then we return the packet
-            if (m_pktMonitor.DesiredPacketRecieved(PacketType.PRO_PKT_TYPE_MMU_STATUS, DeviceType.PRO_NULL_DEVICE))
+            if (m_pktMonitor.DesiredPacketRecieved(PacketType.PRO_PKT_TYPE_PAMV3_SAMPLER_STATUS, DeviceType.PRO_NULL_DEVICE))
             {
                     return new PamV3SamplerStatus(m_PamV3SamplerStatus);
             }

@@ -1,0 +1,159 @@
+using L250_DLL;
+using Xunit;
+using static L250_DLL.Protocol;
+
+namespace ClientLite.Tests.Device
+{
+    /// <summary>The handset status block the played handset sends, laid out as HandsetStatus.ParseBlock reads it (layout 0).</summary>
+    public class HsStatusBlock
+    {
+        public HandsetStatus.HandsetState State = HandsetStatus.HandsetState.POWER_ON_RESET;
+        public HandsetStatus.HandsetBasicState BasicState = HandsetStatus.HandsetBasicState.IDLE;
+        public HandsetStatus.eHeaterState HeaterState;
+        public Events LastEventLogged;
+        public uint AcsmTimer = 5000;
+        public ushort FcGainSetting;
+        public ushort NumImages;
+        public uint NumEvents;
+
+        public byte[] Build()
+        {
+            var ms = new MemoryStream();
+            var w = new BinaryWriter(ms);
+            w.Write(new byte[54 + 1]);              // failures, failurePresent
+            w.Write(0u);                            // testActive
+            w.Write((byte)State);
+            w.Write((byte)BasicState);
+            w.Write((byte)HeaterState);
+            w.Write(new byte[2]);                   // cellHeatLevel, clstStatus
+            w.Write(new byte[8 * 4 + 4 + 2]);       // eight temperatures and voltages, caseTemp, restriction, override
+            w.Write(new byte[22 + 3 + 11]);         // counters, lockout period bytes, lockout flags
+            w.Write(new byte[10 * 6 + 16]);         // dates, lastEventFromRelay
+            w.Write((ushort)LastEventLogged);
+            w.Write(new byte[4 + 4 + 2 + 4 + 2 + 4 + 4 + 4]); // fcBase x2, finished x2, brac, brac16, humLevel, pressures
+            w.Write(new byte[2 + 1 + 1 + 13 * 4]);  // initialDeviceFailure, keypad, solenoid, commStat counters
+            w.Write(AcsmTimer);
+            w.Write(0u);                            // currentDynamicWarmPerSec
+            w.Write(new byte[2]);                   // battSaverCount, firmwareReset
+            w.Write(FcGainSetting);
+            w.Write(new byte[1 + 2 + 3]);           // fcAlcRespIdx, fcSensorValue, seq, inverseSeq, blockRead
+            w.Write(NumImages);
+            w.Write(NumEvents);
+            w.Write(new byte[4 * 16 + 4]);          // four event records, four option flags
+            return PlayedDevice.Block(MagicNumber.PRO_MAGIC_NUMBER_HANDSET_STATUS, 0, ms.ToArray());
+        }
+
+        public static void WaitFor(Func<bool> condition_in, int ms_in = 3000)
+        {
+            for (int i = 0; i < ms_in / 10 && !condition_in(); i++)
+                Thread.Sleep(10);
+        }
+
+        /// <summary>The played devices answer a read command with the block of a type, unless the shared Reads map already does.</summary>
+        public static Func<GenericPkt, IEnumerable<GenericPkt>> AnswerRead(PlayedHandset hs_in, Commands cmd_in, PacketType type_in)
+        {
+            return p =>
+            {
+                if (p.pktPreamble.pktType != PacketType.PRO_PKT_TYPE_COMMAND || PlayedHandset.Reads.ContainsKey(cmd_in) ||
+                    !hs_in.Present.Contains(p.pktPreamble.destDevice) || PlayedDevice.CommandOf(p).command != cmd_in)
+                    return null;
+                return new[] { hs_in.Reply(p.pktPreamble.destDevice, type_in, hs_in.BlockOf(p.pktPreamble.destDevice, type_in)) };
+            };
+        }
+    }
+
+    public class HandsetTestingTests
+    {
+        private static byte[] BlowBlock(int highest_in, uint volume_in)
+        {
+            return PlayedDevice.Block(MagicNumber.PRO_MAGIC_NUMBER_BLOW_BLOCK, 1, BitConverter.GetBytes(highest_in), BitConverter.GetBytes(-3),
+                BitConverter.GetBytes(34.5f), BitConverter.GetBytes(30f), BitConverter.GetBytes(31f), new byte[] { 0 },
+                BitConverter.GetBytes(volume_in), BitConverter.GetBytes(33.5f), new byte[] { 24, 5, 6, 7, 8, 9 });
+        }
+
+        private static byte[] FcBlock(ushort brac_in)
+        {
+            var f = new byte[4];
+            var s = new byte[2];
+            return PlayedDevice.Block(MagicNumber.PRO_MAGIC_NUMBER_ANALYSIS_METHOD, 3, BitConverter.GetBytes(1.25f), f, f, s, s, s, f,
+                BitConverter.GetBytes(4321u), BitConverter.GetBytes(0.5f), BitConverter.GetBytes(brac_in / 1000f), BitConverter.GetBytes(brac_in), f, s, s);
+        }
+
+        [Fact]
+        public void DryGasCalibration_RaisesTheEventsTheHandsetStatusCalls()
+        {
+            var hs = new PlayedHandset();
+            var status = new HsStatusBlock();
+            hs.Blocks[PacketType.PRO_PKT_TYPE_HANDSET_STATUS] = d => status.Build();
+            hs.Blocks[PacketType.PRO_PKT_TYPE_BLOW] = d => BlowBlock(1234, 987);
+            hs.Blocks[PacketType.PRO_PKT_TYPE_FC_ANALYSIS] = d => FcBlock(82);
+            hs.Extra.Add(HsStatusBlock.AnswerRead(hs, Commands.PRO_CMD_READ_BLOW_PKT, PacketType.PRO_PKT_TYPE_BLOW));
+            hs.Extra.Add(HsStatusBlock.AnswerRead(hs, Commands.PRO_CMD_READ_FC_ANALYSIS_PACKET, PacketType.PRO_PKT_TYPE_FC_ANALYSIS));
+            // the handset begins the calibration when told, then counts down to the blow
+            hs.Extra.Add(p =>
+            {
+                if (p.pktPreamble.pktType == PacketType.PRO_PKT_TYPE_COMMAND &&
+                    PlayedDevice.CommandOf(p).command == Commands.PRO_CMD_DO_WET_BATH_CALIBRATION)
+                {
+                    status.BasicState = HandsetStatus.HandsetBasicState.CLEARING;
+                    status.State = HandsetStatus.HandsetState.WAIT_FOR_TEST_INTERVAL_CAL;
+                    status.AcsmTimer = 3;
+                }
+                return null;
+            });
+            using (hs.Device)
+            {
+                var oL250 = new L250();
+                var times = new List<uint>();
+                var gas = new List<bool>();
+                L250.CalBlowCompleteArgs blow = null;
+                L250.CalibrationCompleteArgs done = null;
+                oL250.CalTimeUntilTest += (s, e) =>
+                {
+                    lock (times)
+                        times.Add(e.timeUntilTest);
+                    if (e.timeUntilTest == 3)
+                        status.State = HandsetStatus.HandsetState.WAIT_FOR_CALIBRATION_BLOW;
+                };
+                oL250.CalBlowGas += (s, e) =>
+                {
+                    gas.Add(e.manualBlowRequired);
+                    status.BasicState = HandsetStatus.HandsetBasicState.ANALYZING;
+                    status.State = HandsetStatus.HandsetState.LSA_CALIBRATION_COMPLETE;
+                    status.FcGainSetting = 7;
+                    status.LastEventLogged = Events.EVENT_HS_CALIBRATION;
+                };
+                oL250.CalBlowComplete += (s, e) => blow = e;
+                oL250.CalibrationComplete += (s, e) => done = e;
+                Assert.True(oL250.Connect("", true, false) > 0);
+
+                Assert.Equal(1, oL250.StartCalibration(L250.AlcoholType.DRY_GAS, 0.082, 30));
+                var cmd = PlayedDevice.CommandOf(hs.Device.Received(PacketType.PRO_PKT_TYPE_COMMAND)
+                    .First(p => PlayedDevice.CommandOf(p).command == Commands.PRO_CMD_DO_WET_BATH_CALIBRATION));
+                Assert.Equal(new uint[] { 820, (uint)L250.AlcoholType.DRY_GAS, 30 }, new[] { cmd.detail1, cmd.detail2, cmd.detail3 });
+
+                HsStatusBlock.WaitFor(() => done != null, 12000);
+                Assert.Equal(1, oL250.SetTestInterval(45));
+                Assert.Equal(1, oL250.StartHandsetDryGasBlow());
+                HsStatusBlock.WaitFor(() => hs.Device.FromHost.ToList().Any(p => p.pktPreamble.pktType == PacketType.PRO_PKT_TYPE_COMMAND &&
+                    PlayedDevice.CommandOf(p).command == Commands.PRO_CMD_BLOW_DRY_GAS));
+                oL250.Disconnect();
+                var interval = PlayedDevice.CommandOf(hs.Device.Received(PacketType.PRO_PKT_TYPE_COMMAND)
+                    .First(p => PlayedDevice.CommandOf(p).command == Commands.PRO_CMD_ENGINEERING_TEST));
+                Assert.Equal(new uint[] { 3, 45 }, new[] { interval.detail1, interval.detail2 });
+                Assert.Contains(hs.Device.Received(PacketType.PRO_PKT_TYPE_COMMAND), p => PlayedDevice.CommandOf(p).command == Commands.PRO_CMD_BLOW_DRY_GAS);
+                Assert.Equal(3u, times.First());
+                Assert.Equal(new[] { true }, gas);
+                Assert.NotNull(blow);
+                Assert.Equal(1234, blow.blow.highestBreathPressure);
+                Assert.Equal(987u, blow.blow.integratedVolume);
+                Assert.Equal((ushort)82, blow.fc.brac);
+                Assert.Equal(4321u, blow.fc.integratedArea);
+                Assert.Equal(7, blow.fcGainSetting);
+                Assert.False(blow.testAborted);
+                Assert.Equal(Events.EVENT_HS_CALIBRATION, blow.lastEvent);
+                Assert.Equal(L250.CalibrationResults.SUCCESS, done.result);
+            }
+        }
+    }
+}
