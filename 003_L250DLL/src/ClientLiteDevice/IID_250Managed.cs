@@ -18,7 +18,7 @@ namespace ClientLiteDevice
 			m_oDevice.Disconnect();
 			
 				m_oDevice.Connect("", true, false);
-			if (m_oDevice.vmsInfo.isConnected)
+			if (m_oDevice.handsetInfo.isConnected)
 			{
 				return true;
 			}

@@ -17,7 +17,7 @@ namespace ClientLiteDevice
 			m_oDevice.Disconnect();
 			m_oDevice.Connect("", true, false);
 
-			if (m_oDevice.vmsInfo.isConnected)
+			if (m_oDevice.pamV3ControllerInfo.isConnected)
 			{
 				return true;
 			}

@@ -642,12 +642,12 @@ namespace ClientLiteDevice
                 return true;
             }
             int iConfigFileResult = this.VmsSetDefaultConfiguration();
-            if (iConfigFileResult == 0)
+            if (iConfigFileResult <= 0)
             {
                 return false;
             }
             int iLimitsResult = this.VmsSetDefaultOverrideLimits();
-            if (iLimitsResult == 0)
+            if (iLimitsResult <= 0)
             {
                 return false;
             }

@@ -724,7 +724,7 @@ namespace L250_DLL
 
                 var bitField = ParseByte(ref pkt.block, ref index);
                 inputSwitch1Function = (VmsInputSwitch1Function)((bitField) & 0b01111111);
-                inputSwitch1Polarity = (VmsInputSwitchPolarity)((bitField) & 0b10000000);
+                inputSwitch1Polarity = (VmsInputSwitchPolarity)((bitField >> 7) & 0b00000001);
 
                 bitField = ParseByte(ref pkt.block, ref index);
                 isaControlEnabled = (bitField & 0b00000001) != 0;
@@ -763,7 +763,7 @@ namespace L250_DLL
 
                 bitField = ParseByte(ref pkt.block, ref index);
                 inputSwitch2Function = (VmsInputSwitch2Function)((bitField) & 0b01111111);
-                inputSwitch2Polarity = (VmsInputSwitchPolarity)((bitField) & 0b10000000);
+                inputSwitch2Polarity = (VmsInputSwitchPolarity)((bitField >> 7) & 0b00000001);
 
                 speedLimitLostSpeedLimit = ParseByte(ref pkt.block, ref index);
                 limitedOverrideSpeedAdder = ParseByte(ref pkt.block, ref index);
