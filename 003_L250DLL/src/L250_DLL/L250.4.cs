@@ -416,7 +416,7 @@ namespace L250_DLL
                 return -5;
 
             //Send Erase Command to Device
-            if (0 > SendCommand(m_fwUpdateDevice, Commands.PRO_CMD_ERASE_APPLICATION, true, 0, 0, 0, false, true))
+            if (0 > SendCommand(m_bootUpdateDevice, Commands.PRO_CMD_ERASE_APPLICATION, true, 0, 0, 0, false, true))
             {
                 return -4; //error
             }

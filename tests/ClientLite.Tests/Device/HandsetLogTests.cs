@@ -74,6 +74,82 @@ namespace ClientLite.Tests.Device
             }
         }
 
+        /// <summary>A PAM controller image: the picture, then its name, event, GPS fix and local time as Image250.ParseMetaData reads them.</summary>
+        private static byte[] PamImage(byte[] picture_in, string name_in, Event event_in, GpsData gps_in, DateTime250 localTime_in)
+        {
+            return picture_in.Concat(PlayedDevice.Text(name_in, 21)).Concat(event_in.ToByteArray()).Concat(gps_in.ToByteArray())
+                .Concat(localTime_in.ToByteArray()).ToArray();
+        }
+
+        /// <summary>The DOWNLOAD_IMAGES packets the PAM controller sends an image in, laid out as ImageData.ParseBlock reads them.</summary>
+        private static IEnumerable<GenericPkt> PamImagePackets(byte[] image_in)
+        {
+            var chunks = image_in.Chunk(ImageData.IMAGE_DATA_SIZE).ToList();
+            return chunks.Select((c, n) => PlayedDevice.Packet(DeviceType.PRO_MMU_BASE_DEVICE, PlayedHandset.SerialOf(DeviceType.PRO_MMU_BASE_DEVICE),
+                PacketType.PRO_PKT_TYPE_DOWNLOAD_IMAGES, new byte[] { (byte)n, (byte)chunks.Count }
+                    .Concat(BitConverter.GetBytes((ushort)c.Length)).Concat(BitConverter.GetBytes((ushort)c.Sum(b => b))).Concat(c).ToArray()));
+        }
+
+        /// <summary>
+        /// The PAM controller sends one photo per download request; the library asks again from the index after the
+        /// last photo's name. Photos arrive with their metadata (no EXIF, see ClientImage below).
+        /// </summary>
+        [Fact]
+        public void PhotoDownload_FromThePamController_ContinuesAfterTheLastNameAndKeepsEachPhotosMetadata()
+        {
+            const DeviceType PAM = DeviceType.PRO_MMU_BASE_DEVICE;
+            var hs = new PlayedHandset();
+            hs.Present.Add(PAM);
+            hs.Blocks[PacketType.PRO_PKT_TYPE_MMU_STATUS] = d => HandsetFamily.Status(new PamV3ControllerStatus().preamble, 400, HandsetFamily.At(291, BitConverter.GetBytes(2u)));
+            var images = new[] { 7, 8 }.Select(n => PamImage(Enumerable.Range(0, 1200 + n).Select(i => (byte)(i * n)).ToArray(), $"IMG{n:D5}.JPG",
+                Record(0x0000, Events.EVENT_HS_BAC_PASS, 0, (uint)(40 + n)),
+                new GpsData { fix = 1, numberOfSatellites = (byte)n, latitudeWhole = 45, latitudeFraction = 12345, longitudeWhole = -93, longitudeFraction = (uint)(500 + n) },
+                new DateTime250(24, 7, (byte)n, 9, 10, 11))).ToList();
+            hs.Extra.Add(p =>
+            {
+                if (p.pktPreamble.destDevice != PAM || !IsCommand(p, Commands.PRO_CAM_CMD_DOWNLOAD_IMAGES))
+                    return null;
+                // as bus master the controller then sends its status, which gives the host its turn to send what it queued
+                var index = (int)PlayedDevice.CommandOf(p).detail1 - 7;
+                return index >= 0 && index < images.Count ? PamImagePackets(images[index]).Append(hs.Reply(PAM, PacketType.PRO_PKT_TYPE_MMU_STATUS, hs.BlockOf(PAM, PacketType.PRO_PKT_TYPE_MMU_STATUS))) : null;
+            });
+            using (hs.Device)
+            {
+                var oL250 = new L250();
+                var progress = new List<int>();
+                L250.LogDownloadArgs result = null;
+                oL250.LogDownloadProgress += (s, e) => { lock (progress) progress.Add(e.ProgressPercentage); };
+                oL250.LogDownloadResult += (s, e) => result = e;
+                Assert.True(oL250.Connect("", true, false) > 0);
+                HsStatusBlock.WaitFor(() => oL250.GetPamv3ControllerStatus(false)?.numImages == 2);
+
+                Assert.Equal(1, oL250.StartPhotoDownload(PAM, 7, 2));
+                HsStatusBlock.WaitFor(() => result != null, 12000);
+                oL250.Disconnect();
+
+                Assert.Equal(L250.LogDownloadResults.SUCCESS, result.result);
+                Assert.Equal(100, oL250.GetPhotoProgress());
+                Assert.Contains(100, progress);
+                var requests = hs.Device.Received(PacketType.PRO_PKT_TYPE_COMMAND).Where(p => p.pktPreamble.destDevice == PAM && IsCommand(p, Commands.PRO_CAM_CMD_DOWNLOAD_IMAGES))
+                    .Select(p => PlayedDevice.CommandOf(p)).Select(c => (c.detail1, c.detail2)).ToList();
+                Assert.Equal(new[] { (7u, 2u), (8u, 0u) }, requests);
+                Assert.Contains(hs.Device.FromHost, p => p.pktPreamble.destDevice == PAM && IsCommand(p, Commands.PRO_CAM_CMD_ACK_LAST_PACKET));
+
+                var photos = oL250.GetPhotos();
+                Assert.Equal(2, photos.Count);
+                for (int n = 0; n < 2; n++)
+                {
+                    Assert.Equal(images[n], photos[n].imageData.Take(images[n].Length));
+                    Assert.Equal($"IMG{n + 7:D5}.JPG", photos[n].imageName);
+                    Assert.Equal(Events.EVENT_HS_BAC_PASS, photos[n].imageEvent.eventId);
+                    Assert.Equal((uint)(47 + n), photos[n].imageEvent.referenceNumber);
+                    Assert.Equal(((byte)(7 + n), (short)45, 12345u, (short)-93, (uint)(507 + n)), (photos[n].gpsData.numberOfSatellites,
+                        photos[n].gpsData.latitudeWhole, photos[n].gpsData.latitudeFraction, photos[n].gpsData.longitudeWhole, photos[n].gpsData.longitudeFraction));
+                    Assert.Equal(new DateTime(2024, 7, 7 + n, 9, 10, 11), photos[n].localTime.ToSystemDateTime());
+                }
+            }
+        }
+
         /// <summary>
         /// A PAM controller image carries its metadata after the picture (name, event, GPS, local time), so it is read
         /// without the EXIF decoder (System.Drawing), which runs on Windows only.
@@ -83,17 +159,12 @@ namespace ClientLite.Tests.Device
         {
             var hs = new PlayedHandset();
             var picture = Enumerable.Range(0, 1500).Select(i => (byte)(i * 13)).ToArray();
-            var meta = PlayedDevice.Text("IMG00042.JPG", 21).Concat(Record(0x0000, Events.EVENT_HS_BAC_PASS, 0, 42).ToByteArray())
-                .Concat(new byte[32]).Concat(new DateTime250(24, 7, 8, 9, 10, 11).ToByteArray()).ToArray();
-            var image = picture.Concat(meta).ToArray();
-            var chunks = image.Chunk(ImageData.IMAGE_DATA_SIZE).ToList();
+            var image = PamImage(picture, "IMG00042.JPG", Record(0x0000, Events.EVENT_HS_BAC_PASS, 0, 42), new GpsData(), new DateTime250(24, 7, 8, 9, 10, 11));
             hs.Extra.Add(p =>
             {
                 if (p.pktPreamble.destDevice != DeviceType.PRO_MMU_BASE_DEVICE || !IsCommand(p, Commands.PRO_CAM_CMD_STORE_CLIENT_IMAGE))
                     return null;
-                return chunks.Select((c, n) => PlayedDevice.Packet(DeviceType.PRO_MMU_BASE_DEVICE, PlayedHandset.SerialOf(DeviceType.PRO_MMU_BASE_DEVICE),
-                    PacketType.PRO_PKT_TYPE_DOWNLOAD_IMAGES, new byte[] { (byte)n, (byte)chunks.Count }
-                        .Concat(BitConverter.GetBytes((ushort)c.Length)).Concat(BitConverter.GetBytes((ushort)c.Sum(b => b))).Concat(c).ToArray()));
+                return PamImagePackets(image);
             });
             using (hs.Device)
             {

@@ -102,6 +102,61 @@ namespace ClientLite.Tests.Device
             }
         }
 
+        [Fact]
+        public void BootloaderUpload_WritesTheImageToTheBootUpdaterAndReportsSuccess()
+        {
+            const DeviceType UPDATER = DeviceType.PRO_HANDSET_BOOTLOADER_APPLICATION_DEVICE;
+            var hs = new PlayedHandset();
+            hs.Present.Clear();
+            var reset = false;
+            // the handset runs its boot updater: it reports its status when asked to speak, acknowledges each block
+            // with the sum of its bytes, and once reset reports the launched bootloader's status instead
+            hs.Extra.Add(p =>
+            {
+                var dest = p.pktPreamble.destDevice;
+                var type = p.pktPreamble.pktType;
+                if (dest == UPDATER && IsCommand(p, Commands.PRO_CMD_RESET))
+                    reset = true;
+                if ((type == PacketType.PRO_PKT_TYPE_COMMAND && dest == DeviceType.PRO_BROADCAST_DEVICE) || (type == PacketType.PRO_PKT_TYPE_SLAVE_SPEAK && dest == HANDSET))
+                    return new[] { reset ? hs.Reply(UPDATER, PacketType.PRO_PKT_TYPE_BOOT_STATUS, BootStatusBlock(2100)) :
+                        hs.Reply(UPDATER, PacketType.PRO_PKT_TYPE_HANDSET_STATUS, new HsStatusBlock().Build()) };
+                if (dest == UPDATER && type == PacketType.PRO_PKT_TYPE_BINARY_IMAGE)
+                {
+                    var bin = BinaryOf(p);
+                    var ack = new CommandPacket { detail2 = (uint)bin.binary.Take(bin.binaryLength).Sum(b => b) };
+                    return new[] { hs.Reply(UPDATER, PacketType.PRO_PKT_TYPE_COMMAND, ack.ToByteArray()) };
+                }
+                return null;
+            });
+            using (hs.Device)
+            {
+                var oL250 = new L250();
+                var progress = new List<int>();
+                L250.BootUploadArgs result = null;
+                oL250.BootUpdateProgress += (s, e) => { lock (progress) progress.Add(e.ProgressPercentage); };
+                oL250.BootUploadResult += (s, e) => result = e;
+                Assert.True(oL250.Connect("", true, false) > 0);
+                HsStatusBlock.WaitFor(() => oL250.handsetInfo.isBootUpdater);
+                var image = Image("***** GARNOREN FC250 Handset Bootloader Version 2100 Compiled", 1100);
+
+                Assert.Equal(1, oL250.StartBootloaderUpload(HANDSET, ref image));
+                HsStatusBlock.WaitFor(() => result != null, 10000);
+                HsStatusBlock.WaitFor(() => { lock (progress) return progress.Contains(100); }, 1000);
+                oL250.Disconnect();
+
+                Assert.Equal(L250.BootUploadResults.SUCCESS, result.result);
+                var commands = hs.Device.Received(PacketType.PRO_PKT_TYPE_COMMAND).Where(p => p.pktPreamble.destDevice == UPDATER)
+                    .Select(p => PlayedDevice.CommandOf(p).command).ToList();
+                Assert.Equal(new[] { Commands.PRO_CMD_ERASE_APPLICATION, Commands.PRO_CMD_TRANSFER_BOOTLOADER, Commands.PRO_CMD_RESET }, commands);
+                var uploaded = Uploaded(hs, UPDATER);
+                Assert.Equal(image, uploaded.Take(image.Length));
+                Assert.All(uploaded.Skip(image.Length), b => Assert.Equal(0xFF, b));
+                Assert.Equal(0u, hs.Device.Received(PacketType.PRO_PKT_TYPE_BINARY_IMAGE).Select(BinaryOf).Min(b => b.address));
+                Assert.True(BinaryOf(hs.Device.Received(PacketType.PRO_PKT_TYPE_BINARY_IMAGE).Last()).isLastBlock);
+                Assert.Contains(100, progress);
+            }
+        }
+
         private static Func<GenericPkt, IEnumerable<GenericPkt>> AckBlocksWithTheirSum(PlayedHandset hs_in)
         {
             return p =>
