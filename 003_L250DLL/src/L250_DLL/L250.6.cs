@@ -234,13 +234,17 @@ namespace L250_DLL
 
         private bool SendQueuedPacket()
         {
-            if (m_outBoundPackets.Count != 0)
+            // dequeued and written under the write lock, so an empty queue means the packet is on the wire
+            lock (_writeLock)
             {
-                Protocol.GenericPkt pkt = m_outBoundPackets.Dequeue();
-                Log(LogLevel.DETAILED, "Dequeued " + pkt.pktPreamble.pktType + ". Packets in queue: " + m_outBoundPackets.Count);
-                WritePacket(ref pkt);
-                Log(LogLevel.DETAILED, "Sent Packet: " + pkt.pktPreamble.pktType);
-                return true;
+                if (m_outBoundPackets.Count != 0)
+                {
+                    Protocol.GenericPkt pkt = m_outBoundPackets.Dequeue();
+                    Log(LogLevel.DETAILED, "Dequeued " + pkt.pktPreamble.pktType + ". Packets in queue: " + m_outBoundPackets.Count);
+                    WritePacket(ref pkt);
+                    Log(LogLevel.DETAILED, "Sent Packet: " + pkt.pktPreamble.pktType);
+                    return true;
+                }
             }
             return false;
         }

@@ -393,7 +393,9 @@ namespace L250_DLL
                     return false;
                 Thread.Sleep(1);
             }
-            return true;
+            // a packet the mastering thread has just dequeued is written before the lock is free
+            lock (_writeLock)
+                return true;
         }
 
         private bool WaitForAnyRxPacket(int timeout)

@@ -76,7 +76,6 @@ namespace ClientLite.Tests.Device
                 oL250.ZapHandsetOptions();
                 oL250.ZapCameraOptions(CAMERA);
                 oL250.ZapMmuOptions(MMU);
-                oL250.StartPamV2OptionsTransfer();
                 var expected = new List<(DeviceType, Commands, uint, uint, uint)>
                 {
                     (HANDSET, Commands.PRO_CMD_ZAP_HANDSET_OPTIONS_PKT, 0, 0, 0),
@@ -84,7 +83,13 @@ namespace ClientLite.Tests.Device
                     (MMU, Commands.PRO_CAM_CMD_ZAP_OPTIONS, 0, 0, 0),
                     (HANDSET, Commands.PRO_CMD_START_BT_OPT_TRANSFER, 0, 0, 0),
                 };
-                HandsetFamily.WaitFor(() => expected.All(HandsetFamily.CommandsSeen(hs).Contains));
+                // the controller masters the bus: each status it sends lets the host send one queued packet
+                var mmuStatus = hs.Reply(MMU, PacketType.PRO_PKT_TYPE_MMU_STATUS, hs.BlockOf(MMU, PacketType.PRO_PKT_TYPE_MMU_STATUS));
+                using (new Timer(_ => hs.Device.Send(mmuStatus), null, 0, 50))
+                {
+                    oL250.StartPamV2OptionsTransfer();
+                    HandsetFamily.WaitFor(() => expected.All(HandsetFamily.CommandsSeen(hs).Contains));
+                }
                 Assert.All(expected, e => Assert.Contains(e, HandsetFamily.CommandsSeen(hs)));
                 oL250.Disconnect();
             }

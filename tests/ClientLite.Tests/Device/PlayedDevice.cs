@@ -171,8 +171,12 @@ namespace ClientLite.Tests.Device
             var replies = Answer?.Invoke(pkt_in)?.ToList();
             if (replies == null || replies.Count == 0)
                 return;
-            Thread.Sleep(20);
-            Send(replies.ToArray());
+            // a device takes a moment to answer, and sends the packets of a longer answer one after another
+            foreach (var reply in replies)
+            {
+                Thread.Sleep(20);
+                Send(reply);
+            }
         }
 
         private static byte[] ReadExactly(NetworkStream stream_in, int count_in)
