@@ -49,7 +49,7 @@ namespace ClientLite.Tests.Device
                 Assert.NotNull(oL250.GetHandsetStatus(true));
 
                 Assert.Equal(1, oL250.StartEventLogDownload());
-                HsStatusBlock.WaitFor(() => result != null, 8000);
+                PlayedDevice.WaitFor(() => result != null, 8000);
                 Assert.Equal(L250.LogDownloadResults.SUCCESS, result.result);
                 Assert.Equal(100, oL250.GetEventLogProgress());
                 Assert.Contains(100, progress);
@@ -121,10 +121,10 @@ namespace ClientLite.Tests.Device
                 oL250.LogDownloadProgress += (s, e) => { lock (progress) progress.Add(e.ProgressPercentage); };
                 oL250.LogDownloadResult += (s, e) => result = e;
                 Assert.True(oL250.Connect("", true, false) > 0);
-                HsStatusBlock.WaitFor(() => oL250.GetPamv3ControllerStatus(false)?.numImages == 2);
+                PlayedDevice.WaitFor(() => oL250.GetPamv3ControllerStatus(false)?.numImages == 2);
 
                 Assert.Equal(1, oL250.StartPhotoDownload(PAM, 7, 2));
-                HsStatusBlock.WaitFor(() => result != null, 12000);
+                PlayedDevice.WaitFor(() => result != null, 12000);
                 oL250.Disconnect();
 
                 Assert.Equal(L250.LogDownloadResults.SUCCESS, result.result);
@@ -173,11 +173,11 @@ namespace ClientLite.Tests.Device
                 oL250.ClientImageReady += (s, e) => ready++;
                 Assert.True(oL250.Connect("", true, false) > 0);
                 Assert.Equal(1, oL250.StoreClientImage(DeviceType.PRO_CELL_APP_DEVICE, false, 1));
-                HsStatusBlock.WaitFor(() => hs.Device.FromHost.ToList().Any(p => IsCommand(p, Commands.PRO_CAM_CMD_STORE_CLIENT_IMAGE)));
+                PlayedDevice.WaitFor(() => hs.Device.FromHost.ToList().Any(p => IsCommand(p, Commands.PRO_CAM_CMD_STORE_CLIENT_IMAGE)));
                 Assert.Equal(DeviceType.PRO_CELL_APP_DEVICE, hs.Device.Received(PacketType.PRO_PKT_TYPE_COMMAND).Single(p => IsCommand(p, Commands.PRO_CAM_CMD_STORE_CLIENT_IMAGE)).pktPreamble.destDevice);
 
                 Assert.Equal(1, oL250.StoreClientImage(DeviceType.PRO_MMU_BASE_DEVICE));
-                HsStatusBlock.WaitFor(() => ready > 0, 4000);
+                PlayedDevice.WaitFor(() => ready > 0, 4000);
                 oL250.Disconnect();
 
                 Assert.Equal(1, ready);
@@ -209,8 +209,8 @@ namespace ClientLite.Tests.Device
                 var status = PlayedDevice.Frame(hs.Reply(HANDSET, PacketType.PRO_PKT_TYPE_HANDSET_STATUS, hs.BlockOf(HANDSET, PacketType.PRO_PKT_TYPE_HANDSET_STATUS)));
 
                 Assert.Equal(1, oL250.ClearLastKnownDeviceInfo());
-                HsStatusBlock.WaitFor(() => hs.Device.FromHost.ToList().Any(p => IsCommand(p, Commands.PRO_CMD_CLEAR_LAST_KNOWN_DEVICES)));
-                HsStatusBlock.WaitFor(() => { lock (rx) return rx.Count > status.Length * 2; });
+                PlayedDevice.WaitFor(() => hs.Device.FromHost.ToList().Any(p => IsCommand(p, Commands.PRO_CMD_CLEAR_LAST_KNOWN_DEVICES)));
+                PlayedDevice.WaitFor(() => { lock (rx) return rx.Count > status.Length * 2; });
                 oL250.SetLogLevel(L250.LogLevel.OFF);
                 int logged;
                 lock (lines)

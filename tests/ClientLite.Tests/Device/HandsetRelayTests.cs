@@ -23,7 +23,7 @@ namespace ClientLite.Tests.Device
                 hs.Blocks[PacketType.PRO_PKT_TYPE_CAMERA_250_STATUS] = d => HandsetFamily.Status(new CameraStatus().preamble, 300, HandsetFamily.At(156, 1));
                 var oL250 = new L250();
                 Assert.True(oL250.Connect("", true, false) > 0);
-                HandsetFamily.WaitFor(() => oL250.DeviceIsConnected(CAMERA));
+                PlayedDevice.WaitFor(() => oL250.DeviceIsConnected(CAMERA));
 
                 oL250.IgnitionRelay(true);
                 oL250.HornRelay(false);
@@ -69,7 +69,7 @@ namespace ClientLite.Tests.Device
                     (RELAY, Commands.PRO_REL_CMD_CAMERA_POWER, 0, 0, 0),
                     (RELAY, Commands.PRO_REL_CMD_HANDSET_POWER, 1, 0, 0),
                 };
-                HandsetFamily.WaitFor(() => expected.All(HandsetFamily.CommandsSeen(hs).Contains) &&
+                PlayedDevice.WaitFor(() => expected.All(HandsetFamily.CommandsSeen(hs).Contains) &&
                     HandsetFamily.CommandsSeen(hs).Count(c => c == (RELAY, Commands.PRO_REL_CMD_CAMERA_POWER, 1, 0, 0)) == 2, 6000);
                 var seen = HandsetFamily.CommandsSeen(hs);
                 Assert.All(expected, e => Assert.Contains(e, seen));
@@ -122,7 +122,7 @@ namespace ClientLite.Tests.Device
                         (SAMPLER, Commands.PRO_CMD_DO_CLST_FUNCTION, (uint)HandsetClst.SOLENOID, 0, 0),
                         (CAMERA, Commands.PRO_CAM_CMD_BEGIN_CLST, (uint)CameraClst.SD_CARD, 0, 0),
                     };
-                    HandsetFamily.WaitFor(() => expected.All(HandsetFamily.CommandsSeen(hs).Contains));
+                    PlayedDevice.WaitFor(() => expected.All(HandsetFamily.CommandsSeen(hs).Contains));
                     var seen = HandsetFamily.CommandsSeen(hs);
                     Assert.All(expected, e => Assert.Contains(e, seen));
                     Assert.Equal(4, seen.Count(c => c.Item2 == Commands.PRO_CMD_CLR_FAILED));

@@ -50,7 +50,7 @@ namespace ClientLite.Tests.Device
                 });
                 var oL250 = new L250();
                 Assert.True(oL250.Connect("", true, false) > 0);
-                HandsetFamily.WaitFor(() => oL250.DeviceIsConnected(SAMPLER) && oL250.DeviceIsConnected(CAMERA));
+                PlayedDevice.WaitFor(() => oL250.DeviceIsConnected(SAMPLER) && oL250.DeviceIsConnected(CAMERA));
 
                 var handsetOptions = oL250.GetHandsetOptions();
                 handsetOptions.warnLevel = 123;
@@ -88,7 +88,7 @@ namespace ClientLite.Tests.Device
                 using (new Timer(_ => hs.Device.Send(mmuStatus), null, 0, 50))
                 {
                     oL250.StartPamV2OptionsTransfer();
-                    HandsetFamily.WaitFor(() => expected.All(HandsetFamily.CommandsSeen(hs).Contains));
+                    PlayedDevice.WaitFor(() => expected.All(HandsetFamily.CommandsSeen(hs).Contains));
                 }
                 Assert.All(expected, e => Assert.Contains(e, HandsetFamily.CommandsSeen(hs)));
                 oL250.Disconnect();
@@ -160,7 +160,7 @@ namespace ClientLite.Tests.Device
                 oL250.ZapFlexField();
                 var expected = new[] { Commands.PRO_CMD_ZAP_DATES_PKT, Commands.PRO_CMD_ZAP_HANDSET_ENGINEERING_PKT, Commands.PRO_CMD_ZAP_USER_PKT,
                     Commands.PRO_CMD_ZAP_SERVICE_PROVIDER_PKT, Commands.PRO_CMD_ZAP_CALIBRATION_PKT, Commands.PRO_CMD_ZAP_SOFTWARE_FLEX_FIELD };
-                HandsetFamily.WaitFor(() => expected.All(c => HandsetFamily.CommandsSeen(hs).Any(s => s.Item1 == HANDSET && s.Item2 == c)));
+                PlayedDevice.WaitFor(() => expected.All(c => HandsetFamily.CommandsSeen(hs).Any(s => s.Item1 == HANDSET && s.Item2 == c)));
                 Assert.All(expected, c => Assert.Contains(HandsetFamily.CommandsSeen(hs), s => s.Item1 == HANDSET && s.Item2 == c));
                 oL250.Disconnect();
             }

@@ -48,12 +48,6 @@ namespace ClientLite.Tests.Device
                 .Where(c => !StatusReads.Contains(c.Item2.command))
                 .Select(c => (c.Item1, c.Item2.command, c.Item2.detail1, c.Item2.detail2, c.Item2.detail3)).ToList();
         }
-
-        public static void WaitFor(Func<bool> condition_in, int ms_in = 3000)
-        {
-            for (int i = 0; i < ms_in / 10 && !condition_in(); i++)
-                Thread.Sleep(10);
-        }
     }
 
     public class HandsetStatusTests

@@ -43,12 +43,6 @@ namespace ClientLite.Tests.Device
             return PlayedDevice.Block(MagicNumber.PRO_MAGIC_NUMBER_HANDSET_STATUS, 0, ms.ToArray());
         }
 
-        public static void WaitFor(Func<bool> condition_in, int ms_in = 3000)
-        {
-            for (int i = 0; i < ms_in / 10 && !condition_in(); i++)
-                Thread.Sleep(10);
-        }
-
         /// <summary>The played devices answer a read command with the block of a type, unless the shared Reads map already does.</summary>
         public static Func<GenericPkt, IEnumerable<GenericPkt>> AnswerRead(PlayedHandset hs_in, Commands cmd_in, PacketType type_in)
         {
@@ -132,10 +126,10 @@ namespace ClientLite.Tests.Device
                     .First(p => PlayedDevice.CommandOf(p).command == Commands.PRO_CMD_DO_WET_BATH_CALIBRATION));
                 Assert.Equal(new uint[] { 820, (uint)L250.AlcoholType.DRY_GAS, 30 }, new[] { cmd.detail1, cmd.detail2, cmd.detail3 });
 
-                HsStatusBlock.WaitFor(() => done != null, 12000);
+                PlayedDevice.WaitFor(() => done != null, 12000);
                 Assert.Equal(1, oL250.SetTestInterval(45));
                 Assert.Equal(1, oL250.StartHandsetDryGasBlow());
-                HsStatusBlock.WaitFor(() => hs.Device.FromHost.ToList().Any(p => p.pktPreamble.pktType == PacketType.PRO_PKT_TYPE_COMMAND &&
+                PlayedDevice.WaitFor(() => hs.Device.FromHost.ToList().Any(p => p.pktPreamble.pktType == PacketType.PRO_PKT_TYPE_COMMAND &&
                     PlayedDevice.CommandOf(p).command == Commands.PRO_CMD_BLOW_DRY_GAS));
                 oL250.Disconnect();
                 var interval = PlayedDevice.CommandOf(hs.Device.Received(PacketType.PRO_PKT_TYPE_COMMAND)

@@ -81,8 +81,8 @@ namespace ClientLite.Tests.Device
                 var image = Image("***** GARNOREN FC250 Handset FW Version 1100 Compiled", 1100);
 
                 Assert.Equal(1, oL250.StartFirmwareUpload(HANDSET, ref image));
-                HsStatusBlock.WaitFor(() => result != null, 12000);
-                HsStatusBlock.WaitFor(() => { lock (progress) return progress.Contains(100); }, 1000);
+                PlayedDevice.WaitFor(() => result != null, 12000);
+                PlayedDevice.WaitFor(() => { lock (progress) return progress.Contains(100); }, 1000);
                 var restarted = oL250.handsetInfo;
                 oL250.Disconnect();
 
@@ -136,12 +136,12 @@ namespace ClientLite.Tests.Device
                 oL250.BootUpdateProgress += (s, e) => { lock (progress) progress.Add(e.ProgressPercentage); };
                 oL250.BootUploadResult += (s, e) => result = e;
                 Assert.True(oL250.Connect("", true, false) > 0);
-                HsStatusBlock.WaitFor(() => oL250.handsetInfo.isBootUpdater);
+                PlayedDevice.WaitFor(() => oL250.handsetInfo.isBootUpdater);
                 var image = Image("***** GARNOREN FC250 Handset Bootloader Version 2100 Compiled", 1100);
 
                 Assert.Equal(1, oL250.StartBootloaderUpload(HANDSET, ref image));
-                HsStatusBlock.WaitFor(() => result != null, 10000);
-                HsStatusBlock.WaitFor(() => { lock (progress) return progress.Contains(100); }, 1000);
+                PlayedDevice.WaitFor(() => result != null, 10000);
+                PlayedDevice.WaitFor(() => { lock (progress) return progress.Contains(100); }, 1000);
                 oL250.Disconnect();
 
                 Assert.Equal(L250.BootUploadResults.SUCCESS, result.result);
@@ -196,7 +196,7 @@ namespace ClientLite.Tests.Device
                 Assert.Equal(0xC0DE04u, info.cameraB.checksum);
                 Assert.Equal(L250.RemoteFirmwareInfo.RemoteDevice.REMOTE_FIRMWARE_DEVICE_MMU_B, info.mmuB.device);
                 Assert.Equal(1, oL250.DeleteRemoteFirmwareFile(L250.RemoteFirmwareInfo.RemoteDevice.REMOTE_FIRMWARE_DEVICE_CAMERA_B));
-                HsStatusBlock.WaitFor(() => hs.Device.FromHost.ToList().Any(p => IsCommand(p, Commands.PRO_CMD_DELETE_SD_FIRMARE_IMAGE)));
+                PlayedDevice.WaitFor(() => hs.Device.FromHost.ToList().Any(p => IsCommand(p, Commands.PRO_CMD_DELETE_SD_FIRMARE_IMAGE)));
                 Assert.Equal(4u, PlayedDevice.CommandOf(hs.Device.FromHost.ToList().First(p => IsCommand(p, Commands.PRO_CMD_DELETE_SD_FIRMARE_IMAGE))).detail1);
 
                 // the handset now acknowledges each block with the sum of its bytes
@@ -204,8 +204,8 @@ namespace ClientLite.Tests.Device
                 hs.Extra.Add(AckBlocksWithTheirSum(hs));
                 var image = Image("***** GARNOREN FC250 Relay FW Address 0x00010000", 1300);
                 Assert.Equal(1, oL250.StartRemoteFirmwareUpload(DeviceType.PRO_FC250_RELAY_DEVICE, ref image));
-                HsStatusBlock.WaitFor(() => result != null, 8000);
-                HsStatusBlock.WaitFor(() => { lock (progress) return progress.Contains(100); }, 1000);
+                PlayedDevice.WaitFor(() => result != null, 8000);
+                PlayedDevice.WaitFor(() => { lock (progress) return progress.Contains(100); }, 1000);
                 oL250.Disconnect();
 
                 Assert.Equal(L250.FwUploadResults.SUCCESS, result.result);
@@ -228,7 +228,7 @@ namespace ClientLite.Tests.Device
                 hs.Device.Silent = true;
                 var image = Image("***** GARNOREN FC250 Relay FW Address 0x00010000", 1300);
                 Assert.Equal(1, oL250.StartRemoteFirmwareUpload(DeviceType.PRO_FC250_RELAY_DEVICE, ref image));
-                HsStatusBlock.WaitFor(() => result != null, 8000);
+                PlayedDevice.WaitFor(() => result != null, 8000);
                 oL250.Disconnect();
 
                 Assert.Equal(L250.FwUploadResults.FAIL, result.result);
@@ -249,12 +249,12 @@ namespace ClientLite.Tests.Device
                 oL250.WaveFileUploadProgress += (s, e) => { lock (progress) progress.Add(e.ProgressPercentage); };
                 oL250.WaveFileUploadResult += (s, e) => result = e;
                 Assert.True(oL250.Connect("", true, false) > 0);
-                HsStatusBlock.WaitFor(() => oL250.cameraInfo.isConnected);
+                PlayedDevice.WaitFor(() => oL250.cameraInfo.isConnected);
                 var wave = Image("RIFF", 2500);
 
                 Assert.Equal(1, oL250.StartWaveFileUpload(ref wave, "beep.wav"));
-                HsStatusBlock.WaitFor(() => result != null, 6000);
-                HsStatusBlock.WaitFor(() => { lock (progress) return progress.Contains(100); }, 1000);
+                PlayedDevice.WaitFor(() => result != null, 6000);
+                PlayedDevice.WaitFor(() => { lock (progress) return progress.Contains(100); }, 1000);
                 oL250.Disconnect();
 
                 Assert.Equal(L250.WaveFileUploadResults.SUCCESS, result.result);

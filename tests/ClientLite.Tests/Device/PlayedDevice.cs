@@ -83,6 +83,13 @@ namespace ClientLite.Tests.Device
             return cmd;
         }
 
+        /// <summary>Waits until the condition holds, or the time is up.</summary>
+        public static void WaitFor(Func<bool> condition_in, int ms_in = 3000)
+        {
+            for (int i = 0; i < ms_in / 10 && !condition_in(); i++)
+                Thread.Sleep(10);
+        }
+
         public List<GenericPkt> Received(PacketType type_in)
         {
             lock (m_oLock)

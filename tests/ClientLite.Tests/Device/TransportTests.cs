@@ -42,12 +42,6 @@ namespace ClientLite.Tests.Device
             return vms_in.Reply(DeviceType.PRO_VMSM_DEVICE, PacketType.PRO_PKT_TYPE_VMS_UNIT_INFO, block);
         }
 
-        private static void WaitFor(Func<bool> condition_in)
-        {
-            for (int i = 0; i < 200 && !condition_in(); i++)
-                Thread.Sleep(10);
-        }
-
         [Fact]
         public void Parser_JoinsAPacketSplitAcrossReads()
         {
@@ -62,7 +56,7 @@ namespace ClientLite.Tests.Device
                     vms.Device.SendBytes(part);
                     Thread.Sleep(30);
                 }
-                WaitFor(() => oL250.vmsInfo.firmwareVersionString == "7.0.0");
+                PlayedDevice.WaitFor(() => oL250.vmsInfo.firmwareVersionString == "7.0.0");
                 Assert.Equal("7.0.0", oL250.vmsInfo.firmwareVersionString);
                 oL250.Disconnect();
             }
@@ -80,7 +74,7 @@ namespace ClientLite.Tests.Device
                 bad[bad.Length - 3] ^= 0x5A;
                 var crcErrors = oL250.packetStats.errorCrc;
                 vms.Device.SendBytes(bad.Concat(PlayedDevice.Frame(UnitInfo(vms, 9))).ToArray());
-                WaitFor(() => oL250.vmsInfo.firmwareVersionString == "9.0.0");
+                PlayedDevice.WaitFor(() => oL250.vmsInfo.firmwareVersionString == "9.0.0");
                 Assert.Equal("9.0.0", oL250.vmsInfo.firmwareVersionString);
                 Assert.Equal(crcErrors + 1, oL250.packetStats.errorCrc);
                 oL250.Disconnect();

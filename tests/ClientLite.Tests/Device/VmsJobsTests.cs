@@ -18,12 +18,6 @@ namespace ClientLite.Tests.Device
             return oVms;
         }
 
-        private static void WaitFor(Func<bool> condition_in)
-        {
-            for (int i = 0; i < 200 && !condition_in(); i++)
-                Thread.Sleep(10);
-        }
-
         private static int HostPackets(PlayedVms vms_in, PacketType type_in, DeviceType dest_in)
         {
             return vms_in.Device.Received(type_in).Count(p => p.pktPreamble.destDevice == dest_in);
@@ -47,7 +41,7 @@ namespace ClientLite.Tests.Device
 
                 int hellos = HostPackets(vms, PacketType.PRO_PKT_TYPE_VMS_HELLO, DeviceType.PRO_VMSM_DEVICE);
                 Assert.True(oVms.HelloDevice());
-                WaitFor(() => HostPackets(vms, PacketType.PRO_PKT_TYPE_VMS_HELLO, DeviceType.PRO_VMSM_DEVICE) > hellos);
+                PlayedDevice.WaitFor(() => HostPackets(vms, PacketType.PRO_PKT_TYPE_VMS_HELLO, DeviceType.PRO_VMSM_DEVICE) > hellos);
                 Assert.Equal(hellos + 1, HostPackets(vms, PacketType.PRO_PKT_TYPE_VMS_HELLO, DeviceType.PRO_VMSM_DEVICE));
 
                 int isamRequests = HostPackets(vms, PacketType.PRO_PKT_TYPE_COMMAND, DeviceType.PRO_ISAM_DEVICE);
@@ -222,7 +216,7 @@ namespace ClientLite.Tests.Device
             {
                 var oVms = Connected();
                 Assert.True(oVms.VmsSetCalibrationStep(VmsCalibrationStep.CAL_ACCEL_PEDAL));
-                WaitFor(() => vms.CalStatus == VmsCalStatus.CALIBRATING_PEDAL);
+                PlayedDevice.WaitFor(() => vms.CalStatus == VmsCalStatus.CALIBRATING_PEDAL);
                 vms.CalError = "Pedal not moved";
                 var oStatus = oVms.VmsGetCalibration();
                 Assert.Equal(VmsCalStatus.CALIBRATING_PEDAL, oStatus.calibrationStatus);
@@ -232,9 +226,9 @@ namespace ClientLite.Tests.Device
 
                 vms.CalError = "";
                 Assert.True(oVms.VmsSetCalibrationStep(VmsCalibrationStep.END));
-                WaitFor(() => vms.CalStatus == VmsCalStatus.CALIBRATED);
+                PlayedDevice.WaitFor(() => vms.CalStatus == VmsCalStatus.CALIBRATED);
                 Assert.True(oVms.VmsFinalizeCalibration());
-                WaitFor(() => vms.CalStatus == VmsCalStatus.CALIBRATED_AND_VERIFIED);
+                PlayedDevice.WaitFor(() => vms.CalStatus == VmsCalStatus.CALIBRATED_AND_VERIFIED);
                 oStatus = oVms.VmsGetCalibration();
                 Assert.Equal(VmsCalStatus.CALIBRATED_AND_VERIFIED, oStatus.calibrationStatus);
                 Assert.Equal(string.Empty, oStatus.errorMessage);
