@@ -12,18 +12,6 @@ namespace ClientLite.Tests.Device
         private const DeviceType MMU = DeviceType.PRO_MMU_BASE_DEVICE;
 
         /// <summary>Answers the given read commands to a present device with what it keeps (else its Blocks default).</summary>
-        private static void AnswerReads(PlayedHandset hs_in, Dictionary<Commands, PacketType> reads_in)
-        {
-            hs_in.Extra.Add(p =>
-            {
-                var dest = p.pktPreamble.destDevice;
-                if (p.pktPreamble.pktType != PacketType.PRO_PKT_TYPE_COMMAND || !hs_in.Present.Contains(dest) ||
-                    !reads_in.TryGetValue(PlayedDevice.CommandOf(p).command, out var type))
-                    return null;
-                return new[] { hs_in.Reply(dest, type, hs_in.BlockOf(dest, type)) };
-            });
-        }
-
         [Fact]
         public void Options_SetOnEachDevice_ReadBackThroughTheDevice()
         {
@@ -35,11 +23,6 @@ namespace ClientLite.Tests.Device
                 hs.Blocks[PacketType.PRO_PKT_TYPE_HANDSET_OPTIONS] = d => new HandsetOptions().ToByteArray();
                 hs.Blocks[PacketType.PRO_PKT_TYPE_CAMERA_DEVICE_OPTIONS] = d => new CameraOptions().ToByteArray();
                 hs.Blocks[PacketType.PRO_PKT_TYPE_MMU_OPTIONS] = d => d == HANDSET ? new MmuOptions().ToByteArray() : new PamV3Options().ToByteArray();
-                AnswerReads(hs, new Dictionary<Commands, PacketType>
-                {
-                    { Commands.PRO_CAM_CMD_READ_OPTIONS_PKT, PacketType.PRO_PKT_TYPE_CAMERA_DEVICE_OPTIONS },
-                    { Commands.PRO_HMB_CMD_READ_DEVICE_OPTIONS_PKT, PacketType.PRO_PKT_TYPE_MMU_OPTIONS },
-                });
                 // the controller (FW 1.08 +) passes the options it is given down to the sampler
                 hs.Extra.Add(p =>
                 {
@@ -109,15 +92,6 @@ namespace ClientLite.Tests.Device
                 hs.Blocks[PacketType.PRO_PKT_TYPE_HANDSET_CALIBRATION] = d => HandsetFamily.Status(new Calibration().preamble, 200, HandsetFamily.At(13, BitConverter.GetBytes((ushort)345)));
                 hs.Blocks[PacketType.PRO_PKT_TYPE_FC_ANALYSIS] = d => HandsetFamily.Status(new FcAnalysis().preamble, 100, HandsetFamily.At(7, BitConverter.GetBytes(1.5f)));
                 hs.Blocks[PacketType.PRO_PKT_TYPE_BLOW] = d => HandsetFamily.Status(new Blow().preamble, 100, HandsetFamily.At(7, BitConverter.GetBytes(4321)));
-                AnswerReads(hs, new Dictionary<Commands, PacketType>
-                {
-                    { Commands.PRO_CMD_READ_HANDSET_ENGINEERING_PKT, PacketType.PRO_PKT_TYPE_HANDSET_ENGINEERING },
-                    { Commands.PRO_CMD_READ_USER_PKT, PacketType.PRO_PKT_TYPE_USER },
-                    { Commands.PRO_CMD_READ_SERVICE_PROVIDER_PKT, PacketType.PRO_PKT_TYPE_SERVICE_PROVIDER },
-                    { Commands.PRO_CMD_READ_CALIBRATION_PKT, PacketType.PRO_PKT_TYPE_HANDSET_CALIBRATION },
-                    { Commands.PRO_CMD_READ_FC_ANALYSIS_PACKET, PacketType.PRO_PKT_TYPE_FC_ANALYSIS },
-                    { Commands.PRO_CMD_READ_BLOW_PKT, PacketType.PRO_PKT_TYPE_BLOW },
-                });
                 var oL250 = new L250();
                 Assert.True(oL250.Connect("", true, false) > 0);
 

@@ -42,18 +42,6 @@ namespace ClientLite.Tests.Device
             w.Write(new byte[4 * 16 + 4]);          // four event records, four option flags
             return PlayedDevice.Block(MagicNumber.PRO_MAGIC_NUMBER_HANDSET_STATUS, 0, ms.ToArray());
         }
-
-        /// <summary>The played devices answer a read command with the block of a type, unless the shared Reads map already does.</summary>
-        public static Func<GenericPkt, IEnumerable<GenericPkt>> AnswerRead(PlayedHandset hs_in, Commands cmd_in, PacketType type_in)
-        {
-            return p =>
-            {
-                if (p.pktPreamble.pktType != PacketType.PRO_PKT_TYPE_COMMAND || PlayedHandset.Reads.ContainsKey(cmd_in) ||
-                    !hs_in.Present.Contains(p.pktPreamble.destDevice) || PlayedDevice.CommandOf(p).command != cmd_in)
-                    return null;
-                return new[] { hs_in.Reply(p.pktPreamble.destDevice, type_in, hs_in.BlockOf(p.pktPreamble.destDevice, type_in)) };
-            };
-        }
     }
 
     public class HandsetTestingTests
@@ -81,8 +69,6 @@ namespace ClientLite.Tests.Device
             hs.Blocks[PacketType.PRO_PKT_TYPE_HANDSET_STATUS] = d => status.Build();
             hs.Blocks[PacketType.PRO_PKT_TYPE_BLOW] = d => BlowBlock(1234, 987);
             hs.Blocks[PacketType.PRO_PKT_TYPE_FC_ANALYSIS] = d => FcBlock(82);
-            hs.Extra.Add(HsStatusBlock.AnswerRead(hs, Commands.PRO_CMD_READ_BLOW_PKT, PacketType.PRO_PKT_TYPE_BLOW));
-            hs.Extra.Add(HsStatusBlock.AnswerRead(hs, Commands.PRO_CMD_READ_FC_ANALYSIS_PACKET, PacketType.PRO_PKT_TYPE_FC_ANALYSIS));
             // the handset begins the calibration when told, then counts down to the blow
             hs.Extra.Add(p =>
             {

@@ -32,6 +32,14 @@ namespace ClientLite.Tests.Device
             { Commands.PRO_CMD_READ_HANDSET_OPTIONS_PKT, PacketType.PRO_PKT_TYPE_HANDSET_OPTIONS },
             { Commands.PRO_CMD_READ_SOFTWARE_FLEX_FIELD, PacketType.PRO_PKT_TYPE_SOFTWARE_FLEX_FIELD },
             { Commands.PRO_CMD_READ_DATES_PKT, PacketType.PRO_PKT_TYPE_DATES },
+            { Commands.PRO_CAM_CMD_READ_OPTIONS_PKT, PacketType.PRO_PKT_TYPE_CAMERA_DEVICE_OPTIONS },
+            { Commands.PRO_HMB_CMD_READ_DEVICE_OPTIONS_PKT, PacketType.PRO_PKT_TYPE_MMU_OPTIONS },
+            { Commands.PRO_CMD_READ_HANDSET_ENGINEERING_PKT, PacketType.PRO_PKT_TYPE_HANDSET_ENGINEERING },
+            { Commands.PRO_CMD_READ_USER_PKT, PacketType.PRO_PKT_TYPE_USER },
+            { Commands.PRO_CMD_READ_SERVICE_PROVIDER_PKT, PacketType.PRO_PKT_TYPE_SERVICE_PROVIDER },
+            { Commands.PRO_CMD_READ_CALIBRATION_PKT, PacketType.PRO_PKT_TYPE_HANDSET_CALIBRATION },
+            { Commands.PRO_CMD_READ_FC_ANALYSIS_PACKET, PacketType.PRO_PKT_TYPE_FC_ANALYSIS },
+            { Commands.PRO_CMD_READ_BLOW_PKT, PacketType.PRO_PKT_TYPE_BLOW },
         };
 
         /// <summary>Blocks the devices send when the host has stored none, by packet type.</summary>
