@@ -873,13 +873,13 @@ namespace ClientLiteDevice
                         oVMSConfiguration.range2SpeedLimit = Convert.ToByte(oUnifiedOptions[sKeyItem]);
                         break;
                     case "roadSpeedLimit":
-                        oVMSConfiguration.roadSpeedLimit = Convert.ToInt32(oUnifiedOptions[sKeyItem]);
+                        oVMSConfiguration.roadSpeedLimit = Convert.ToSingle(oUnifiedOptions[sKeyItem]);
                         break;
                     case "roadSpeedLossThrottlePercent":
                         oVMSConfiguration.roadSpeedLossThrottlePercent = Convert.ToByte(oUnifiedOptions[sKeyItem]);
                         break;
                     case "roadSpeedPoles":
-                        oVMSConfiguration.roadSpeedPoles = Convert.ToInt32(oUnifiedOptions[sKeyItem]);
+                        oVMSConfiguration.roadSpeedPoles = Convert.ToSingle(oUnifiedOptions[sKeyItem]);
                         break;
                     case "speedBias":
                         oVMSConfiguration.speedBias = Convert.ToSByte(oUnifiedOptions[sKeyItem]);

@@ -794,11 +794,7 @@ namespace L250_DLL
 
             bwWaveFileUpload.ReportProgress(0);
 
-            totalPackets = (ushort)(m_waveFile.Length / waveData.WaveDataSize() - 1);
-            if (m_waveFile.Length > totalPackets * waveData.WaveDataSize())
-            {
-                totalPackets++;
-            }
+            totalPackets = (ushort)((m_waveFile.Length - 1) / waveData.WaveDataSize());
 
             packetNumber = 0;
             //Populate Packet for binary transmission

@@ -236,8 +236,11 @@ namespace ClientLite.Tests.Device
             }
         }
 
-        [Fact]
-        public void WaveFileUpload_SendsTheFileToTheCameraInOrder()
+        [Theory]
+        [InlineData(2500, 3)]
+        [InlineData(800, 1)]
+        [InlineData(2048, 2)]
+        public void WaveFileUpload_SendsTheFileToTheCameraInOrder(int length_in, int packets_in)
         {
             var hs = new PlayedHandset();
             hs.Present.Add(DeviceType.PRO_FC250_CAMERA_DEVICE);
@@ -250,7 +253,7 @@ namespace ClientLite.Tests.Device
                 oL250.WaveFileUploadResult += (s, e) => result = e;
                 Assert.True(oL250.Connect("", true, false) > 0);
                 PlayedDevice.WaitFor(() => oL250.cameraInfo.isConnected);
-                var wave = Image("RIFF", 2500);
+                var wave = Image("RIFF", length_in);
 
                 Assert.Equal(1, oL250.StartWaveFileUpload(ref wave, "beep.wav"));
                 PlayedDevice.WaitFor(() => result != null, 6000);
@@ -264,7 +267,7 @@ namespace ClientLite.Tests.Device
                     data.ParseBlock(ref p);
                     return data;
                 }).ToList();
-                Assert.Equal(new ushort[] { 0, 1, 2 }, sent.Select(d => d.packetNumber));
+                Assert.Equal(Enumerable.Range(0, packets_in).Select(i => (ushort)i), sent.Select(d => d.packetNumber));
                 Assert.Equal(wave, sent.SelectMany(d => d.waveData.Take(d.dataCount)));
                 Assert.All(sent, d => Assert.Equal("beep.wav", System.Text.Encoding.ASCII.GetString(d.fileName).TrimEnd('\0')));
                 Assert.All(sent, d => Assert.Equal((ushort)d.waveData.Take(d.dataCount).Sum(b => b), d.waveChecksum));

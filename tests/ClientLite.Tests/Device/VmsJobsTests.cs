@@ -140,6 +140,7 @@ namespace ClientLite.Tests.Device
                 {
                     { "engineSpeedLimit", 4200 }, { "vehicleClassification", 5 }, { "isaControlEnabled", true },
                     { "inputSwitch2Function", 1 }, { "inputSwitch2Polarity", 1 }, { "speedBias", -2 }, { "noSuchOption", "x" },
+                    { "roadSpeedLimit", 62.75 }, { "roadSpeedPoles", 12.5 },
                 };
                 Assert.Equal(1, oVms.VmsSetConfiguration(oVms.VmsBuildUnifiedOptionConfiguration(oOptions)));
                 oConfig = oVms.VmsGetConfiguration();
@@ -149,6 +150,8 @@ namespace ClientLite.Tests.Device
                 Assert.Equal(VmsInputSwitch2Function.HW_OVERRIDE, oConfig.inputSwitch2Function);
                 Assert.Equal(VmsInputSwitchPolarity.ACTIVE_HIGH, oConfig.inputSwitch2Polarity);
                 Assert.Equal(-2, oConfig.speedBias);
+                Assert.Equal(62.75f, oConfig.roadSpeedLimit);
+                Assert.Equal(12.5f, oConfig.roadSpeedPoles);
                 Assert.Equal(VmsInputSwitch1Function.DISABLED, oConfig.inputSwitch1Function);
 
                 Assert.Equal(1, oVms.VmsSetDefaultConfiguration());

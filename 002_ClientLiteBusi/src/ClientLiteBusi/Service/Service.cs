@@ -1652,7 +1652,7 @@ namespace ClientLiteBusi.Service
 
                 cServerResponse.ServerResponse response2 = null;
                 PreServiceChecksResponseDR? preServiceResponse2 = null;
-                if (ISAMSerial != "Not Connected")
+                if (ISAMSerial != null && ISAMSerial != "Not Connected")
                 {   
                     response2 = await Connection.InvokeAsync<cServerResponse.ServerResponse>("HandleActionAsync", new cServerResponse.RequestPayload
                     {
@@ -3599,6 +3599,10 @@ namespace ClientLiteBusi.Service
                 case cServerResponse.ActionType.SetServiceCompleted:
                     break;
                 case cServerResponse.ActionType.sendToTechSSE:
+                    break;
+                case cServerResponse.ActionType.Command:
+                    if (response.Success) UpdateServiceDetails("Test Connection to Connections - Successful", true);
+                    else UpdateServiceDetails("Test Connection to Connections - Failed", true);
                     break;
 
             }
