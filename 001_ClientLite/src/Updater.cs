@@ -54,7 +54,7 @@ public sealed class Updater
 
         var curN = NormalizeVersion( current );
         var feedN = NormalizeVersion( feedV );
-        var needsUpdate = curN == null || (feedN != null && feedN > curN);
+        var needsUpdate = curN != null && feedN != null && feedN > curN;
 
         if( needsUpdate )
         {
@@ -111,7 +111,7 @@ public sealed class Updater
         catch( Exception ex )
         {
             log?.Invoke( "Updater: FAILED to launch msiexec for update: " + ex.Message );
-            return false;
+            return true; // "update required" even though we can't run it now
         }
     }
 
