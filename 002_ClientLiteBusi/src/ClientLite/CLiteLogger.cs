@@ -98,7 +98,7 @@ namespace ClientLite
                             _dispatcher.Invoke(() =>
                             {
                                 LogEvent?.Invoke(this, logEvent);
-                            });
+                            }, DispatcherPriority.Normal, _cancellationTokenSource.Token);
                         }
                         catch (TaskCanceledException)
                         {
