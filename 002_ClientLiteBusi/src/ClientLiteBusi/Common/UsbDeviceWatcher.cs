@@ -84,10 +84,12 @@ namespace ClientLiteBusi.Common
 
         private void Schedule(UsbChangeKind kind)
         {
-            if (!_started || _timer == null) return;
+            var timer = _timer;
+            if (!_started || timer == null) return;
             _lastKind = kind;
             Interlocked.Exchange(ref _pending, 1);
-            _timer.Change(_debounceMs, Timeout.Infinite);
+            try { timer.Change(_debounceMs, Timeout.Infinite); }
+            catch (ObjectDisposedException) { }
         }
 
         private void Raise()
