@@ -27,6 +27,8 @@ namespace ClientLiteBusi
             m_oContext.m_oConnection.Remove("CancelService");
             m_oContext.m_oConnection.Remove("BeginBrakeCalibration");
             m_oContext.m_oConnection.Remove("BeginAcceleratorCalibration");
+            m_oContext.m_oConnection.Remove("ResumeService");
+            m_oContext.m_oConnection.Remove("ResumeServiceStep");
 
             m_oContext.m_oConnection.On<cDeviceDetailModel>("GetConnectedSerial", async () =>
             {
@@ -147,6 +149,18 @@ namespace ClientLiteBusi
                 {
                     ctx.m_oDevice.Connect();
 
+                    if (!ctx.m_oDevice.isConnected)
+                    {
+                        ctx.UpdateServiceDetailsUI("Device not connected.", true);
+                        return new cDeviceDetailModel
+                        {
+                            Serial = "Not Connected",
+                            FirmwareRevionID = "Not Connected",
+                            NextServiceDate = null,
+                            ClientID = null
+                        };
+                    }
+
                     // ****** VMSM + ISAM getting firmware & serial logic for main serial pairing
                     try
                     {
@@ -203,6 +217,13 @@ namespace ClientLiteBusi
                         ctx.UpdateServiceDetailsUI("Unable to read serial from device. Please ensure that device has been properly updated and built. Contact QUADETIA for further support with this device.", true);
                         MessageBox.Show("Unable to read serial from device. Please ensure that device has been properly updated and built. Contact QUADETIA for further support with this device.");
                         ctx.UpdateServiceDetailsUI(e.ToString(), true);
+                        return new cDeviceDetailModel
+                        {
+                            Serial = "Not Connected",
+                            FirmwareRevionID = "Not Connected",
+                            NextServiceDate = null,
+                            ClientID = null
+                        };
 
                     }
 
