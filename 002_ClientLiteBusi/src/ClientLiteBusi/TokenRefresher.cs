@@ -114,6 +114,7 @@ namespace ClientLiteBusi
             await _refreshLock.WaitAsync().ConfigureAwait(false);
             try
             {
+                (grant, _) = _get();
                 var refreshed = await RefreshAsync(grant).ConfigureAwait(false);
                 _setGrant(refreshed);
                 _setObtainedUtc(DateTime.UtcNow);
