@@ -610,12 +610,14 @@ namespace L250_DLL
             if (getTimeAfterSend == null)
                 return LogReturn(-2, "SetDates failed to get packet from " + device.ToString());
 
-            // Giving a range of 0 to 5 seconds from the read back time to check
-            DateTime sentDateTime = getTimeAfterSend.currentDate.ToSystemDateTime();
+            // Giving a range of 0 to 5 seconds from the sent time to check
+            DateTime sentDateTime = dates.currentDate.ToSystemDateTime();
             for (int i = 0; i <= 5; i++)
             {
                 dates.currentDate = dates.currentDate.FromSystemDateTime(sentDateTime.AddSeconds(i));
-                if (getTimeAfterSend.Equals(ref dates))
+                bool matched = getTimeAfterSend.Equals(ref dates);
+                dates.currentDate = dates.currentDate.FromSystemDateTime(sentDateTime);
+                if (matched)
                 {
                     return LogReturn(1, dates.ToString());
                 }
