@@ -399,10 +399,10 @@ namespace L250_DLL
                 emiCorrectionAbortEnabled = opt.emiCorrectionAbortEnabled;
                 recallAfterBypass = opt.recallAfterBypass;
                 gracePeriodAfterBypass = new DateTime250(opt.gracePeriodAfterBypass);
-                dstStartCurrent = opt.dstStartCurrent;
-                dstEndCurrent = opt.dstEndCurrent;
-                dstStartNext = opt.dstStartNext;
-                dstEndNext = opt.dstEndNext;
+                dstStartCurrent = new DateTime250(opt.dstStartCurrent);
+                dstEndCurrent = new DateTime250(opt.dstEndCurrent);
+                dstStartNext = new DateTime250(opt.dstStartNext);
+                dstEndNext = new DateTime250(opt.dstEndNext);
                 timeZoneMinutes = opt.timeZoneMinutes;
                 repeatedEventRecallEvent1 = opt.repeatedEventRecallEvent1;
                 repeatedEventRecallNumPerMin1 = opt.repeatedEventRecallNumPerMin1;
