@@ -362,7 +362,7 @@ namespace L250_DLL
 
                     // If this is an enumeration, write each of the values, if it is a string, don't
                     if (typeof(System.Collections.IEnumerable).IsAssignableFrom(value.GetType()) &&
-                       info.PropertyType != typeof(string))
+                       value.GetType() != typeof(string))
                     {
                         // The index restarts at 0 for each collection. For example, a
                         // three-element array prints lines starting "0: ", "1: " and "2: " under
