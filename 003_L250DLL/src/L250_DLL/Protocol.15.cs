@@ -571,14 +571,17 @@ namespace L250_DLL
 			{
 				if (dates == null)
 					return false;
+				var thisNextAppointmentDate = this.nextAppointmentDate;
+				var otherNextAppointmentDate = dates.nextAppointmentDate;
 				if(dates.preamble.layout < 4)
 				{
 					this.nextAppointmentDate = new DateTime250((byte)0, (byte)0, (byte)0, (byte)0, (byte)0, (byte)0);
 					dates.nextAppointmentDate = new DateTime250((byte)0, (byte)0, (byte)0, (byte)0, (byte)0, (byte)0);
 				}
-				if (this.ToString() == dates.ToString())
-					return true;
-				return false;
+				bool same = this.ToString() == dates.ToString();
+				this.nextAppointmentDate = thisNextAppointmentDate;
+				dates.nextAppointmentDate = otherNextAppointmentDate;
+				return same;
 			}
 
 			public ushort BlockSize()
