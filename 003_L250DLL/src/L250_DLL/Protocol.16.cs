@@ -156,7 +156,10 @@ namespace L250_DLL {
             }
             public User(User user) {
                 preamble = user.preamble;
-                filler = user.filler;
+                userKey = user.userKey;
+                passKey = user.passKey;
+                deleted = user.deleted;
+                filler = (byte[])user.filler.Clone();
                 _fullName = user._fullName;
                 _nickName = user._nickName;
                 _userNumber = user._userNumber;
@@ -309,6 +312,7 @@ namespace L250_DLL {
             }
             public ServiceProvider(ServiceProvider provider) {
                 preamble = provider.preamble;
+                defaultUser = provider.defaultUser;
                 _providerNumber = provider._providerNumber;
                 _distributionNumber = provider._distributionNumber;
                 _name = provider._name;
