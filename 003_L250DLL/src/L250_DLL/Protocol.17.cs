@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 using System.Text;
@@ -490,6 +491,7 @@ namespace L250_DLL {
 
         public class Event {
             private ushort rawDetail;
+            private double parsedDetails;
             public DateTime250 dateTime { get; set; }
             public uint referenceNumber { get; set; }
             public Events eventId { get; set; }
@@ -525,7 +527,7 @@ namespace L250_DLL {
             public ushort CalculateCrc() {
                 ushort crc = 0;
                 byte[] data = ToByteArray(); // write buffer
-                for(int i = 0; i < data.Length; i++)
+                for(int i = 0; i < data.Length - sizeof(ushort); i++)
                     crc = (ushort)(crc + data[i]);
                 return crc;
             }
@@ -539,7 +541,7 @@ namespace L250_DLL {
                 sourceDevice = GetSourceDevice();
                 eventId = UnMaskEvent();
                 testType = (TestType)((rawDetail & (ushort)DetailMask.RETEST_NUM) >> 14);
-                details = ExtractDetails();
+                details = parsedDetails = ExtractDetails();
             }
 
             public void Parse(byte[] block, ref int index) {
@@ -551,7 +553,7 @@ namespace L250_DLL {
                 sourceDevice = GetSourceDevice();
                 eventId = UnMaskEvent();
                 testType = (TestType)((rawDetail & (ushort)DetailMask.RETEST_NUM) >> 14);
-                details = ExtractDetails();
+                details = parsedDetails = ExtractDetails();
             }
 
             public byte[] ToByteArray() {
@@ -560,7 +562,7 @@ namespace L250_DLL {
                 bw.Write(dateTime.ToByteArray());
                 bw.Write(referenceNumber);
                 bw.Write((ushort)eventId);
-                bw.Write((ushort)details);
+                bw.Write(details == parsedDetails ? rawDetail : (ushort)details);
                 bw.Write(crc);
                 return ms.ToArray();
             }
@@ -693,11 +695,11 @@ namespace L250_DLL {
                 speedKM = ParseFloat(ref block, ref index);
                 courseOverGround = ParseFloat(ref block, ref index);
                 double result = 0;
-                if(Double.TryParse(latitudeWhole.ToString() + "." + latitudeFraction.ToString(), out result))
+                if(Double.TryParse(latitudeWhole.ToString() + "." + latitudeFraction.ToString("D5"), NumberStyles.Float, CultureInfo.InvariantCulture, out result))
                     latitude = result;
                 else
                     latitude = -1;
-                if(Double.TryParse(longitudeWhole.ToString() + "." + longitudeFraction.ToString(), out result))
+                if(Double.TryParse(longitudeWhole.ToString() + "." + longitudeFraction.ToString("D5"), NumberStyles.Float, CultureInfo.InvariantCulture, out result))
                     longitude = result;
                 else
                     longitude = -1;
@@ -715,11 +717,11 @@ namespace L250_DLL {
                 speedKM = ParseFloat(ref block, ref index);
                 courseOverGround = ParseFloat(ref block, ref index);
                 double result = 0;
-                if(Double.TryParse(latitudeWhole.ToString() + "." + latitudeFraction.ToString(), out result))
+                if(Double.TryParse(latitudeWhole.ToString() + "." + latitudeFraction.ToString("D5"), NumberStyles.Float, CultureInfo.InvariantCulture, out result))
                     latitude = result;
                 else
                     latitude = -1;
-                if(Double.TryParse(longitudeWhole.ToString() + "." + longitudeFraction.ToString(), out result))
+                if(Double.TryParse(longitudeWhole.ToString() + "." + longitudeFraction.ToString("D5"), NumberStyles.Float, CultureInfo.InvariantCulture, out result))
                     longitude = result;
                 else
                     longitude = -1;
