@@ -235,6 +235,7 @@ namespace L250_DLL
             public VmsHello(VmsHello hello)
             {
                 preamble = hello.preamble;
+                deviceId = hello.deviceId;
                 version = hello.version;
                 needHello = hello.needHello;
             }
