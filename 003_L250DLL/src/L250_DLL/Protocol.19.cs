@@ -593,7 +593,7 @@ namespace L250_DLL
                 statFlags = ParseByte(ref pkt.block, ref offset);
                 canBaud = (VmsCanBaudRate)(statFlags & 0x01);
                 canMode = (VmsCanMode)((statFlags >> 6) & 0x03);
-                roadSpeed_GPS_CmPS = ParseUInt16(ref pkt.block, ref offset) / 100.0f;
+                roadSpeed_GPS_CmPS = ParseUInt16(ref pkt.block, ref offset);
                 roadSpeed_GPS_MPH = roadSpeed_GPS_CmPS * 0.0223694f;  // Convert cm/s to mph
                 engineSpeed = ParseUInt16(ref pkt.block, ref offset);
                 gpsConnected = ParseBool(ref pkt.block, ref offset);
