@@ -542,7 +542,7 @@ namespace L250_DLL
                 sb.AppendLine(info.Name + ": " + value.ToString());
                 // string is excluded because it is enumerable as characters and would otherwise be
                 // printed one character per line.
-                if (value is System.Collections.IEnumerable && (info.PropertyType != typeof(string)))
+                if (value is System.Collections.IEnumerable && !(value is string))
                 {
                     int i = 0;
                     foreach (object item in (System.Collections.IEnumerable)value)
