@@ -132,7 +132,7 @@ public partial class Protocol
             this.hwRevision = stat.hwRevision;
             this.lithBatteryVoltage = stat.lithBatteryVoltage;
             this.wakeButtonActive = stat.wakeButtonActive;
-            this.failures = stat.failures;
+            this.failures = (bool[])stat.failures.Clone();
 
             this.failurePresent = stat.failurePresent;
             this.ignitionSwitch = stat.ignitionSwitch;
@@ -185,7 +185,8 @@ public partial class Protocol
             this.retestTimer = stat.retestTimer;
 
             this.vtcWaitTimer = stat.vtcWaitTimer;
-            this.failures2 = stat.failures2;
+            this.failures2 = (bool[])stat.failures2.Clone();
+            this.repeatedRecallEvent = stat.repeatedRecallEvent;
             this.toneTimer = stat.toneTimer;
             this.hornTimer = stat.hornTimer;
             this.violationTimer = stat.violationTimer;
@@ -480,7 +481,7 @@ public partial class Protocol
             requestHandsetOptions = stat.requestHandsetOptions;
             clientState = stat.clientState;
             clientStatus = stat.clientStatus;
-            ipAddress = stat.ipAddress;
+            ipAddress = (byte[])stat.ipAddress.Clone();
             cellState = stat.cellState;
             cellStatus = stat.cellStatus;
             cellMode = stat.cellMode;
@@ -498,7 +499,7 @@ public partial class Protocol
             currentGain = stat.currentGain;
             currentExposure = stat.currentExposure;
             currentBin = stat.currentBin;
-            failures = stat.failures;
+            failures = (bool[])stat.failures.Clone();
             failurePresent = stat.failurePresent;
             audioPlaying = stat.audioPlaying;
             clstStatus = stat.clstStatus;
@@ -521,6 +522,7 @@ public partial class Protocol
             baseAddress = stat.baseAddress;
             bootVersion = stat.bootVersion;
             cellIdentifier = stat.cellIdentifier;
+            cellIdArray = (byte[])stat.cellIdArray.Clone();
         }
 
         public void ParseBlock(ref GenericPkt pkt)
