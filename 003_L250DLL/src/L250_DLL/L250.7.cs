@@ -850,7 +850,7 @@ namespace L250_DLL
                     {
                         var value = info.GetValue(this, null) ?? "(null)";
                         sb.AppendLine(info.Name + ": " + value.ToString());
-                        if (value is System.Collections.IEnumerable && info.PropertyType != typeof(string))
+                        if (value is System.Collections.IEnumerable && !(value is string))
                         {
                             int counter = 0;
                             foreach (var val_j in ((System.Collections.IEnumerable)value))
@@ -877,7 +877,7 @@ namespace L250_DLL
                 {
                     var value = info.GetValue(this, null) ?? "(null)";
                     sb.AppendLine(info.Name + ": " + value.ToString());
-                    if (value is System.Collections.IEnumerable && info.PropertyType != typeof(string))
+                    if (value is System.Collections.IEnumerable && !(value is string))
                     {
                         int counter = 0;
                         foreach (var val_j in ((System.Collections.IEnumerable)value))

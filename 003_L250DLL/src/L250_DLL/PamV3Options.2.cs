@@ -566,7 +566,7 @@ namespace L250_DLL
 
                     // Collections other than strings are expanded, because their own ToString
                     // usually shows only the type name.
-                    if (value is System.Collections.IEnumerable && info.PropertyType != typeof(string))
+                    if (value is System.Collections.IEnumerable && !(value is string))
                     {
                         // Elements are listed from index 0. A two-element array, for example,
                         // prints its summary line, then lines starting "0: " and "1: ".

@@ -420,7 +420,7 @@ namespace L250_DLL
                 {
                     var oValue = info.GetValue(this, null) ?? "(null)";
                     sb.AppendLine(info.Name + ": " + oValue.ToString());
-                    if (oValue is System.Collections.IEnumerable && info.PropertyType != typeof(string))
+                    if (oValue is System.Collections.IEnumerable && !(oValue is string))
                     {
                         var itemIndex = 0;
                         foreach (var item in oValue as System.Collections.IEnumerable)

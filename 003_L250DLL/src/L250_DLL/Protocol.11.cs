@@ -575,7 +575,7 @@ namespace L250_DLL
 
                     // Strings are excluded even though they are enumerable, so a string is not
                     // split into one line per character.
-                    if (value is System.Collections.IEnumerable && property.PropertyType != typeof(string))
+                    if (value is System.Collections.IEnumerable && !(value is string))
                     {
                         // The index restarts at 0 for each enumerable property, so its items show
                         // as 0:, 1:, and so on, under the property's own line.

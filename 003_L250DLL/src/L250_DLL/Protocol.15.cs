@@ -412,7 +412,7 @@ namespace L250_DLL
 				{
 					var value = info.GetValue(this, null) ?? "(null)";
 					sb.AppendLine(info.Name + ": " + value.ToString());
-					if (value is System.Collections.IEnumerable && info.PropertyType != typeof(string))
+					if (value is System.Collections.IEnumerable && !(value is string))
 					{
 						int count = 0;
 						foreach (var item in value as System.Collections.IEnumerable)
@@ -493,7 +493,7 @@ namespace L250_DLL
 				{
 					var value = info.GetValue(this, null) ?? "(null)";
 					sb.AppendLine(info.Name + ": " + value.ToString());
-					if (value is System.Collections.IEnumerable && info.PropertyType != typeof(string))
+					if (value is System.Collections.IEnumerable && !(value is string))
 					{
 						int count = 0;
 						foreach (var item in value as System.Collections.IEnumerable)
@@ -600,7 +600,7 @@ namespace L250_DLL
 				{
 					var value = info.GetValue(this, null) ?? "(null)";
 					sb.AppendLine(info.Name + ": " + value.ToString());
-					if (value is System.Collections.IEnumerable && info.PropertyType != typeof(string))
+					if (value is System.Collections.IEnumerable && !(value is string))
 					{
 						int count = 0;
 						foreach (var item in value as System.Collections.IEnumerable)
@@ -736,7 +736,7 @@ namespace L250_DLL
 				{
 					var value = info.GetValue(this, null) ?? "(null)";
 					sb.AppendLine(info.Name + ": " + value.ToString());
-					if (value is System.Collections.IEnumerable && info.PropertyType != typeof(string))
+					if (value is System.Collections.IEnumerable && !(value is string))
 					{
 						var j = 0;
 						foreach (var item in value as System.Collections.IEnumerable)

@@ -107,7 +107,7 @@ namespace L250_DLL {
                     sb.AppendLine(info.Name + ": " + value.ToString());
 
                     // If this is an IEnumerable, print the items.
-                    if (value is System.Collections.IEnumerable && info.PropertyType != typeof(string)) {
+                    if (value is System.Collections.IEnumerable && !(value is string)) {
                         int i = 0;
                         foreach (var item in value as System.Collections.IEnumerable)
                             sb.AppendLine(i++ + ": " + item.ToString());
@@ -235,7 +235,7 @@ namespace L250_DLL {
                     sb.AppendLine(info.Name + ": " + value.ToString());
 
                     // If this is an IEnumerable, print the items.
-                    if (value is System.Collections.IEnumerable && info.PropertyType != typeof(string)) {
+                    if (value is System.Collections.IEnumerable && !(value is string)) {
                         int i = 0;
                         foreach (var item in value as System.Collections.IEnumerable)
                             sb.AppendLine(i++ + ": " + item.ToString());
@@ -440,7 +440,7 @@ namespace L250_DLL {
                     sb.AppendLine(info.Name + ": " + value.ToString());
 
                     // If this is an IEnumerable, print the items.
-                    if (value is System.Collections.IEnumerable && info.PropertyType != typeof(string)) {
+                    if (value is System.Collections.IEnumerable && !(value is string)) {
                         int i = 0;
                         foreach (var item in value as System.Collections.IEnumerable)
                             sb.AppendLine(i++ + ": " + item.ToString());
@@ -491,7 +491,7 @@ namespace L250_DLL {
                     sb.AppendLine(info.Name + ": " + value.ToString());
 
                     // If this is an IEnumerable, print the items.
-                    if (value is System.Collections.IEnumerable && info.PropertyType != typeof(string)) {
+                    if (value is System.Collections.IEnumerable && !(value is string)) {
                         int i = 0;
                         foreach (var item in value as System.Collections.IEnumerable)
                             sb.AppendLine(i++ + ": " + item.ToString());
@@ -561,7 +561,7 @@ namespace L250_DLL {
                     sb.AppendLine(info.Name + ": " + value.ToString());
 
                     // If this is an IEnumerable, print the items.
-                    if (value is System.Collections.IEnumerable && info.PropertyType != typeof(string)) {
+                    if (value is System.Collections.IEnumerable && !(value is string)) {
                         int i = 0;
                         foreach (var item in value as System.Collections.IEnumerable)
                             sb.AppendLine(i++ + ": " + item.ToString());
@@ -616,7 +616,7 @@ namespace L250_DLL {
                     sb.AppendLine(info.Name + ": " + value.ToString());
 
                     // If this is an IEnumerable, print the items.
-                    if (value is System.Collections.IEnumerable && info.PropertyType != typeof(string)) {
+                    if (value is System.Collections.IEnumerable && !(value is string)) {
                         int i = 0;
                         foreach (var item in value as System.Collections.IEnumerable)
                             sb.AppendLine(i++ + ": " + item.ToString());
@@ -676,7 +676,7 @@ namespace L250_DLL {
                     sb.AppendLine(info.Name + ": " + value.ToString());
 
                     // If this is an IEnumerable, print the items.
-                    if (value is System.Collections.IEnumerable && info.PropertyType != typeof(string)) {
+                    if (value is System.Collections.IEnumerable && !(value is string)) {
                         int i = 0;
                         foreach (var item in value as System.Collections.IEnumerable)
                             sb.AppendLine(i++ + ": " + item.ToString());

@@ -21,7 +21,7 @@ namespace L250_DLL {
                 foreach(var info in _PropertyInfos) {
                     var value = info.GetValue(this, null) ?? "(null)";
                     sb.AppendLine(info.Name + ": " + value.ToString());
-                    if(value is IEnumerable && info.PropertyType != typeof(string)) {
+                    if(value is IEnumerable && !(value is string)) {
                         int i = 0;
                         foreach(var item in (value as IEnumerable))
                             sb.AppendLine((i++) + ": " + item.ToString());
@@ -60,7 +60,7 @@ namespace L250_DLL {
                 foreach(var info in _PropertyInfos) {
                     var value = info.GetValue(this, null) ?? "(null)";
                     sb.AppendLine(info.Name + ": " + value.ToString());
-                    if(value is IEnumerable && info.PropertyType != typeof(string)) {
+                    if(value is IEnumerable && !(value is string)) {
                         int i = 0;
                         foreach(var item in (value as IEnumerable))
                             sb.AppendLine((i++) + ": " + item.ToString());
@@ -119,7 +119,7 @@ namespace L250_DLL {
                 foreach(var info in _PropertyInfos) {
                     var value = info.GetValue(this, null) ?? "(null)";
                     sb.AppendLine(info.Name + ": " + value.ToString());
-                    if(value is IEnumerable && info.PropertyType != typeof(string)) {
+                    if(value is IEnumerable && !(value is string)) {
                         int i = 0;
                         foreach(var item in (value as IEnumerable))
                             sb.AppendLine((i++) + ": " + item.ToString());
@@ -297,7 +297,7 @@ namespace L250_DLL {
                 foreach(var info in _PropertyInfos) {
                     var value = info.GetValue(this, null) ?? "(null)";
                     sb.AppendLine(info.Name + ": " + value.ToString());
-                    if(value is IEnumerable && info.PropertyType != typeof(string)) {
+                    if(value is IEnumerable && !(value is string)) {
                         int i = 0;
                         foreach(var item in (value as IEnumerable))
                             sb.AppendLine((i++) + ": " + item.ToString());
@@ -361,7 +361,7 @@ namespace L250_DLL {
                 foreach(var info in _PropertyInfos) {
                     var value = info.GetValue(this, null) ?? "(null)";
                     sb.AppendLine(info.Name + ": " + value.ToString());
-                    if(value is IEnumerable && info.PropertyType != typeof(string)) {
+                    if(value is IEnumerable && !(value is string)) {
                         int i = 0;
                         foreach(var item in (value as IEnumerable))
                             sb.AppendLine((i++) + ": " + item.ToString());
@@ -479,7 +479,7 @@ namespace L250_DLL {
                 foreach(var info in _PropertyInfos) {
                     var value = info.GetValue(this, null) ?? "(null)";
                     sb.AppendLine(info.Name + ": " + value.ToString() + " ");
-                    if(value is IEnumerable && info.PropertyType != typeof(string)) {
+                    if(value is IEnumerable && !(value is string)) {
                         int i = 0;
                         foreach(var item in (value as IEnumerable))
                             sb.AppendLine((i++) + ": " + item.ToString() + " ");
@@ -639,7 +639,7 @@ namespace L250_DLL {
                 foreach(var info in _PropertyInfos) {
                     var value = info.GetValue(this, null) ?? "(null)";
                     sb.AppendLine(info.Name + ": " + value.ToString());
-                    if(value is IEnumerable && info.PropertyType != typeof(string)) {
+                    if(value is IEnumerable && !(value is string)) {
                         int i = 0;
                         foreach(var item in (value as IEnumerable))
                             sb.AppendLine((i++) + ": " + item.ToString());
@@ -748,7 +748,7 @@ namespace L250_DLL {
                 foreach(var info in _PropertyInfos) {
                     var value = info.GetValue(this, null) ?? "(null)";
                     sb.AppendLine(info.Name + ": " + value.ToString());
-                    if(value is IEnumerable && info.PropertyType != typeof(string)) {
+                    if(value is IEnumerable && !(value is string)) {
                         int i = 0;
                         foreach(var item in (value as IEnumerable))
                             sb.AppendLine((i++) + ": " + item.ToString());

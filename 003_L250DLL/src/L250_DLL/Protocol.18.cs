@@ -61,7 +61,7 @@ namespace L250_DLL
                     var value = info.GetValue(this, null) ?? "(null)";
                     sb.AppendLine(info.Name + ": " + value.ToString());
 
-                    if (value is System.Collections.IEnumerable collection && info.PropertyType != typeof(string))
+                    if (value is System.Collections.IEnumerable collection && !(value is string))
                     {
                         int index = 0;
                         foreach (var item in collection)
@@ -172,7 +172,7 @@ namespace L250_DLL
                     var value = info.GetValue(this, null) ?? "(null)";
                     sb.AppendLine(info.Name + ": " + value.ToString());
 
-                    if (value is System.Collections.IEnumerable collection && info.PropertyType != typeof(string))
+                    if (value is System.Collections.IEnumerable collection && !(value is string))
                     {
                         int index = 0;
                         foreach (var item in collection)
@@ -288,7 +288,7 @@ namespace L250_DLL
                     var value = info.GetValue(this, null) ?? "(null)";
                     sb.AppendLine(info.Name + ": " + value.ToString());
 
-                    if (value is System.Collections.IEnumerable collection && info.PropertyType != typeof(string))
+                    if (value is System.Collections.IEnumerable collection && !(value is string))
                     {
                         int index = 0;
                         foreach (var item in collection)
@@ -427,7 +427,7 @@ namespace L250_DLL
                     var value = info.GetValue(this, null) ?? "(null)";
                     sb.AppendLine(info.Name + ": " + value.ToString());
 
-                    if (value is System.Collections.IEnumerable collection && info.PropertyType != typeof(string))
+                    if (value is System.Collections.IEnumerable collection && !(value is string))
                     {
                         int index = 0;
                         foreach (var item in collection)

@@ -111,7 +111,7 @@ namespace L250_DLL
                 {
                     var value = info.GetValue(this, null) ?? "(null)";
                     sb.AppendLine(info.Name + ": " + value.ToString());
-                    if (value is IEnumerable && info.PropertyType != typeof(string))
+                    if (value is IEnumerable && !(value is string))
                     {
                         var i = 0;
                         foreach (var item in value as IEnumerable)
@@ -207,7 +207,7 @@ namespace L250_DLL
                 {
                     var value = info.GetValue(this, null) ?? "(null)";
                     sb.AppendLine(info.Name + ": " + value.ToString());
-                    if (value is IEnumerable && info.PropertyType != typeof(string))
+                    if (value is IEnumerable && !(value is string))
                     {
                         var i = 0;
                         foreach (var item in value as IEnumerable)
@@ -305,7 +305,7 @@ namespace L250_DLL
                 {
                     var value = info.GetValue(this, null) ?? "(null)";
                     sb.AppendLine(info.Name + ": " + value.ToString());
-                    if (value is IEnumerable && info.PropertyType != typeof(string))
+                    if (value is IEnumerable && !(value is string))
                     {
                         var i = 0;
                         foreach (var item in value as IEnumerable)
@@ -504,7 +504,7 @@ namespace L250_DLL
                 {
                     var value = info.GetValue(this, null) ?? "(null)";
                     sb.AppendLine(info.Name + ": " + value.ToString());
-                    if (value is IEnumerable && info.PropertyType != typeof(string))
+                    if (value is IEnumerable && !(value is string))
                     {
                         var i = 0;
                         foreach (var item in value as IEnumerable)
@@ -645,7 +645,7 @@ namespace L250_DLL
                 {
                     var value = info.GetValue(this, null) ?? "(null)";
                     sb.AppendLine(info.Name + ": " + value.ToString());
-                    if (value is IEnumerable && info.PropertyType != typeof(string))
+                    if (value is IEnumerable && !(value is string))
                     {
                         var i = 0;
                         foreach (var item in value as IEnumerable)

@@ -444,7 +444,7 @@ namespace L250_DLL
                     sb.AppendLine(info.Name + ": " + value.ToString());
 
                     // If value is a collection (e.g. an array or List<>), display all items.
-                    if ((value is System.Collections.IEnumerable) && (info.PropertyType != typeof(string)))
+                    if ((value is System.Collections.IEnumerable) && !(value is string))
                     {
                         var collectionItems = value as System.Collections.IEnumerable;
                         int index = 0;
@@ -590,7 +590,7 @@ namespace L250_DLL
                     sb.AppendLine(info.Name + ": " + value.ToString());
 
                     // If value is a collection (e.g. an array or List<>), display all items.
-                    if ((value is System.Collections.IEnumerable) && (info.PropertyType != typeof(string)))
+                    if ((value is System.Collections.IEnumerable) && !(value is string))
                     {
                         var collectionItems = value as System.Collections.IEnumerable;
                         int index = 0;

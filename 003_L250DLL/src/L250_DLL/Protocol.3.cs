@@ -352,7 +352,7 @@ public partial class Protocol
             {
                 object value = info.GetValue(this, null) ?? "(null)";
                 sb.AppendLine(info.Name + ": " + value.ToString());
-                if (value is System.Collections.IEnumerable && info.PropertyType != typeof(string))
+                if (value is System.Collections.IEnumerable && !(value is string))
                 {
                     int i = 0;
                     foreach (var asdf in value as System.Collections.IEnumerable)

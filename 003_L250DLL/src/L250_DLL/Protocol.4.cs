@@ -335,7 +335,7 @@ namespace L250_DLL
                     // Strings are IEnumerable of chars, so they are excluded to avoid listing them
                     // one character per line; arrays such as byte[] print their type name first
                     // and then each element.
-                    if (value is System.Collections.IEnumerable && info.PropertyType != typeof(string))
+                    if (value is System.Collections.IEnumerable && !(value is string))
                     {
                         var list = value as System.Collections.IEnumerable;
                         int i = 0;
@@ -1062,7 +1062,7 @@ namespace L250_DLL
 
                     // Strings are excluded from the element listing because they enumerate as
                     // characters; arrays such as failures list each flag with its index.
-                    if (value is System.Collections.IEnumerable && info.PropertyType != typeof(string))
+                    if (value is System.Collections.IEnumerable && !(value is string))
                     {
                         var list = value as System.Collections.IEnumerable;
                         int i = 0;

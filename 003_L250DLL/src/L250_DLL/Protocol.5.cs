@@ -127,7 +127,7 @@ namespace L250_DLL
                     // A collection other than a string gets its type-name line followed by one
                     // indexed line per element. For example, a three-element array prints a header
                     // line and then lines starting 0:, 1: and 2:.
-                    if (value is System.Collections.IEnumerable && (info.PropertyType != typeof(string)))
+                    if (value is System.Collections.IEnumerable && !(value is string))
                     {
                         int i = 0;
                         foreach (var item in value as System.Collections.IEnumerable)
@@ -616,7 +616,7 @@ namespace L250_DLL
                     var value = info.GetValue(this, null) ?? "(null)";
                     sb.AppendLine(info.Name + ": " + value.ToString());
 
-                    if (value is System.Collections.IEnumerable && (info.PropertyType != typeof(string)))
+                    if (value is System.Collections.IEnumerable && !(value is string))
                     {
                         int i = 0;
                         foreach (var item in value as System.Collections.IEnumerable)
@@ -715,7 +715,7 @@ namespace L250_DLL
                     var value = info.GetValue(this, null) ?? "(null)";
                     sb.AppendLine(info.Name + ": " + value.ToString());
 
-                    if (value is System.Collections.IEnumerable && (info.PropertyType != typeof(string)))
+                    if (value is System.Collections.IEnumerable && !(value is string))
                     {
                         int i = 0;
                         foreach (var item in value as System.Collections.IEnumerable)
@@ -881,7 +881,7 @@ namespace L250_DLL
                     var value = info.GetValue(this, null) ?? "(null)";
                     sb.AppendLine(info.Name + ": " + value.ToString());
 
-                    if (value is System.Collections.IEnumerable && (info.PropertyType != typeof(string)))
+                    if (value is System.Collections.IEnumerable && !(value is string))
                     {
                         int i = 0;
                         foreach (var item in value as System.Collections.IEnumerable)
