@@ -752,8 +752,8 @@ namespace L250_DLL
             /// <param name="stat"></param>
             public PamV3ControllerStatus(PamV3ControllerStatus stat)
             {
-                // Assigns each property from the source; arrays are reference types, so the new
-                // instance shares failures, ipAddress and the cell byte arrays with stat.
+                // Assigns each property from the source; failures, ipAddress and the cell byte
+                // arrays are duplicated, so the new instance does not share them with stat.
                 preamble                    = stat.preamble;
                 statsAddrMatch              = stat.statsAddrMatch;
                 statsErrorMagicNumber       = stat.statsErrorMagicNumber;
@@ -768,9 +768,7 @@ namespace L250_DLL
                 statsErrorSrcDeviceType     = stat.statsErrorSrcDeviceType;
                 statsErrorDestDeviceType    = stat.statsErrorDestDeviceType;
                 statsSizeofLastTxPacket     = stat.statsSizeofLastTxPacket;
-                // The same array object is shared, so a later ParseBlock on either instance
-                // rewrites the failure flags both of them see.
-                failures                    = stat.failures;
+                failures                    = (bool[])stat.failures.Clone();
                 failurePresent              = stat.failurePresent;
                 bootVersion                 = stat.bootVersion;
                 hwIdentifier                = stat.hwIdentifier;
@@ -792,7 +790,7 @@ namespace L250_DLL
                 nextTestDayOfWeek           = stat.nextTestDayOfWeek;
                 clientState                 = stat.clientState;
                 clientStatus                = stat.clientStatus;
-                ipAddress                   = stat.ipAddress;
+                ipAddress                   = (byte[])stat.ipAddress.Clone();
                 cellState                   = stat.cellState;
                 cellStatus                  = stat.cellStatus;
                 cellMode                    = stat.cellMode;
@@ -804,8 +802,8 @@ namespace L250_DLL
                 lowCellSignalCount          = stat.lowCellSignalCount;
                 // Private members of another instance of the same class are accessible here, which
                 // is how the hidden cell arrays are carried over.
-                cellICCID                   = stat.cellICCID;
-                cellIMEI                    = stat.cellIMEI;
+                cellICCID                   = (byte[])stat.cellICCID.Clone();
+                cellIMEI                    = (byte[])stat.cellIMEI.Clone();
                 greenLedState               = stat.greenLedState;
                 redLedState                 = stat.redLedState;
                 blueLedState                = stat.blueLedState;
@@ -854,8 +852,7 @@ namespace L250_DLL
 
                 cellSwReady                 = stat.cellSwReady;
 
-                // The firmware byte array is shared with stat, like the other arrays.
-                cellFwVersion               = stat.cellFwVersion;
+                cellFwVersion               = (byte[])stat.cellFwVersion.Clone();
 
                 initialFailureCode          = stat.initialFailureCode;
 

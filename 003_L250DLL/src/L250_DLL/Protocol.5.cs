@@ -318,16 +318,16 @@ namespace L250_DLL
             }
 
             /// <summary>
-            /// Copies every property by plain assignment. Arrays such as failures are therefore
-            /// shared with the source, not duplicated, and a later ParseBlock on either object
-            /// rewrites the flags that both of them see. It also carries over values that
+            /// Copies every property by plain assignment, except the failures array, which is
+            /// duplicated so a later ParseBlock on either object leaves the other's flags alone. It
+            /// also carries over values that
             /// ParseBlock never reads, such as the start-attempt, lockout, retest and relay event
             /// fields.
             /// </summary>
             public PamV3SamplerStatus(PamV3SamplerStatus stat)
             {
                 this.preamble = stat.preamble;
-                this.failures = stat.failures;
+                this.failures = (bool[])stat.failures.Clone();
                 this.failurePresent = stat.failurePresent;
                 this.testActive = stat.testActive;
                 this.state = stat.state;
@@ -778,9 +778,8 @@ namespace L250_DLL
                 this.macAddress = new Byte[6];
             }
             /// <summary>
-            /// Copies by plain assignment, so the macAddress array is shared with the source.
-            /// Writing into one object's address bytes, or parsing into it, changes what the other
-            /// object sees as well.
+            /// Copies by plain assignment; the macAddress array is duplicated, so writing into one
+            /// object's address bytes, or parsing into it, leaves the other's alone.
             /// </summary>
             public CellAppStatus(Protocol.CellAppStatus stat)
             {
@@ -795,7 +794,7 @@ namespace L250_DLL
                 this.ackEventForHs = stat.ackEventForHs;
                 this.gps = stat.gps;
                 this.currentTime = stat.currentTime;
-                this.macAddress = stat.macAddress;
+                this.macAddress = (byte[])stat.macAddress.Clone();
                 this.cameraReady = stat.cameraReady;
             }
             /// <summary>

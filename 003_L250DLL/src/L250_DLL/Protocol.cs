@@ -206,7 +206,7 @@ namespace L250_DLL
             public HandsetStatus(HandsetStatus stat)
             {
                 preamble = stat.preamble;
-                failures = stat.failures;
+                failures = (bool[])stat.failures.Clone();
                 failurePresent = stat.failurePresent;
                 testActive = stat.testActive;
                 state = stat.state;
