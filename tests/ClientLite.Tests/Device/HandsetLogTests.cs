@@ -145,6 +145,7 @@ namespace ClientLite.Tests.Device
                     Assert.Equal((uint)(47 + n), photos[n].imageEvent.referenceNumber);
                     Assert.Equal(((byte)(7 + n), (short)45, 12345u, (short)-93, (uint)(507 + n)), (photos[n].gpsData.numberOfSatellites,
                         photos[n].gpsData.latitudeWhole, photos[n].gpsData.latitudeFraction, photos[n].gpsData.longitudeWhole, photos[n].gpsData.longitudeFraction));
+                    Assert.Equal(-93.00507 - n / 100000.0, photos[n].gpsData.longitude, 5);
                     Assert.Equal(new DateTime(2024, 7, 7 + n, 9, 10, 11), photos[n].localTime.ToSystemDateTime());
                 }
             }

@@ -100,19 +100,32 @@ namespace ClientLite.Tests.Device
                 Assert.Equal(new DateTime250(25, 3, 4, 5, 6, 7).ToString(), dates.serviceDate.ToString());
                 Assert.Equal(new DateTime250(24, 1, 2, 3, 4, 5).ToString(), dates.currentDate.ToString());
                 Assert.True(dates.transferDates);
+                // a handset whose clock does not take the new time: the write is not reported as done
+                var unchanged = hs.BlockOf(HANDSET, PacketType.PRO_PKT_TYPE_DATES);
+                hs.Extra.Add(p =>
+                {
+                    if (p.pktPreamble.pktType == PacketType.PRO_PKT_TYPE_DATES)
+                        lock (hs.Device.FromHost)
+                            hs.Device.Kept[(HANDSET, PacketType.PRO_PKT_TYPE_DATES)] = new List<byte[]> { unchanged };
+                    return null;
+                });
+                Assert.Equal(-3, oL250.SetCurrentTime(new DateTime(2025, 6, 7, 8, 9, 10)));
+                hs.Extra.Clear();
 
                 var engineering = oL250.GetHandsetEngineering();
                 engineering.minBrac = 77;
                 Assert.Equal(1, oL250.SetHandsetEngineering(ref engineering));
                 Assert.Equal(77, (int)oL250.GetHandsetEngineering().minBrac);
 
-                var user = new User { userKey = 3, fullName = "Ann Lee", userNumber = "U-17" };
+                var user = new User { userKey = 3, fullName = "Ann Lee", userNumber = "U-17", passKey = 2468, deleted = true };
                 Assert.Equal(1, oL250.SetUserInfo(ref user));
-                Assert.Equal("Ann Lee", oL250.GetUserInfo(3).fullName.TrimEnd('\0'));
+                var userRead = oL250.GetUserInfo(3);
+                Assert.Equal(("Ann Lee", 3, 2468u, true), (userRead.fullName.TrimEnd('\0'), userRead.userKey, userRead.passKey, userRead.deleted));
 
-                var provider = new ServiceProvider { name = "North Service", phoneNumber = "5550100" };
+                var provider = new ServiceProvider { name = "North Service", phoneNumber = "5550100", defaultUser = 3 };
                 Assert.Equal(1, oL250.SetServiceProvider(ref provider));
-                Assert.Equal("North Service", oL250.GetServiceProvider().name.TrimEnd('\0'));
+                var providerRead = oL250.GetServiceProvider();
+                Assert.Equal(("North Service", 3u), (providerRead.name.TrimEnd('\0'), providerRead.defaultUser));
 
                 var flex = "flex text " + new string('x', 600);
                 Assert.Equal(1, oL250.SetFlexField(ref flex));

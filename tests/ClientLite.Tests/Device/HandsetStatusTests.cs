@@ -106,6 +106,11 @@ namespace ClientLite.Tests.Device
                 Assert.Equal(37, oL250.HandsetTimeUntilBlow());
                 Assert.False(oL250.HandsetDoneTesting());
                 Assert.False(oL250.HandsetAborted());
+
+                // a status read is a snapshot: the handset's next status, with its failure cleared, leaves it as it was
+                hs.Blocks[PacketType.PRO_PKT_TYPE_HANDSET_STATUS] = d => HandsetFamily.Status(new HandsetStatus().preamble, 300);
+                Assert.False(oL250.GetHandsetStatus(true, 300).failures[4]);
+                Assert.True(handset.failures[4]);
                 oL250.Disconnect();
             }
         }
