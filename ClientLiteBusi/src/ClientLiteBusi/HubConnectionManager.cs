@@ -18,28 +18,27 @@ namespace ClientLiteBusi
     /// <summary>Registers hub methods and brokers messages between SignalR and the shared CLContext.</summary>
     public static class HubConnectionManager
     {
-        public static void RegisterHubMethods(CLContext m_oContext)
+        public static void RegisterHubMethods(CLContext ctx)
         {
-            m_oContext.m_oConnection.Remove("GetConnectedSerial");
-            m_oContext.m_oConnection.Remove("GetServiceSteps");
-            m_oContext.m_oConnection.Remove("HandleClientActionAsync");
-            m_oContext.m_oConnection.Remove("BeginService");
-            m_oContext.m_oConnection.Remove("CancelService");
-            m_oContext.m_oConnection.Remove("BeginBrakeCalibration");
-            m_oContext.m_oConnection.Remove("BeginAcceleratorCalibration");
-            m_oContext.m_oConnection.Remove("ResumeService");
-            m_oContext.m_oConnection.Remove("ResumeServiceStep");
+            ctx.m_oConnection.Remove("GetConnectedSerial");
+            ctx.m_oConnection.Remove("GetServiceSteps");
+            ctx.m_oConnection.Remove("HandleClientActionAsync");
+            ctx.m_oConnection.Remove("BeginService");
+            ctx.m_oConnection.Remove("CancelService");
+            ctx.m_oConnection.Remove("BeginBrakeCalibration");
+            ctx.m_oConnection.Remove("BeginAcceleratorCalibration");
+            ctx.m_oConnection.Remove("ResumeService");
+            ctx.m_oConnection.Remove("ResumeServiceStep");
 
-            m_oContext.m_oConnection.On<cDeviceDetailModel>("GetConnectedSerial", async () =>
+            ctx.m_oConnection.On<cDeviceDetailModel>("GetConnectedSerial", async () =>
             {
-                cDeviceDetailModel oDeviceDetail = await GetConnectedSerialAsync(m_oContext);
-                return oDeviceDetail;
+                return await GetConnectedSerialAsync(ctx);
             });
 
 
-            m_oContext.m_oConnection.On<ServiceStepsRequestModel, List<ServiceStepModel>>("GetServiceSteps", async (model) =>
+            ctx.m_oConnection.On<ServiceStepsRequestModel, List<ServiceStepModel>>("GetServiceSteps", async (model) =>
             {
-                List<ServiceStepModel> steps = await GetServiceStepsAsync(m_oContext, model);
+                List<ServiceStepModel> steps = await GetServiceStepsAsync(ctx, model);
 
                 List<ServiceStepModel> serviceResults = steps
                    .Select(x => new ServiceStepModel
@@ -54,53 +53,53 @@ namespace ClientLiteBusi
                     .Where(s => seen.Add(s.StepAbbreviation))
                     .ToList();
 
-                m_oContext.UpdateServiceDetailsUI(
+                ctx.UpdateServiceDetailsUI(
                     $"UI Service Steps ({serviceResults.Count}):", addToLLF: false);
                 foreach (ServiceStepModel s in orderedDistinct)
                 {
-                    m_oContext.UpdateServiceDetailsUI(
+                    ctx.UpdateServiceDetailsUI(
                         $"  • {s.StepName} [{s.StepAbbreviation}]  type={s.StepStatusType}", addToLLF: false);
                 }
 
                 return orderedDistinct;
             });
 
-            m_oContext.m_oConnection.On<ServerResponse>("HandleClientActionAsync", (response) =>
+            ctx.m_oConnection.On<ServerResponse>("HandleClientActionAsync", (response) =>
             {
-                HandleClientAction(m_oContext, response);
+                HandleClientAction(ctx, response);
             });
 
 
-            m_oContext.m_oConnection.On<ServerResponse, string>("BeginService", async (response, serial) =>
+            ctx.m_oConnection.On<ServerResponse, string>("BeginService", async (response, serial) =>
             {
-                await BeginService(m_oContext, response, serial);
+                await BeginService(ctx, response, serial);
             }
             );
 
-            m_oContext.m_oConnection.On("CancelService", async () =>
+            ctx.m_oConnection.On("CancelService", async () =>
             {
-                await CancelService(m_oContext);
+                await CancelService(ctx);
             }
             );
 
-            m_oContext.m_oConnection.On("ResumeService", () =>
+            ctx.m_oConnection.On("ResumeService", () =>
             {
-                ResumeService(m_oContext);
+                ResumeService(ctx);
             });
 
-            m_oContext.m_oConnection.On<string>("ResumeServiceStep", (stepName) =>
+            ctx.m_oConnection.On<string>("ResumeServiceStep", (stepName) =>
             {
-                ResumeServiceStep(m_oContext, stepName);
+                ResumeServiceStep(ctx, stepName);
             });
 
-            m_oContext.m_oConnection.On("BeginBrakeCalibration", () =>
+            ctx.m_oConnection.On("BeginBrakeCalibration", () =>
             {
-                BeginBrakeCalibration(m_oContext);
+                BeginBrakeCalibration(ctx);
             });
 
-            m_oContext.m_oConnection.On("BeginAcceleratorCalibration", () =>
+            ctx.m_oConnection.On("BeginAcceleratorCalibration", () =>
             {
-                BeginAcceleratorCalibration(m_oContext);
+                BeginAcceleratorCalibration(ctx);
             });
         }
 
@@ -117,14 +116,13 @@ namespace ClientLiteBusi
                     if (ctx.m_oService._isServiceRunning)
                     {
                         ctx.UpdateServiceDetailsUI("Another service is still running. Not responding to serial/new service request.", true);
-                        var oDeviceDetailModel0 = new cDeviceDetailModel
+                        return new cDeviceDetailModel
                         {
                             Serial = "0000000",  // return not connected as the serial, so pairing success is not shown
                             FirmwareRevionID = "0",
                             NextServiceDate = null,
                             ClientID = 0
                         };
-                        return oDeviceDetailModel0;
                     }
                 }
 

@@ -253,8 +253,7 @@ namespace ClientLiteDevice
             if (_bTestVMSM)
             {
                 this.FlexCache_safe = new FlexField();
-                string sJson2 = JsonConvert.SerializeObject(this.FlexCache_safe);
-                return sJson2;
+                return JsonConvert.SerializeObject(this.FlexCache_safe);
             }
 
             try
@@ -284,8 +283,7 @@ namespace ClientLiteDevice
         {
             if (_bTestVMSM)
             {
-                string sJson2 = JsonConvert.SerializeObject(this.FlexCache_safe);
-                return sJson2;
+                return JsonConvert.SerializeObject(this.FlexCache_safe);
             }
 
             try
@@ -318,9 +316,9 @@ namespace ClientLiteDevice
         {
             m_oDevice.VmsSendHello();
 
-            VmsHello sResp = m_oDevice.VmsGetHello(false, 2000);
+            VmsHello oHello = m_oDevice.VmsGetHello(false, 2000);
 
-            if (sResp != null)
+            if (oHello != null)
             {
                 return true;
             }

@@ -726,8 +726,8 @@ namespace ClientLiteBusi.Service
             {
                 try
                 {
-                    L250_DLL.Protocol.VmsConfiguration oDefualtConfiguration = new L250_DLL.Protocol.VmsConfiguration();
-                    if (vms.VmsSetConfiguration(oDefualtConfiguration) > 0) UpdateServiceDetails("Success setting default configuration.", true);
+                    L250_DLL.Protocol.VmsConfiguration oDefaultConfiguration = new L250_DLL.Protocol.VmsConfiguration();
+                    if (vms.VmsSetConfiguration(oDefaultConfiguration) > 0) UpdateServiceDetails("Success setting default configuration.", true);
                     L250_DLL.Protocol.VmsOverrideLimits oBaselineOverrideData = new L250_DLL.Protocol.VmsOverrideLimits();
                     if (vms.VmsSetOverrideLimits(oBaselineOverrideData) > 0) UpdateServiceDetails("Success setting default override limits.", true);
 
@@ -949,7 +949,7 @@ namespace ClientLiteBusi.Service
                 case eServiceType.VMS_Install:
                     if (connectedDevice is VMSManaged DeviceInstall)
                     {
-                        if(((VMSManaged)DeviceInstall).ISAMConnected == true)
+                        if(DeviceInstall.ISAMConnected == true)
                         {
                             serviceTracker.Add(new ServiceStep(eServiceStepMethod.Open, 100));//0
                             serviceTracker.Add(new ServiceStep(eServiceStepMethod.ISAConnect, 100));//1
@@ -1016,7 +1016,7 @@ namespace ClientLiteBusi.Service
                 case eServiceType.VMS_Test:
                     if (connectedDevice is VMSManaged DeviceTest)
                     {
-                        if(((VMSManaged)DeviceTest).ISAMConnected == true)
+                        if(DeviceTest.ISAMConnected == true)
                         {
                             serviceTracker.Add(new ServiceStep(eServiceStepMethod.Open, 100));//0
                             serviceTracker.Add(new ServiceStep(eServiceStepMethod.ISAConnect, 100));//1
@@ -1319,10 +1319,10 @@ namespace ClientLiteBusi.Service
                                                 }
                                                 else eServiceSteps = ServiceStepUiMap[ServiceType].Where(x => x.Value == _resumeServiceStep).Select(x => x.Key).ToList();
 
-                                                foreach (var eServiceStepMethod in eServiceSteps)
+                                                foreach (var eStep in eServiceSteps)
                                                 {
-                                                    ServiceStepTracker.SetResult(eServiceStepMethod, eServiceStepResult.InProcess);
-                                                    ServiceStepTracker.SetProgress(eServiceStepMethod, 0);
+                                                    ServiceStepTracker.SetResult(eStep, eServiceStepResult.InProcess);
+                                                    ServiceStepTracker.SetProgress(eStep, 0);
                                                 }
 
                                                 await SendUiProgress(step.stepName, "0", null, null);
@@ -1561,7 +1561,7 @@ namespace ClientLiteBusi.Service
                         JurisdictionID = this.CurrentInstallRecord.JurisdictionID
                     }
                 });
-                string test = JsonConvert.SerializeObject(new RequestPayload
+                string debugJson = JsonConvert.SerializeObject(new RequestPayload
                 {
                     ActionType = ActionType.GetServiceOptions,
                     Data = new
@@ -1570,7 +1570,7 @@ namespace ClientLiteBusi.Service
                         JurisdictionID = this.CurrentInstallRecord.JurisdictionID
                     }
                 });
-                UpdateServiceDetails("Open sent request for options - payload sent - " + test, true);
+                UpdateServiceDetails("Open sent request for options - payload sent - " + debugJson, true);
                 ServiceStepTracker.SetResult(eServiceStepMethod.Open, eServiceStepResult.Success);
                 ServiceStepTracker.SetProgress(eServiceStepMethod.Open, 100);
 
@@ -1694,9 +1694,7 @@ namespace ClientLiteBusi.Service
                 var serverChecksFailures = new List<string>();
                 if (!response.Success)
                 {
-                    string sIID = this.CurrentInstallRecord.SerialNumber;
-
-                    var oFailure = "VMS device (Serial: " + sIID + "): " +
+                    var oFailure = "VMS device (Serial: " + this.CurrentInstallRecord.SerialNumber + "): " +
                         (preServiceResponse?.Errors?.Any() == true
                             ? string.Join(" | ", preServiceResponse.Errors)
                             : preServiceResponse?.Message ?? response.Message);
@@ -1705,9 +1703,7 @@ namespace ClientLiteBusi.Service
                 }
                 if (response2 != null && !response2.Success)
                 {
-                    string sIID = this.ISAMSerial;
-
-                    var oFailure = "ISAM device (Serial: " + sIID + "): " +
+                    var oFailure = "ISAM device (Serial: " + this.ISAMSerial + "): " +
                         (preServiceResponse2?.Errors?.Any() == true
                             ? string.Join(" | ", preServiceResponse2.Errors)
                             : preServiceResponse2?.Message ?? response2.Message);
@@ -2689,7 +2685,7 @@ namespace ClientLiteBusi.Service
             {
                 if (ServiceType == eServiceType.VMS_Deinstall)
                 {
-                    L250_DLL.Protocol.VmsConfiguration oDefualtConfiguration = new L250_DLL.Protocol.VmsConfiguration();
+                    L250_DLL.Protocol.VmsConfiguration oDefaultConfiguration = new L250_DLL.Protocol.VmsConfiguration();
                     try
                     {
                         if (((VMSManaged)ConnectedDevice).isTestService)
@@ -2701,8 +2697,8 @@ namespace ClientLiteBusi.Service
                             await SendUiProgress(eServiceStepMethod.ISAOptions, "100");
                             return;
                         }
-                        UpdateServiceDetails("Options: " + oDefualtConfiguration.ToString(), true);
-                        if (((VMSManaged)ConnectedDevice).VmsSetConfiguration(oDefualtConfiguration) <= 0)
+                        UpdateServiceDetails("Options: " + oDefaultConfiguration.ToString(), true);
+                        if (((VMSManaged)ConnectedDevice).VmsSetConfiguration(oDefaultConfiguration) <= 0)
                         {
                             UpdateServiceDetails("ISAOptions - Configuration failed to set: ", true);
                             UpdateServiceDetails("ISAOptions - Continuing Deinstall: ", true);
@@ -2806,7 +2802,7 @@ namespace ClientLiteBusi.Service
                         await SendUiProgress(eServiceStepMethod.ISAOptions, "0", null, new ErrorInfoModel()
                         {
                             Error = "ISAOptions Exception",
-                            ErrorMessage = "Failed to set device configuration: " + ex.Message.ToString(),
+                            ErrorMessage = "Failed to set device configuration: " + ex.Message,
                             Status = "Abort",
                             ResumeStep = "ServiceTimeOut"
                         });
@@ -2938,7 +2934,7 @@ namespace ClientLiteBusi.Service
                     if (ConnectedDevice.isConnected)
                     {
                         UpdateServiceDetails("Getting flexfield ...");
-                        var ff = ((VMSManaged)ConnectedDevice).flexField;
+                        _ = ((VMSManaged)ConnectedDevice).flexField;
                         UpdateServiceDetails(((VMSManaged)ConnectedDevice).flexField);
 
                         ServiceStepTracker.SetResult(eServiceStepMethod.ISAClientInfo, eServiceStepResult.Success);
@@ -3093,7 +3089,7 @@ namespace ClientLiteBusi.Service
 
                         if (!((VMSManaged)ConnectedDevice).isTestService)
                         {
-                            var ff = ((VMSManaged)ConnectedDevice).flexField;
+                            _ = ((VMSManaged)ConnectedDevice).flexField;
                             bool bDateWritten = false;
                             if (ServiceType == eServiceType.VMS_Deinstall)
                             {
@@ -3262,8 +3258,7 @@ namespace ClientLiteBusi.Service
                 if (ISAMSerial != null && ISAMSerial != "0000000" && ISAMSerial != "Not Connected")
                 { 
                     oInstallChanges = new List<cInstallChangeDR>();
-                    Device device = ConnectedDevice;
-                    if (device is VMSManaged VMS)
+                    if (ConnectedDevice is VMSManaged VMS)
                     {
                         if (VMS.ISAMConnected == true)
                         {
