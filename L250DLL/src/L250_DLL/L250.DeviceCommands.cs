@@ -276,15 +276,15 @@ namespace L250_DLL
                 return ret;
             }
 
-            HandsetStatus.HandsetBasicState bStatus = m_HandsetStatus.basicState;
+            HandsetStatus.HandsetBasicState eBasicState = m_HandsetStatus.basicState;
             HandsetStatus.HandsetState state = m_HandsetStatus.state;
             if (pamV3SamplerInfo.isConnected == true)
             {
-                bStatus = m_PamV3SamplerStatus.basicState;
+                eBasicState = m_PamV3SamplerStatus.basicState;
                 state = m_PamV3SamplerStatus.state;
             }
 
-            return LogReturn(ret, "Failed to start calibration, device did not begin testing. Handset state: " + state.ToString() + " / " + bStatus.ToString());
+            return LogReturn(ret, "Failed to start calibration, device did not begin testing. Handset state: " + state.ToString() + " / " + eBasicState.ToString());
         }
 
         public int StartConfirmation(AlcoholType alcType)
@@ -324,15 +324,15 @@ namespace L250_DLL
                 return LogReturn(ret, "Confirmation started");
             }
 
-            HandsetStatus.HandsetBasicState bStatus = m_HandsetStatus.basicState;
+            HandsetStatus.HandsetBasicState eBasicState = m_HandsetStatus.basicState;
             HandsetStatus.HandsetState state = m_HandsetStatus.state;
             if (pamV3SamplerInfo.isConnected == true)
             {
-                bStatus = m_PamV3SamplerStatus.basicState;
+                eBasicState = m_PamV3SamplerStatus.basicState;
                 state = m_PamV3SamplerStatus.state;
             }
 
-            return LogReturn(ret, "Failed to start confirmation, device did not begin testing. Handset state: " + state.ToString() + " / " + bStatus.ToString());
+            return LogReturn(ret, "Failed to start confirmation, device did not begin testing. Handset state: " + state.ToString() + " / " + eBasicState.ToString());
         }
 
         public int StartStability(AlcoholType alcType)
@@ -372,15 +372,15 @@ namespace L250_DLL
                 return LogReturn(ret, "Stability started");
             }
 
-            HandsetStatus.HandsetBasicState bStatus = m_HandsetStatus.basicState;
+            HandsetStatus.HandsetBasicState eBasicState = m_HandsetStatus.basicState;
             HandsetStatus.HandsetState state = m_HandsetStatus.state;
             if (pamV3SamplerInfo.isConnected == true)
             {
-                bStatus = m_PamV3SamplerStatus.basicState;
+                eBasicState = m_PamV3SamplerStatus.basicState;
                 state = m_PamV3SamplerStatus.state;
             }
 
-            return LogReturn(ret, "Failed to start stability, device did not begin testing. Handset state: " + state.ToString() + " / " + bStatus.ToString());
+            return LogReturn(ret, "Failed to start stability, device did not begin testing. Handset state: " + state.ToString() + " / " + eBasicState.ToString());
         }
 
         public int StartSimulatorTest(AlcoholType alcType)
@@ -420,15 +420,15 @@ namespace L250_DLL
                 return LogReturn(ret, "Simulator test started");
             }
 
-            HandsetStatus.HandsetBasicState bStatus = m_HandsetStatus.basicState;
+            HandsetStatus.HandsetBasicState eBasicState = m_HandsetStatus.basicState;
             HandsetStatus.HandsetState state = m_HandsetStatus.state;
             if (pamV3SamplerInfo.isConnected == true)
             {
-                bStatus = m_PamV3SamplerStatus.basicState;
+                eBasicState = m_PamV3SamplerStatus.basicState;
                 state = m_PamV3SamplerStatus.state;
             }
 
-            return LogReturn(ret, "Failed to start simulator test, device did not begin testing. Handset state: " + state.ToString() + " / " + bStatus.ToString());
+            return LogReturn(ret, "Failed to start simulator test, device did not begin testing. Handset state: " + state.ToString() + " / " + eBasicState.ToString());
         }
 
         public int StartHumanAlcoholTest()
@@ -472,15 +472,15 @@ namespace L250_DLL
                 return LogReturn(ret, "Alcohol Test started");
             }
 
-            HandsetStatus.HandsetBasicState bStatus = m_HandsetStatus.basicState;
+            HandsetStatus.HandsetBasicState eBasicState = m_HandsetStatus.basicState;
             HandsetStatus.HandsetState state = m_HandsetStatus.state;
             if (pamV3SamplerInfo.isConnected == true)
             {
-                bStatus = m_PamV3SamplerStatus.basicState;
+                eBasicState = m_PamV3SamplerStatus.basicState;
                 state = m_PamV3SamplerStatus.state;
             }
 
-            return LogReturn(ret, "Failed to start alcohol test, device did not begin testing. Handset state: " + state.ToString() + " / " + bStatus.ToString());
+            return LogReturn(ret, "Failed to start alcohol test, device did not begin testing. Handset state: " + state.ToString() + " / " + eBasicState.ToString());
         }
 
 
@@ -597,7 +597,7 @@ namespace L250_DLL
             }
             else if (handsetInfo.isConnected == true && m_HandsetStatus.heaterState == HandsetStatus.eHeaterState.FLOATING)
             {
-                if (GetDeviceVersion(DeviceType.PRO_FC250_HANDSET_DEVICE) >= 1110)
+                if (GetDeviceVersion(DeviceType.PRO_FC250_HANDSET_DEVICE) >= MIN_VER_HS_WARMUP_COMMAND)
                 {
                     // 715p01 handset can start warmup while the handset is powered down -- leave it at 1110 because of more fw changes
                     retVal = SendCommand(DeviceType.PRO_FC250_HANDSET_DEVICE, Commands.PRO_CMD_BEGIN_WARMUP);
@@ -749,7 +749,7 @@ namespace L250_DLL
                 downloadCmd = Commands.PRO_CMD_HS_DOWNLOAD_IMAGES;
 
                 // If the handset is older than fw 1056 it doesnt support packet ack's for download images
-                if (handsetInfo.firmwareVersion < 1056) m_ackEachPacket = true;
+                if (handsetInfo.firmwareVersion < MIN_HS_VERSION_NO_IMAGE_ACK) m_ackEachPacket = true;
             }
             else if (m_lastPhotoDevice == DeviceType.PRO_FC250_CAMERA_DEVICE)
             {
@@ -825,7 +825,7 @@ namespace L250_DLL
                 download = Commands.PRO_CMD_HS_DOWNLOAD_IMAGES;
 
                 // If the handset is older than fw 1056 it doesnt support packet ack's for download images
-                if (handsetInfo.firmwareVersion < 1056) m_ackEachPacket = true;
+                if (handsetInfo.firmwareVersion < MIN_HS_VERSION_NO_IMAGE_ACK) m_ackEachPacket = true;
             }
             else if (m_lastPhotoDevice == DeviceType.PRO_FC250_CAMERA_DEVICE)
             {

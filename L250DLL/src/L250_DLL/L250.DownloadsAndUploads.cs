@@ -92,7 +92,7 @@ namespace L250_DLL
             if (numEvents != 0) //number of events requested from device (0 = all)
             {
                 //divide by the max # of events per packet
-                numEvents = (numEvents - 1) / 20;
+                numEvents = (numEvents - 1) / EventLogData.EVENTS_PER_BLOCK;
             }
             else //otherwise get all events
             {
@@ -177,7 +177,7 @@ namespace L250_DLL
                 startCmd = Commands.PRO_CMD_RESET;
 
                 m_fwUpdateDevice = DeviceType.PRO_HANDSET_BOOTLOADER_DEVICE;   
-                m_binaryStartAddress = 0x10000;
+                m_binaryStartAddress = HANDSET_START_APPLICATION;
 
                 if (handsetInfo.isBootloader)
                     isBootloader = true;
@@ -189,7 +189,7 @@ namespace L250_DLL
                 startCmd = Commands.PRO_CMD_TEST_WDT; //on purpose
 
                 m_fwUpdateDevice = DeviceType.PRO_RELAY_BOOTLOADER_DEVICE;
-                m_binaryStartAddress = 0x10000;
+                m_binaryStartAddress = RELAY_START_APPLICATION_A;
 
                 if (relayInfo.isBootloader)
                     isBootloader = true;
@@ -325,10 +325,10 @@ namespace L250_DLL
 
             char[] fileHeader = System.Text.Encoding.UTF8.GetChars(binaryImage, 0, binaryImage.Length);
             string headerString = new string(fileHeader);
-            string maxVersion = headerString.Substring(headerString.IndexOf("Version") + 8, 4);   
+            string versionText = headerString.Substring(headerString.IndexOf("Version") + 8, 4);   
 
             int intVersion = 0;
-            int.TryParse(maxVersion, out intVersion);
+            int.TryParse(versionText, out intVersion);
             return intVersion;
         }
 
@@ -350,42 +350,42 @@ namespace L250_DLL
         public int StartBootloaderUpload(DeviceType device, ref byte[] binaryImage, bool overrideFileCheck = false)
         {
             string FileSearchString = "";
-            DeviceInfo deviceType = new DeviceInfo();
+            DeviceInfo targetInfo = new DeviceInfo();
 
             if (device == DeviceType.PRO_FC250_HANDSET_DEVICE)
             {
                 FileSearchString = "***** GARNOREN FC250 Handset Bootloader";
                 m_bootUpdateDevice = DeviceType.PRO_HANDSET_BOOTLOADER_APPLICATION_DEVICE;
-                m_bootBinaryStartAddress = 0x00000000;
-                deviceType = handsetInfo;
+                m_bootBinaryStartAddress = HANDSET_START_BOOTLOADER;
+                targetInfo = handsetInfo;
             }
             else if (device == DeviceType.PRO_FC250_RELAY_DEVICE)
             {
                 FileSearchString = "***** GARNOREN FC250 Relay Bootloader";
                 m_bootUpdateDevice = DeviceType.PRO_RELAY_BOOTLOADER_APPLICATION_DEVICE;
-                m_bootBinaryStartAddress = 0x00000000;
-                deviceType = relayInfo;
+                m_bootBinaryStartAddress = RELAY_START_BOOTLOADER;
+                targetInfo = relayInfo;
             }
             else if (device == DeviceType.PRO_FC250_CAMERA_DEVICE)
             {
                 FileSearchString = "***** GARNOREN FC250 Camera Bootloader";
                 m_bootUpdateDevice = DeviceType.PRO_CAMERA_BOOTLOADER_APPLICATION_DEVICE;
-                m_bootBinaryStartAddress = 0x08000000;
-                deviceType = cameraInfo;
+                m_bootBinaryStartAddress = CAMERA_START_BOOTLOADER;
+                targetInfo = cameraInfo;
             }
             else if (device == DeviceType.PRO_MMU_BASE_DEVICE)
             {
                 FileSearchString = "***** GARNOREN PAMv3 Controller Bootloader";
                 m_bootUpdateDevice = DeviceType.PRO_MMU_BOOTLOADER_APPLICATION_DEVICE;
-                m_bootBinaryStartAddress = 0x08000000;
-                deviceType = pamV3ControllerInfo;
+                m_bootBinaryStartAddress = MMU_START_BOOTLOADER;
+                targetInfo = pamV3ControllerInfo;
             }
             else if (device == DeviceType.PRO_PAMV3_SAMPLER_DEVICE)
             {
                 FileSearchString = "***** GARNOREN PAMv3 Sampler Bootloader";
                 m_bootUpdateDevice = DeviceType.PRO_PAMV3_SAMPLER_BOOTLOADER_APPLICATION_DEVICE;
                 m_bootBinaryStartAddress = 0x00000000;
-                deviceType = pamV3SamplerInfo;
+                targetInfo = pamV3SamplerInfo;
             }
             else
                 return -1; //invalid target
@@ -412,7 +412,7 @@ namespace L250_DLL
                     return -3;
             }
 
-            if(!deviceType.isBootUpdater)
+            if(!targetInfo.isBootUpdater)
                 return -5;
 
             //Send Erase Command to Device
@@ -445,7 +445,7 @@ namespace L250_DLL
         public int StartRemoteFirmwareUpload(DeviceType remoteDevice, ref byte[] binaryImage, bool overrideFileCheck = false)
         {
             string FileSearchString = "";
-            DeviceInfo deviceType = new DeviceInfo();
+            DeviceInfo targetInfo = new DeviceInfo();
            
             m_remoteBinaryStartAddress = 0xFFFFFFFF;
 
@@ -454,19 +454,19 @@ namespace L250_DLL
             {
                 FileSearchString = "***** GARNOREN FC250 Relay";
                 m_remoteFwUploadDevice = DeviceType.PRO_FC250_RELAY_DEVICE;
-                deviceType = relayInfo;
+                targetInfo = relayInfo;
             }
             else if (remoteDevice == DeviceType.PRO_FC250_CAMERA_DEVICE)
             {
                 FileSearchString = "***** GARNOREN FC250 Camera";
                 m_remoteFwUploadDevice = DeviceType.PRO_FC250_CAMERA_DEVICE;
-                deviceType = cameraInfo;
+                targetInfo = cameraInfo;
             }
             else if (remoteDevice == DeviceType.PRO_MMU_BASE_DEVICE)
             {
                 FileSearchString = "***** GARNOREN FC250 MMU";
                 m_remoteFwUploadDevice = DeviceType.PRO_MMU_BASE_DEVICE;
-                deviceType = pamV3ControllerInfo;
+                targetInfo = pamV3ControllerInfo;
             }
             else
             {
@@ -484,9 +484,9 @@ namespace L250_DLL
 
             if (remoteDevice == DeviceType.PRO_FC250_RELAY_DEVICE)
             {
-                if (SearchBinaryHeader(ref binaryImage, "Address 0x" + ((0x00010000).ToString("X8"))))
+                if (SearchBinaryHeader(ref binaryImage, "Address 0x" + RELAY_START_APPLICATION_A.ToString("X8")))
                 {
-                    m_remoteBinaryStartAddress = 0x00010000;
+                    m_remoteBinaryStartAddress = RELAY_START_APPLICATION_A;
                 }
                 else if (SearchBinaryHeader(ref binaryImage, "Address 0x" + RELAY_START_APPLICATION_B.ToString("X8")))
                 {
@@ -520,7 +520,7 @@ namespace L250_DLL
             if(m_remoteBinaryStartAddress == 0xFFFFFFFF)
                 return LogReturn(-4, "Could not identify the application space for provided binary.");
 
-            if (!(handsetInfo.isConnected && !handsetInfo.isBootloader) || handsetInfo.firmwareVersion < 1070)
+            if (!(handsetInfo.isConnected && !handsetInfo.isBootloader) || handsetInfo.firmwareVersion < MIN_HS_VER_REMOTE_FW)
             {
                 return LogReturn(-2, "Handset version " + handsetInfo.firmwareVersion + " does not support remote firmware updates!");
             }
@@ -609,7 +609,7 @@ namespace L250_DLL
             {
                 return LogReturn(-1, "Filename must be 20 char or less (including null): " + fileName + " is " + fileName.Length + "bytes!");
             }
-            if (!(cameraInfo.isConnected && !cameraInfo.isBootloader) || cameraInfo.firmwareVersion < 1100)
+            if (!(cameraInfo.isConnected && !cameraInfo.isBootloader) || cameraInfo.firmwareVersion < MIN_VER_CAM_WAVE_UPLOAD)
             {
                 return LogReturn(-2, "Camera version " + cameraInfo.firmwareVersion + " does not support wave file uploads!");
             }

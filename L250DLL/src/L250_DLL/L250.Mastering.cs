@@ -378,13 +378,13 @@ namespace L250_DLL
                         if (vmsTransmitCount == 0)
                         {
 
-                            SendCommand(Protocol.DeviceType.PRO_VMSM_DEVICE, Protocol.Commands.PRO_VMS_CMD_REQ_PKT, true, 88, 0, 0, false);
+                            SendCommand(Protocol.DeviceType.PRO_VMSM_DEVICE, Protocol.Commands.PRO_VMS_CMD_REQ_PKT, true, (uint)Protocol.PacketType.PRO_PKT_TYPE_VMS_STATUS, 0, 0, false);
                             ++vmsTransmitCount;
                         }
                         else if (vmsTransmitCount == 1 && (isamInfo.isConnected || m_VmsStatus.isaEnabled))
                         {
 
-                            SendCommand(Protocol.DeviceType.PRO_ISAM_DEVICE, Protocol.Commands.PRO_VMS_CMD_REQ_PKT, true, 92, 0, 0, false);
+                            SendCommand(Protocol.DeviceType.PRO_ISAM_DEVICE, Protocol.Commands.PRO_VMS_CMD_REQ_PKT, true, (uint)Protocol.PacketType.PRO_PKT_TYPE_VMS_ISAM_STATUS, 0, 0, false);
                             ++vmsTransmitCount;
                         }
                         else
@@ -713,10 +713,10 @@ namespace L250_DLL
             {
                 if (m_downloadingPhotoLog)
                 {
-                    var bytesRemaining = GetPhotoProgress();
+                    var percentComplete = GetPhotoProgress();
 
-                    bwLogDownloadMonitor.ReportProgress(bytesRemaining);
-                    if (bytesRemaining >= 100)
+                    bwLogDownloadMonitor.ReportProgress(percentComplete);
+                    if (percentComplete >= 100)
                     {
                         m_downloadingPhotoLog = false;
 
@@ -785,9 +785,9 @@ namespace L250_DLL
                 }
                 else if (m_downloadingEventLog)
                 {
-                    var bytesRemaining = GetEventLogProgress();
-                    bwLogDownloadMonitor.ReportProgress(bytesRemaining);
-                    if (bytesRemaining >= 100)
+                    var percentComplete = GetEventLogProgress();
+                    bwLogDownloadMonitor.ReportProgress(percentComplete);
+                    if (percentComplete >= 100)
                     {
                         m_downloadingEventLog = false;
                         e.Result = LogDownloadResults.SUCCESS;

@@ -148,8 +148,8 @@ namespace L250_DLL
 
         private bool RelayIsRevE()
         {
-            float softwareRev = GetRelayStatus().hwRevision;
-            return softwareRev >= 152 && softwareRev <= 188;  // 0x98-0xBC
+            float hwRevision = GetRelayStatus().hwRevision;
+            return hwRevision >= 152 && hwRevision <= 188;  // 0x98-0xBC
         }
 
         public HandsetOptions GetHandsetOptions()
@@ -197,7 +197,7 @@ namespace L250_DLL
             // the grace period dates.
             DateTime250 dt = new DateTime250();
             dt.Zeroize();
-            if (handsetInfo.firmwareVersion <= 1115 && options.gracePeriodServiceDate.isEqual(dt))
+            if (handsetInfo.firmwareVersion <= MIN_VER_HS_SERVICE_GRACE_PROTECT && options.gracePeriodServiceDate.isEqual(dt))
             {
                 options.gracePeriodServiceDate.second = 1;
             }
@@ -310,7 +310,7 @@ namespace L250_DLL
         public MmuOptions GetPAMV2Options(DeviceType device = PRO_FC250_HANDSET_DEVICE)
         {
 
-            if(device == PRO_FC250_HANDSET_DEVICE && handsetInfo.firmwareVersion < 1070)
+            if(device == PRO_FC250_HANDSET_DEVICE && handsetInfo.firmwareVersion < MIN_HS_VERSION_MMU_SUPPORT)
             {
                 Log(LogLevel.DEBUG, "Handset version does not support PAMv2");
                 return null;
@@ -349,7 +349,7 @@ namespace L250_DLL
             // the grace period dates.
             DateTime250 dt = new DateTime250();
             dt.Zeroize();
-            if (pamV3SamplerInfo.firmwareVersion <= 1000 && options.gracePeriodServiceDate.isEqual(dt))
+            if (pamV3SamplerInfo.firmwareVersion <= MIN_VER_V3SAMP_SERVICE_GRACE_PROTECT && options.gracePeriodServiceDate.isEqual(dt))
             {
                 options.gracePeriodServiceDate.second = 1;
             }
@@ -383,7 +383,7 @@ namespace L250_DLL
             byte layout = 0;
             ushort length = 0;
 
-            if (device == PRO_FC250_HANDSET_DEVICE && handsetInfo.firmwareVersion < 1070)
+            if (device == PRO_FC250_HANDSET_DEVICE && handsetInfo.firmwareVersion < MIN_HS_VERSION_MMU_SUPPORT)
                 return LogReturn(-3, "Handset version does not support PAMv2");
 
             VersionToLayoutLength(PRO_PKT_TYPE_MMU_OPTIONS, GetDeviceVersion(device), ref layout, ref length);
@@ -427,7 +427,7 @@ namespace L250_DLL
         {
             if (IsIsaDevice(device))
             {
-                if (GetCommandedPacket(device, PRO_VMS_CMD_REQ_PKT, PRO_PKT_TYPE_SOFTWARE_FLEX_FIELD, 75) <= 0)
+                if (GetCommandedPacket(device, PRO_VMS_CMD_REQ_PKT, PRO_PKT_TYPE_SOFTWARE_FLEX_FIELD, (ushort)PRO_PKT_TYPE_SOFTWARE_FLEX_FIELD) <= 0)
                     return null;
             }
             else if (GetCommandedPacket(device, PRO_CMD_READ_SOFTWARE_FLEX_FIELD, PRO_PKT_TYPE_SOFTWARE_FLEX_FIELD) <= 0)

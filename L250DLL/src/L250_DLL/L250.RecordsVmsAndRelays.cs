@@ -196,7 +196,7 @@ namespace L250_DLL
 
             int wait = 2000;
             if (IsIsaDevice(device))
-                wait = DATA_BUFFER_SIZE;
+                wait = 10000;
             if (!WaitForTxPacket(wait))
                 return LogReturn(-1, "Failed to send factory packet to " + device.ToString());
 
@@ -325,7 +325,7 @@ namespace L250_DLL
                     Protocol.DeviceType.PRO_VMSM_DEVICE,
                     Protocol.Commands.PRO_VMS_CMD_REQ_PKT,
                     Protocol.PacketType.PRO_PKT_TYPE_VMS_HELLO,
-                    84))
+                    (ushort)Protocol.PacketType.PRO_PKT_TYPE_VMS_HELLO))
                 {
                     return new Protocol.VmsHello(m_VmsHello);
                 }
@@ -343,7 +343,7 @@ namespace L250_DLL
                 Protocol.DeviceType.PRO_VMSM_DEVICE,
                 Protocol.Commands.PRO_VMS_CMD_REQ_PKT,
                 Protocol.PacketType.PRO_PKT_TYPE_VMS_CALIBRATION_STATUS,
-                87))
+                (ushort)Protocol.PacketType.PRO_PKT_TYPE_VMS_CALIBRATION_STATUS))
                 return new Protocol.VmsCalibrationStatus(m_VmsCalibrationStatus);
             Log(LogLevel.DEBUG, "Failed to receive VMS Cal Status");
             return null;
@@ -355,7 +355,7 @@ namespace L250_DLL
                 Protocol.DeviceType.PRO_VMSM_DEVICE,
                 Protocol.Commands.PRO_VMS_CMD_REQ_PKT,
                 Protocol.PacketType.PRO_PKT_TYPE_VMS_CONFIG,
-                85))
+                (ushort)Protocol.PacketType.PRO_PKT_TYPE_VMS_CONFIG))
                 return new Protocol.VmsConfiguration(m_VmsConfiguration);
             Log(LogLevel.DEBUG, "Failed to receive VMS Configuration");
             return null;
@@ -374,7 +374,7 @@ namespace L250_DLL
                 ref packet,
                 Protocol.Commands.PRO_VMS_CMD_REQ_PKT,
                 Protocol.PacketType.PRO_PKT_TYPE_VMS_CONFIG,
-                85u)
+                (uint)Protocol.PacketType.PRO_PKT_TYPE_VMS_CONFIG)
                     )
                 return LogReturn(-1, "Failed to set VMS Config");
             return LogReturn(1, vmsConfig.ToString());
@@ -386,7 +386,7 @@ namespace L250_DLL
                 Protocol.DeviceType.PRO_VMSM_DEVICE,
                 Protocol.Commands.PRO_VMS_CMD_REQ_PKT,
                 Protocol.PacketType.PRO_PKT_TYPE_VMS_UNIT_INFO,
-                89))
+                (ushort)Protocol.PacketType.PRO_PKT_TYPE_VMS_UNIT_INFO))
                 return new Protocol.VmsUnitInfo(m_VmsUnitInfo);
             Log(LogLevel.DEBUG, "Failed to receive VMS Unit Info");
             return null;
@@ -397,7 +397,7 @@ namespace L250_DLL
                 Protocol.DeviceType.PRO_VMSM_DEVICE,
                 Protocol.Commands.PRO_VMS_CMD_REQ_PKT,
                 Protocol.PacketType.PRO_PKT_TYPE_VMS_HELLO,
-                84))
+                (ushort)Protocol.PacketType.PRO_PKT_TYPE_VMS_HELLO))
                 return new Protocol.VmsHello(m_VmsHello);
             Log(LogLevel.DEBUG, "Failed to receive VMS Unit Info");
             return null;
@@ -409,7 +409,7 @@ namespace L250_DLL
                 Protocol.DeviceType.PRO_VMSM_DEVICE,
                 Protocol.Commands.PRO_VMS_CMD_REQ_PKT,
                 Protocol.PacketType.PRO_PKT_TYPE_VMS_OVERRIDE_LIMITS,
-                86))
+                (ushort)Protocol.PacketType.PRO_PKT_TYPE_VMS_OVERRIDE_LIMITS))
                 return new Protocol.VmsOverrideLimits(m_VmsOverrideLimits);
             Log(LogLevel.DEBUG, "Failed to receive VMS Unit Info");
             return null;
@@ -428,7 +428,7 @@ namespace L250_DLL
                 ref packet,
                 Protocol.Commands.PRO_VMS_CMD_REQ_PKT,
                 Protocol.PacketType.PRO_PKT_TYPE_VMS_OVERRIDE_LIMITS,
-                86u)
+                (uint)Protocol.PacketType.PRO_PKT_TYPE_VMS_OVERRIDE_LIMITS)
                     )
                 return LogReturn(-1, "Failed to set VMS Override Limits");
             return LogReturn(1, vmsOverrideLimits.ToString());
@@ -441,7 +441,7 @@ namespace L250_DLL
                     Protocol.DeviceType.PRO_VMSM_DEVICE,
                     Protocol.Commands.PRO_VMS_CMD_REQ_PKT,
                     Protocol.PacketType.PRO_PKT_TYPE_VMS_STATUS,
-                    88))
+                    (ushort)Protocol.PacketType.PRO_PKT_TYPE_VMS_STATUS))
                 {
                     return new Protocol.VmsStatus(m_VmsStatus);
                 }
@@ -502,7 +502,7 @@ namespace L250_DLL
                     Protocol.DeviceType.PRO_ISAM_DEVICE,
                     Protocol.Commands.PRO_VMS_CMD_REQ_PKT,
                     Protocol.PacketType.PRO_PKT_TYPE_VMS_ISAM_STATUS,
-                    92))
+                    (ushort)Protocol.PacketType.PRO_PKT_TYPE_VMS_ISAM_STATUS))
                 {
                     return new Protocol.IsamStatus(m_IsamStatus);
                 }
@@ -520,7 +520,7 @@ namespace L250_DLL
                 Protocol.DeviceType.PRO_ISAM_DEVICE,
                 Protocol.Commands.PRO_VMS_CMD_REQ_PKT,
                 Protocol.PacketType.PRO_PKT_TYPE_VMS_ISAM_CONFIG,
-                93))
+                (ushort)Protocol.PacketType.PRO_PKT_TYPE_VMS_ISAM_CONFIG))
                 return new Protocol.IsamConfiguration(m_IsamConfig);
             Log(LogLevel.DEBUG, "Failed to receive VMS Configuration");
             return null;
@@ -539,7 +539,7 @@ namespace L250_DLL
                 ref packet,
                 Protocol.Commands.PRO_VMS_CMD_REQ_PKT,
                 Protocol.PacketType.PRO_PKT_TYPE_VMS_ISAM_CONFIG,
-                93u)
+                (uint)Protocol.PacketType.PRO_PKT_TYPE_VMS_ISAM_CONFIG)
                     )
                 return LogReturn(-1, "Failed to set ISAM Config");
             return LogReturn(1, isamConfig.ToString());
@@ -551,7 +551,7 @@ namespace L250_DLL
                 Protocol.DeviceType.PRO_ISAM_DEVICE,
                 Protocol.Commands.PRO_VMS_CMD_REQ_PKT,
                 Protocol.PacketType.PRO_PKT_TYPE_VMS_ISAM_UNIT_INFO,
-                94))
+                (ushort)Protocol.PacketType.PRO_PKT_TYPE_VMS_ISAM_UNIT_INFO))
                 return new Protocol.IsamUnitInfo(m_IsamUnitInfo);
             Log(LogLevel.DEBUG, "Failed to receive ISAM Unit Info");
             return null;

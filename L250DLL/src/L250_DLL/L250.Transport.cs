@@ -35,14 +35,14 @@ namespace L250_DLL
             connectingTimer.Elapsed += (s, e) => m_continueProcessing = false;
             foreach (var node in devices)
             {
-                if (node == null || (node.ID != FTDI_FT2322D_ID && node.ID != FTDI_FT232R_ID) ||
+                if (node == null || (node.ID != FTDI_FT2232D_ID && node.ID != FTDI_FT232R_ID) ||
                     (!string.IsNullOrEmpty(serial) && node.SerialNumber != serial))
                     continue;
                 if (m_ftdiDevice.OpenBySerialNumber(node.SerialNumber) != FTDI.FT_STATUS.FT_OK)
                     continue;
                 m_ftdiDevice.SetBaudRate(BUS_BAUD_RATE);
-                ftdiHandler = new EventWaitHandle(false, EventResetMode.AutoReset);
-                m_ftdiDevice.SetEventNotification(FTDI.FT_EVENTS.FT_EVENT_RXCHAR, ftdiHandler);
+                ftdiRxEvent = new EventWaitHandle(false, EventResetMode.AutoReset);
+                m_ftdiDevice.SetEventNotification(FTDI.FT_EVENTS.FT_EVENT_RXCHAR, ftdiRxEvent);
 
                 // A packet that arrives while connectingTimer runs ends the read thread (ProcessPacket),
                 // which tells this device is the one on the bus.
@@ -86,7 +86,7 @@ namespace L250_DLL
             StopMastering();
             foreach (var timer in new[] { connectingTimer, disconnectCheck, keepAliveTimer, holdOffMastering })
                 timer?.Stop();
-            ftdiHandler?.Set();
+            ftdiRxEvent?.Set();
             if (m_thrdReadData != null && m_thrdReadData != Thread.CurrentThread)
                 m_thrdReadData.Join(1000);
             if (m_thrdPcMaster != null && m_thrdPcMaster != Thread.CurrentThread)
@@ -137,7 +137,7 @@ namespace L250_DLL
             var data = new byte[DATA_BUFFER_SIZE];
             while (m_continueProcessing && !m_forceShutdown)
             {
-                ftdiHandler.WaitOne(50);
+                ftdiRxEvent.WaitOne(50);
                 uint available = 0;
                 if (m_ftdiDevice.GetRxBytesAvailable(ref available) != FTDI.FT_STATUS.FT_OK || available == 0)
                     continue;

@@ -280,7 +280,7 @@ namespace L250_DLL
 
         private bool CommandAckExpected (Protocol.DeviceType device)
         {
-            if (GetDeviceVersion(device) >= 1070)
+            if (GetDeviceVersion(device) >= MIN_VER_ACK_COMMANDS)
             {
                 return true;
             }
@@ -557,22 +557,22 @@ namespace L250_DLL
                 bool bLongWest = false;
                 try
                 {
-                    System.Drawing.Image ImageStream;
-                    ImageStream = System.Drawing.Image.FromStream(new MemoryStream(imageData));
+                    System.Drawing.Image image;
+                    image = System.Drawing.Image.FromStream(new MemoryStream(imageData));
                     
                     //camera model
-                    pItem = ImageStream.GetPropertyItem(MODEL_ID);
+                    pItem = image.GetPropertyItem(MODEL_ID);
                     this.modelName = Encoding.UTF8.GetString(pItem.Value).TrimEnd('\0');
                     
                     //copyright
-                    pItem = ImageStream.GetPropertyItem(COPYRIGHT_ID);
+                    pItem = image.GetPropertyItem(COPYRIGHT_ID);
                     this.copyright = Encoding.UTF8.GetString(pItem.Value).TrimEnd('\0');
                     
                     //camera firmware version
-                    pItem = ImageStream.GetPropertyItem(FW_ID);
+                    pItem = image.GetPropertyItem(FW_ID);
                     this.cameraFirmwareVersion = Encoding.UTF8.GetString(pItem.Value).TrimEnd('\0');
 
-                    pItem = ImageStream.GetPropertyItem(EVENT_DATE_ID);
+                    pItem = image.GetPropertyItem(EVENT_DATE_ID);
                     strTemp = System.Text.Encoding.ASCII.GetString(pItem.Value).TrimEnd('\0');
                     this.imageEvent.dateTime.year = Convert.ToByte(strTemp.Substring(2, 2));
                     this.imageEvent.dateTime.month = Convert.ToByte(strTemp.Substring(5, 2));
@@ -581,19 +581,19 @@ namespace L250_DLL
                     this.imageEvent.dateTime.minute = Convert.ToByte(strTemp.Substring(14, 2));
                     this.imageEvent.dateTime.second = Convert.ToByte(strTemp.Substring(17, 2));
 
-                    pItem = ImageStream.GetPropertyItem(EVENT_ID);
+                    pItem = image.GetPropertyItem(EVENT_ID);
                     this.imageEvent.eventId = (Protocol.Events)BitConverter.ToUInt16(pItem.Value, 2);
                     this.imageEvent.details = BitConverter.ToUInt16(pItem.Value, 0);
                     imageEvent.sourceDevice = imageEvent.GetSourceDevice();
                     imageEvent.eventId = imageEvent.UnMaskEvent();
                     imageEvent.details = imageEvent.ExtractDetails();
 
-                    pItem = ImageStream.GetPropertyItem(EVENT_REF_NUM_ID);
+                    pItem = image.GetPropertyItem(EVENT_REF_NUM_ID);
                     this.imageEvent.referenceNumber = BitConverter.ToUInt32(pItem.Value, 0);
 
                     this.handsetSerial = this.relaySerial = this.cameraSerial = this.mmuSerial = 0;
 
-                    pItem = ImageStream.GetPropertyItem(ARTIST_ID);
+                    pItem = image.GetPropertyItem(ARTIST_ID);
                     strTemp = System.Text.Encoding.ASCII.GetString(pItem.Value).TrimEnd('\0');
                     if (strTemp != null)
                     {
@@ -630,35 +630,35 @@ namespace L250_DLL
                         }
                     }
 
-                    pItem = ImageStream.GetPropertyItem(TITLE_ID);
+                    pItem = image.GetPropertyItem(TITLE_ID);
                     this.imageName = System.Text.Encoding.ASCII.GetString(pItem.Value).TrimEnd('\0');
 
-                    pItem = ImageStream.GetPropertyItem(IMAGE_CAPT_DATE_ID);
+                    pItem = image.GetPropertyItem(IMAGE_CAPT_DATE_ID);
                     strTemp = System.Text.Encoding.ASCII.GetString(pItem.Value).TrimEnd('\0');
                     this.captureTime.year = Convert.ToByte(strTemp.Substring(2, 2));
                     this.captureTime.month = Convert.ToByte(strTemp.Substring(5, 2));
                     this.captureTime.day = Convert.ToByte(strTemp.Substring(8, 2));
 
-                    pItem = ImageStream.GetPropertyItem(IMAGE_CAPT_TIME_ID);
-                    this.captureTime.hour = (byte)pItem.Value[0];
-                    this.captureTime.minute = (byte)pItem.Value[8];
-                    this.captureTime.second = (byte)pItem.Value[16];
+                    pItem = image.GetPropertyItem(IMAGE_CAPT_TIME_ID);
+                    this.captureTime.hour = pItem.Value[0];
+                    this.captureTime.minute = pItem.Value[8];
+                    this.captureTime.second = pItem.Value[16];
 
 
-                    pItem = ImageStream.GetPropertyItem(GPS_FIX_ID);
+                    pItem = image.GetPropertyItem(GPS_FIX_ID);
                     strTemp = System.Text.Encoding.ASCII.GetString(pItem.Value).TrimEnd('\0');
                     this.gpsData.fix = Convert.ToByte(strTemp);
 
-                    pItem = ImageStream.GetPropertyItem(GPS_SAT_ID);
+                    pItem = image.GetPropertyItem(GPS_SAT_ID);
                     strTemp = System.Text.Encoding.ASCII.GetString(pItem.Value).TrimEnd('\0');
                     this.gpsData.numberOfSatellites = Convert.ToByte(strTemp.Substring(22,2));
 
-                    pItem = ImageStream.GetPropertyItem(GPS_LAT_REF_ID);
+                    pItem = image.GetPropertyItem(GPS_LAT_REF_ID);
                     strTemp = System.Text.Encoding.ASCII.GetString(pItem.Value).TrimEnd('\0');
                     if (strTemp.Contains("S"))
                         bLatSouth = true;
 
-                    pItem = ImageStream.GetPropertyItem(GPS_LAT);
+                    pItem = image.GetPropertyItem(GPS_LAT);
                     uint dTemp1 = BitConverter.ToUInt32(pItem.Value, 0);
                     uint dTemp2 = BitConverter.ToUInt32(pItem.Value, 4);
                     double dWholeLat;
@@ -691,12 +691,12 @@ namespace L250_DLL
                         this.gpsData.latitudeWhole *= -1;
                     }
 
-                    pItem = ImageStream.GetPropertyItem(GPS_LONG_REF);
+                    pItem = image.GetPropertyItem(GPS_LONG_REF);
                     strTemp = System.Text.Encoding.ASCII.GetString(pItem.Value).TrimEnd('\0');
                     if (strTemp.Contains("W"))
                         bLongWest = true;
 
-                    pItem = ImageStream.GetPropertyItem(GPS_LONG);
+                    pItem = image.GetPropertyItem(GPS_LONG);
                     dTemp1 = BitConverter.ToUInt32(pItem.Value, 0);
                     dTemp2 = BitConverter.ToUInt32(pItem.Value, 4);
                     if (dTemp2 != 0)
@@ -855,7 +855,7 @@ namespace L250_DLL
                             int counter = 0;
                             foreach (var val_j in ((System.Collections.IEnumerable)value))
                             {
-                                sb.AppendLine(((int)(counter++)).ToString() + ": " + val_j.ToString());
+                                sb.AppendLine((counter++).ToString() + ": " + val_j.ToString());
                             }
                         }
                     }
@@ -882,7 +882,7 @@ namespace L250_DLL
                         int counter = 0;
                         foreach (var val_j in ((System.Collections.IEnumerable)value))
                         {
-                            sb.AppendLine(((int)(counter++)).ToString() + ": " + val_j.ToString());
+                            sb.AppendLine((counter++).ToString() + ": " + val_j.ToString());
                         }
                     }
                 }
@@ -1378,7 +1378,7 @@ namespace L250_DLL
             // Constructor, initializes arrays and matchign mutex/events.
             public RecievePacketMonitor()
             {
-                _typeCount = 95;
+                _typeCount = (int)Protocol.PacketType.PRO_LAST_PKT_TYPE;
                 rxPackets      =  new bool[this._typeCount];
                 desiredPackets = new bool[this._typeCount];
                 desiredDevice  = new Protocol.DeviceType[this._typeCount];
@@ -1500,7 +1500,7 @@ namespace L250_DLL
 
         #region private members
 
-            private          readonly int           _typeCount;             //of packet types, in sync with enum phone_to_spectrometer_packet_types
+            private          readonly int           _typeCount;             //of packet types, in sync with Protocol.PacketType
             // indicates whether a type has been received (used for unexpected, but relevant packets)
             private bool[] rxPackets;
             //indicates whether a packet is currently being waited-on (expected)

@@ -38,7 +38,7 @@ namespace L250_DLL
         private Thread m_thrdReadData;      
         private Thread m_thrdPcMaster;
         // event
-        private EventWaitHandle ftdiHandler;
+        private EventWaitHandle ftdiRxEvent;
         //Timers
         private System.Timers.Timer connectingTimer, holdOffMastering, disconnectCheck, keepAliveTimer;
 
@@ -199,7 +199,7 @@ namespace L250_DLL
         private const uint FTDI_FT2232D_PID = 0x6010;//#define HANDSET_USB_PID 0x6010
         private const uint FTDI_FT232R_PID = 0x6001; //#define CAMSTAT_USB_PID 0x6001
 
-        private const uint FTDI_FT2322D_ID = 0x04036010; //FT2322D vid + pid
+        private const uint FTDI_FT2232D_ID = 0x04036010; //FT2232D vid + pid
         private const uint FTDI_FT232R_ID = 0x04036001; //FT232R vid + pid
 
         /// <summary>
@@ -219,7 +219,7 @@ namespace L250_DLL
         public event WriteLLFHandler WriteLLF;
         protected void OnWriteLLF(WriteLLFArgs e)
         {
-            e.sMessage = string.Concat("L250_DLL - " + e.sMessage);
+            e.sMessage = "L250_DLL - " + e.sMessage;
             if (WriteLLF != null)
                 WriteLLF(this, e);
         }
@@ -352,7 +352,7 @@ namespace L250_DLL
 
             version = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString();
             buildDate = new FileInfo(System.Reflection.Assembly.GetExecutingAssembly().Location).LastWriteTime;
-            targetProtocolVersion = "1.11X";
+            targetProtocolVersion = Protocol.TARGET_PROTOCOL_VERSION;
             handsetInfo = new DeviceInfo();
             relayInfo = new DeviceInfo();
             cameraInfo = new DeviceInfo();

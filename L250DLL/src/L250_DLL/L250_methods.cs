@@ -33,8 +33,7 @@ namespace L250_DLL
                 }
                 else
                 {
-                    LogDownloadArgs a = new LogDownloadArgs((LogDownloadResults)e.Result);
-                    OnLogDownloadResult(a);
+                    OnLogDownloadResult(new LogDownloadArgs((LogDownloadResults)e.Result));
                 }
             }
             Log(LogLevel.DEBUG, "Log Worker ended");
@@ -81,7 +80,7 @@ namespace L250_DLL
 
             //Populate Packet for binary transmission
             pkt.pktPreamble.destDevice = m_fwUpdateDevice;
-            pkt.pktPreamble.blockLength = (ushort)binImage.BlockSize();
+            pkt.pktPreamble.blockLength = binImage.BlockSize();
             pkt.pktPreamble.pktType = PacketType.PRO_PKT_TYPE_BINARY_IMAGE;
             pkt.pktPreamble.expectMorePackets = 1;
 
@@ -234,9 +233,9 @@ namespace L250_DLL
             appDesc = new AppDescriptor();
 
             pkt.pktPreamble.pktType = PacketType.PRO_PKT_TYPE_APP_DESCRIPTOR;
-            pkt.pktPreamble.blockLength = (ushort)appDesc.BlockSize();
-            appDesc.startAddress = (uint)m_binaryStartAddress;
-            appDesc.endAddress = (uint)((uint)m_binaryStartAddress + m_binaryImage.Length);
+            pkt.pktPreamble.blockLength = appDesc.BlockSize();
+            appDesc.startAddress = m_binaryStartAddress;
+            appDesc.endAddress = (uint)(m_binaryStartAddress + m_binaryImage.Length);
             appDesc.pcChecksum = checksum;
             pkt.block = appDesc.ToByteArray();
 
@@ -330,15 +329,13 @@ namespace L250_DLL
             {
 
                 Log(LogLevel.DEBUG, "Firmware Update Successful.");
-                FwUploadArgs a = new FwUploadArgs(FwUploadResults.SUCCESS);
-                OnFwUploadResult(a);
+                OnFwUploadResult(new FwUploadArgs(FwUploadResults.SUCCESS));
             }
             else
             {
 
                 Log(LogLevel.DEBUG, "Firmware Update Failed. Code: " + e.Result);
-                FwUploadArgs a = new FwUploadArgs(FwUploadResults.FAIL);
-                OnFwUploadResult(a);
+                OnFwUploadResult(new FwUploadArgs(FwUploadResults.FAIL));
             }
         }
         private void StartFwUpdateWorker()
@@ -364,37 +361,37 @@ namespace L250_DLL
 
             // Depending on what we're updating, look for different packets to determine that bootloaders are ready
             PacketType packetTypeToDetect;
-            Commands packetCommandToExpect;
+            Commands resetCommand;
             switch (m_bootUpdateDevice)
             {
                 case DeviceType.PRO_HANDSET_BOOTLOADER_APPLICATION_DEVICE:
                     packetTypeToDetect = PacketType.PRO_PKT_TYPE_HANDSET_STATUS;
-                    packetCommandToExpect = Commands.PRO_CMD_RESET;
+                    resetCommand = Commands.PRO_CMD_RESET;
                     break;
 
                 case DeviceType.PRO_RELAY_BOOTLOADER_APPLICATION_DEVICE:
                     packetTypeToDetect = PacketType.PRO_PKT_TYPE_RELAY_STATUS;
-                    packetCommandToExpect = Commands.PRO_CMD_TEST_WDT;
+                    resetCommand = Commands.PRO_CMD_TEST_WDT;
                     break;
 
                 case DeviceType.PRO_CAMERA_BOOTLOADER_APPLICATION_DEVICE:
                     packetTypeToDetect = PacketType.PRO_PKT_TYPE_CAMERA_250_STATUS;
-                    packetCommandToExpect = Commands.PRO_CAM_CMD_RESET;
+                    resetCommand = Commands.PRO_CAM_CMD_RESET;
                     break;
 
                 case DeviceType.PRO_MMU_BOOTLOADER_APPLICATION_DEVICE:
                     packetTypeToDetect = PacketType.PRO_PKT_TYPE_MMU_STATUS;
-                    packetCommandToExpect = Commands.PRO_CAM_CMD_RESET;
+                    resetCommand = Commands.PRO_CAM_CMD_RESET;
                     break;
 
                 case DeviceType.PRO_PAMV3_SAMPLER_BOOTLOADER_APPLICATION_DEVICE:
                     packetTypeToDetect = PacketType.PRO_PKT_TYPE_PAMV3_SAMPLER_STATUS;
-                    packetCommandToExpect = Commands.PRO_CMD_RESET;
+                    resetCommand = Commands.PRO_CMD_RESET;
                     break;                    
 
                 default:
                     packetTypeToDetect = PacketType.PRO_PKT_TYPE_BOOT_STATUS;
-                    packetCommandToExpect = Commands.PRO_CAM_CMD_RESET;
+                    resetCommand = Commands.PRO_CAM_CMD_RESET;
                     break;
             }
 
@@ -412,7 +409,7 @@ namespace L250_DLL
 
             //Populate Packet for binary transmission
             pkt.pktPreamble.destDevice = m_bootUpdateDevice;
-            pkt.pktPreamble.blockLength = (ushort)binImage.BlockSize();
+            pkt.pktPreamble.blockLength = binImage.BlockSize();
             pkt.pktPreamble.pktType = PacketType.PRO_PKT_TYPE_BINARY_IMAGE;
             pkt.pktPreamble.expectMorePackets = 1;
 
@@ -544,7 +541,7 @@ namespace L250_DLL
             Thread.Sleep(500);
 
             //Send Reset Packet
-            SendCommand(m_bootUpdateDevice, packetCommandToExpect, false, 0, 0, 0, false, true);
+            SendCommand(m_bootUpdateDevice, resetCommand, false, 0, 0, 0, false, true);
 
             //Wait till packet successfully received
             WaitForTxPacket();
@@ -573,15 +570,13 @@ namespace L250_DLL
             {
 
                 Log(LogLevel.DEBUG, "Bootloader Update Successful.");
-                BootUploadArgs a = new BootUploadArgs(BootUploadResults.SUCCESS);
-                OnBootUploadResult(a);
+                OnBootUploadResult(new BootUploadArgs(BootUploadResults.SUCCESS));
             }
             else
             {
 
                 Log(LogLevel.DEBUG, "Bootloader Update Failed. Code: " + e.Result);
-                BootUploadArgs a = new BootUploadArgs(BootUploadResults.FAIL);
-                OnBootUploadResult(a);
+                OnBootUploadResult(new BootUploadArgs(BootUploadResults.FAIL));
             }
         }
         private void StartBootUpdateWorker()
@@ -613,7 +608,7 @@ namespace L250_DLL
             //Populate Packet for binary transmission
             pkt.pktPreamble.destDevice = DeviceType.PRO_FC250_HANDSET_DEVICE;
             pkt.pktPreamble.destSerial = (uint)handsetInfo.serial;
-            pkt.pktPreamble.blockLength = (ushort)binImage.BlockSize();
+            pkt.pktPreamble.blockLength = binImage.BlockSize();
             pkt.pktPreamble.pktType = PacketType.PRO_PKT_TYPE_BINARY_IMAGE;
             pkt.pktPreamble.expectMorePackets = 1;
 
@@ -750,15 +745,13 @@ namespace L250_DLL
             {
 
                 Log(LogLevel.DEBUG, "Remote Firmware Upload Successful.");
-                FwUploadArgs a = new FwUploadArgs(FwUploadResults.SUCCESS);
-                OnRemoteFwUploadResult(a);
+                OnRemoteFwUploadResult(new FwUploadArgs(FwUploadResults.SUCCESS));
             }
             else
             {
 
                 Log(LogLevel.DEBUG, "Remote Firmware Upload Failed. Code: " + e.Result);
-                FwUploadArgs a = new FwUploadArgs(FwUploadResults.FAIL);
-                OnRemoteFwUploadResult(a);
+                OnRemoteFwUploadResult(new FwUploadArgs(FwUploadResults.FAIL));
             }
         }
         private void StartRemoteFwUploadWorker()
@@ -800,7 +793,7 @@ namespace L250_DLL
             //Populate Packet for binary transmission
             pkt.pktPreamble.destDevice = DeviceType.PRO_FC250_CAMERA_DEVICE;
             pkt.pktPreamble.destSerial = GetDeviceSerial(DeviceType.PRO_FC250_CAMERA_DEVICE);
-            pkt.pktPreamble.blockLength = (ushort)waveData.BlockSize();
+            pkt.pktPreamble.blockLength = waveData.BlockSize();
             pkt.pktPreamble.pktType = PacketType.PRO_PKT_TYPE_WAVE_TRANSFER;
             waveData.totalPackets = totalPackets;
             byte[] waveFileNameByteArray = System.Text.Encoding.ASCII.GetBytes(m_waveFileName);
@@ -862,8 +855,7 @@ namespace L250_DLL
 
 
                         Log(LogLevel.DEBUG, "Wave File Upload Failed. Code: " + e.Result);
-                        WaveFileUploadArgs a = new WaveFileUploadArgs(WaveFileUploadResults.FAIL);
-                        OnWaveFileUploadResult(a);
+                        OnWaveFileUploadResult(new WaveFileUploadArgs(WaveFileUploadResults.FAIL));
                         return;
                     }
                 }
@@ -878,8 +870,7 @@ namespace L250_DLL
                         e.Result = 100;
 
                         Log(LogLevel.DEBUG, "Wave File Upload Successful.");
-                        WaveFileUploadArgs a = new WaveFileUploadArgs(WaveFileUploadResults.SUCCESS);
-                        OnWaveFileUploadResult(a);
+                        OnWaveFileUploadResult(new WaveFileUploadArgs(WaveFileUploadResults.SUCCESS));
                         return;
                     }
                 }
@@ -930,8 +921,7 @@ namespace L250_DLL
             if (m_logLevel >= level)
             {
                 Console.WriteLine(log);
-                WriteLLFArgs a = new WriteLLFArgs(log);
-                OnWriteLLF(a);
+                OnWriteLLF(new WriteLLFArgs(log));
             }
         }
 
