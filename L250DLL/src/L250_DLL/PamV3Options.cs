@@ -143,9 +143,9 @@ namespace L250_DLL
                 imageFooterEnabled = true;
                 systemLogEnabled = false;
                 roamingEnabled = true;
-                programTests = new ProgramTestTime[24];
+                programTests = new ProgramTestTime[NUM_PROGRAM_TESTS];
                 for (int i = 0; i < programTests.Length; i++) programTests[i] = new ProgramTestTime();
-                randomTests = new RandomTestTime[24];
+                randomTests = new RandomTestTime[NUM_RANDOM_TESTS];
                 for (int i = 0; i < randomTests.Length; i++) randomTests[i] = new RandomTestTime();
                 humanFaceDetection = false;
                 clientFaceRecognition = false;
@@ -195,7 +195,7 @@ namespace L250_DLL
                 bracDisplayType = Protocol.BracDisplayFormat.G_PER_210L;
                 mabtWaitAbortsTimeSec = 300;
                 blowWaitSec = 60;
-                initialFailWaitSec = (byte)45;
+                initialFailWaitSec = 45;
                 abortIntervalSec = 30;
                 minBreathSampleVolume = 1.5f;
                 overrideBypassSetting = OverrideSetting.BOTH_ENABLED;
@@ -246,9 +246,9 @@ namespace L250_DLL
             public PamV3Options(PamV3Options opt)
             {
                 preamble = opt.preamble;
-                programTests = new ProgramTestTime[24];
+                programTests = new ProgramTestTime[NUM_PROGRAM_TESTS];
                 for (int i = 0; i < programTests.Length; i++) programTests[i] = new ProgramTestTime();
-                randomTests = new RandomTestTime[24];
+                randomTests = new RandomTestTime[NUM_RANDOM_TESTS];
                 for (int i = 0; i < randomTests.Length; i++) randomTests[i] = new RandomTestTime();
                 eventImageMask1 = opt.eventImageMask1;
                 eventImageMask2 = opt.eventImageMask2;

@@ -61,76 +61,76 @@ namespace L250_DLL
                 preamble.layout = 11;
 
                 // Event Image Masks
-                eventImageMask1 = (uint)DEFAULT_IMAGE_MASK[0];
+                eventImageMask1 = DEFAULT_IMAGE_MASK[0];
                 // Mask N takes DEFAULT_IMAGE_MASK[N-1], so the 32 properties map one-to-one onto
                 // the 32 table entries in order.
-                eventImageMask2 = (uint)DEFAULT_IMAGE_MASK[1];
-                eventImageMask3 = (uint)DEFAULT_IMAGE_MASK[2];
-                eventImageMask4 = (uint)DEFAULT_IMAGE_MASK[3];
-                eventImageMask5 = (uint)DEFAULT_IMAGE_MASK[4];
-                eventImageMask6 = (uint)DEFAULT_IMAGE_MASK[5];
-                eventImageMask7 = (uint)DEFAULT_IMAGE_MASK[6];
-                eventImageMask8 = (uint)DEFAULT_IMAGE_MASK[7];
-                eventImageMask9 = (uint)DEFAULT_IMAGE_MASK[8];
-                eventImageMask10 = (uint)DEFAULT_IMAGE_MASK[9];
-                eventImageMask11 = (uint)DEFAULT_IMAGE_MASK[10];
-                eventImageMask12 = (uint)DEFAULT_IMAGE_MASK[11];
-                eventImageMask13 = (uint)DEFAULT_IMAGE_MASK[12];
-                eventImageMask14 = (uint)DEFAULT_IMAGE_MASK[13];
-                eventImageMask15 = (uint)DEFAULT_IMAGE_MASK[14];
-                eventImageMask16 = (uint)DEFAULT_IMAGE_MASK[15];
-                eventImageMask17 = (uint)DEFAULT_IMAGE_MASK[16];
-                eventImageMask18 = (uint)DEFAULT_IMAGE_MASK[17];
-                eventImageMask19 = (uint)DEFAULT_IMAGE_MASK[18];
-                eventImageMask20 = (uint)DEFAULT_IMAGE_MASK[19];
-                eventImageMask21 = (uint)DEFAULT_IMAGE_MASK[20];
-                eventImageMask22 = (uint)DEFAULT_IMAGE_MASK[21];
-                eventImageMask23 = (uint)DEFAULT_IMAGE_MASK[22];
-                eventImageMask24 = (uint)DEFAULT_IMAGE_MASK[23];
-                eventImageMask25 = (uint)DEFAULT_IMAGE_MASK[24];
-                eventImageMask26 = (uint)DEFAULT_IMAGE_MASK[25];
-                eventImageMask27 = (uint)DEFAULT_IMAGE_MASK[26];
-                eventImageMask28 = (uint)DEFAULT_IMAGE_MASK[27];
-                eventImageMask29 = (uint)DEFAULT_IMAGE_MASK[28];
-                eventImageMask30 = (uint)DEFAULT_IMAGE_MASK[29];
-                eventImageMask31 = (uint)DEFAULT_IMAGE_MASK[30];
-                eventImageMask32 = (uint)DEFAULT_IMAGE_MASK[31];
+                eventImageMask2 = DEFAULT_IMAGE_MASK[1];
+                eventImageMask3 = DEFAULT_IMAGE_MASK[2];
+                eventImageMask4 = DEFAULT_IMAGE_MASK[3];
+                eventImageMask5 = DEFAULT_IMAGE_MASK[4];
+                eventImageMask6 = DEFAULT_IMAGE_MASK[5];
+                eventImageMask7 = DEFAULT_IMAGE_MASK[6];
+                eventImageMask8 = DEFAULT_IMAGE_MASK[7];
+                eventImageMask9 = DEFAULT_IMAGE_MASK[8];
+                eventImageMask10 = DEFAULT_IMAGE_MASK[9];
+                eventImageMask11 = DEFAULT_IMAGE_MASK[10];
+                eventImageMask12 = DEFAULT_IMAGE_MASK[11];
+                eventImageMask13 = DEFAULT_IMAGE_MASK[12];
+                eventImageMask14 = DEFAULT_IMAGE_MASK[13];
+                eventImageMask15 = DEFAULT_IMAGE_MASK[14];
+                eventImageMask16 = DEFAULT_IMAGE_MASK[15];
+                eventImageMask17 = DEFAULT_IMAGE_MASK[16];
+                eventImageMask18 = DEFAULT_IMAGE_MASK[17];
+                eventImageMask19 = DEFAULT_IMAGE_MASK[18];
+                eventImageMask20 = DEFAULT_IMAGE_MASK[19];
+                eventImageMask21 = DEFAULT_IMAGE_MASK[20];
+                eventImageMask22 = DEFAULT_IMAGE_MASK[21];
+                eventImageMask23 = DEFAULT_IMAGE_MASK[22];
+                eventImageMask24 = DEFAULT_IMAGE_MASK[23];
+                eventImageMask25 = DEFAULT_IMAGE_MASK[24];
+                eventImageMask26 = DEFAULT_IMAGE_MASK[25];
+                eventImageMask27 = DEFAULT_IMAGE_MASK[26];
+                eventImageMask28 = DEFAULT_IMAGE_MASK[27];
+                eventImageMask29 = DEFAULT_IMAGE_MASK[28];
+                eventImageMask30 = DEFAULT_IMAGE_MASK[29];
+                eventImageMask31 = DEFAULT_IMAGE_MASK[30];
+                eventImageMask32 = DEFAULT_IMAGE_MASK[31];
 
                 // Event Transmit Masks
-                eventTransmitMask1 = (uint)DEFAULT_TRANSMIT_MASK[0];
+                eventTransmitMask1 = DEFAULT_TRANSMIT_MASK[0];
                 // Same mapping as the image masks: transmit mask N takes
                 // DEFAULT_TRANSMIT_MASK[N-1].
-                eventTransmitMask2 = (uint)DEFAULT_TRANSMIT_MASK[1];
-                eventTransmitMask3 = (uint)DEFAULT_TRANSMIT_MASK[2];
-                eventTransmitMask4 = (uint)DEFAULT_TRANSMIT_MASK[3];
-                eventTransmitMask5 = (uint)DEFAULT_TRANSMIT_MASK[4];
-                eventTransmitMask6 = (uint)DEFAULT_TRANSMIT_MASK[5];
-                eventTransmitMask7 = (uint)DEFAULT_TRANSMIT_MASK[6];
-                eventTransmitMask8 = (uint)DEFAULT_TRANSMIT_MASK[7];
-                eventTransmitMask9 = (uint)DEFAULT_TRANSMIT_MASK[8];
-                eventTransmitMask10 = (uint)DEFAULT_TRANSMIT_MASK[9];
-                eventTransmitMask11 = (uint)DEFAULT_TRANSMIT_MASK[10];
-                eventTransmitMask12 = (uint)DEFAULT_TRANSMIT_MASK[11];
-                eventTransmitMask13 = (uint)DEFAULT_TRANSMIT_MASK[12];
-                eventTransmitMask14 = (uint)DEFAULT_TRANSMIT_MASK[13];
-                eventTransmitMask15 = (uint)DEFAULT_TRANSMIT_MASK[14];
-                eventTransmitMask16 = (uint)DEFAULT_TRANSMIT_MASK[15];
-                eventTransmitMask17 = (uint)DEFAULT_TRANSMIT_MASK[16];
-                eventTransmitMask18 = (uint)DEFAULT_TRANSMIT_MASK[17];
-                eventTransmitMask19 = (uint)DEFAULT_TRANSMIT_MASK[18];
-                eventTransmitMask20 = (uint)DEFAULT_TRANSMIT_MASK[19];
-                eventTransmitMask21 = (uint)DEFAULT_TRANSMIT_MASK[20];
-                eventTransmitMask22 = (uint)DEFAULT_TRANSMIT_MASK[21];
-                eventTransmitMask23 = (uint)DEFAULT_TRANSMIT_MASK[22];
-                eventTransmitMask24 = (uint)DEFAULT_TRANSMIT_MASK[23];
-                eventTransmitMask25 = (uint)DEFAULT_TRANSMIT_MASK[24];
-                eventTransmitMask26 = (uint)DEFAULT_TRANSMIT_MASK[25];
-                eventTransmitMask27 = (uint)DEFAULT_TRANSMIT_MASK[26];
-                eventTransmitMask28 = (uint)DEFAULT_TRANSMIT_MASK[27];
-                eventTransmitMask29 = (uint)DEFAULT_TRANSMIT_MASK[28];
-                eventTransmitMask30 = (uint)DEFAULT_TRANSMIT_MASK[29];
-                eventTransmitMask31 = (uint)DEFAULT_TRANSMIT_MASK[30];
-                eventTransmitMask32 = (uint)DEFAULT_TRANSMIT_MASK[31];
+                eventTransmitMask2 = DEFAULT_TRANSMIT_MASK[1];
+                eventTransmitMask3 = DEFAULT_TRANSMIT_MASK[2];
+                eventTransmitMask4 = DEFAULT_TRANSMIT_MASK[3];
+                eventTransmitMask5 = DEFAULT_TRANSMIT_MASK[4];
+                eventTransmitMask6 = DEFAULT_TRANSMIT_MASK[5];
+                eventTransmitMask7 = DEFAULT_TRANSMIT_MASK[6];
+                eventTransmitMask8 = DEFAULT_TRANSMIT_MASK[7];
+                eventTransmitMask9 = DEFAULT_TRANSMIT_MASK[8];
+                eventTransmitMask10 = DEFAULT_TRANSMIT_MASK[9];
+                eventTransmitMask11 = DEFAULT_TRANSMIT_MASK[10];
+                eventTransmitMask12 = DEFAULT_TRANSMIT_MASK[11];
+                eventTransmitMask13 = DEFAULT_TRANSMIT_MASK[12];
+                eventTransmitMask14 = DEFAULT_TRANSMIT_MASK[13];
+                eventTransmitMask15 = DEFAULT_TRANSMIT_MASK[14];
+                eventTransmitMask16 = DEFAULT_TRANSMIT_MASK[15];
+                eventTransmitMask17 = DEFAULT_TRANSMIT_MASK[16];
+                eventTransmitMask18 = DEFAULT_TRANSMIT_MASK[17];
+                eventTransmitMask19 = DEFAULT_TRANSMIT_MASK[18];
+                eventTransmitMask20 = DEFAULT_TRANSMIT_MASK[19];
+                eventTransmitMask21 = DEFAULT_TRANSMIT_MASK[20];
+                eventTransmitMask22 = DEFAULT_TRANSMIT_MASK[21];
+                eventTransmitMask23 = DEFAULT_TRANSMIT_MASK[22];
+                eventTransmitMask24 = DEFAULT_TRANSMIT_MASK[23];
+                eventTransmitMask25 = DEFAULT_TRANSMIT_MASK[24];
+                eventTransmitMask26 = DEFAULT_TRANSMIT_MASK[25];
+                eventTransmitMask27 = DEFAULT_TRANSMIT_MASK[26];
+                eventTransmitMask28 = DEFAULT_TRANSMIT_MASK[27];
+                eventTransmitMask29 = DEFAULT_TRANSMIT_MASK[28];
+                eventTransmitMask30 = DEFAULT_TRANSMIT_MASK[29];
+                eventTransmitMask31 = DEFAULT_TRANSMIT_MASK[30];
+                eventTransmitMask32 = DEFAULT_TRANSMIT_MASK[31];
 
                 // Timing is counted in plain units: 1440 minutes is 24 hours, 4320 minutes is 72
                 // hours, and the status update runs every 30 seconds.
@@ -412,112 +412,112 @@ namespace L250_DLL
                 b.Write(preamble.ToByteArray());
 
                 // Masks 1 to 20 are written in every layout.
-                b.Write((uint)eventImageMask1);
-                b.Write((uint)eventImageMask2);
-                b.Write((uint)eventImageMask3);
-                b.Write((uint)eventImageMask4);
-                b.Write((uint)eventImageMask5);
-                b.Write((uint)eventImageMask6);
-                b.Write((uint)eventImageMask7);
-                b.Write((uint)eventImageMask8);
-                b.Write((uint)eventImageMask9);
-                b.Write((uint)eventImageMask10);
-                b.Write((uint)eventImageMask11);
-                b.Write((uint)eventImageMask12);
-                b.Write((uint)eventImageMask13);
-                b.Write((uint)eventImageMask14);
-                b.Write((uint)eventImageMask15);
-                b.Write((uint)eventImageMask16);
-                b.Write((uint)eventImageMask17);
-                b.Write((uint)eventImageMask18);
-                b.Write((uint)eventImageMask19);
-                b.Write((uint)eventImageMask20);
+                b.Write(eventImageMask1);
+                b.Write(eventImageMask2);
+                b.Write(eventImageMask3);
+                b.Write(eventImageMask4);
+                b.Write(eventImageMask5);
+                b.Write(eventImageMask6);
+                b.Write(eventImageMask7);
+                b.Write(eventImageMask8);
+                b.Write(eventImageMask9);
+                b.Write(eventImageMask10);
+                b.Write(eventImageMask11);
+                b.Write(eventImageMask12);
+                b.Write(eventImageMask13);
+                b.Write(eventImageMask14);
+                b.Write(eventImageMask15);
+                b.Write(eventImageMask16);
+                b.Write(eventImageMask17);
+                b.Write(eventImageMask18);
+                b.Write(eventImageMask19);
+                b.Write(eventImageMask20);
 
                 //Protocol Layout >= 10
                 if (preamble.layout >= 10)
                 {
                     // Written only for layout 10 and above. This gate must match ParseBlock's, or
                     // the two sides disagree on every later offset.
-                    b.Write((uint)eventImageMask21);
-                    b.Write((uint)eventImageMask22);
-                    b.Write((uint)eventImageMask23);
-                    b.Write((uint)eventImageMask24);
-                    b.Write((uint)eventImageMask25);
-                    b.Write((uint)eventImageMask26);
-                    b.Write((uint)eventImageMask27);
-                    b.Write((uint)eventImageMask28);
-                    b.Write((uint)eventImageMask29);
-                    b.Write((uint)eventImageMask30);
-                    b.Write((uint)eventImageMask31);
-                    b.Write((uint)eventImageMask32);
+                    b.Write(eventImageMask21);
+                    b.Write(eventImageMask22);
+                    b.Write(eventImageMask23);
+                    b.Write(eventImageMask24);
+                    b.Write(eventImageMask25);
+                    b.Write(eventImageMask26);
+                    b.Write(eventImageMask27);
+                    b.Write(eventImageMask28);
+                    b.Write(eventImageMask29);
+                    b.Write(eventImageMask30);
+                    b.Write(eventImageMask31);
+                    b.Write(eventImageMask32);
                 }
 
                 // The transmit masks follow the image masks directly, with no length or separator
                 // between the groups.
-                b.Write((uint)eventTransmitMask1);
-                b.Write((uint)eventTransmitMask2);
-                b.Write((uint)eventTransmitMask3);
-                b.Write((uint)eventTransmitMask4);
-                b.Write((uint)eventTransmitMask5);
-                b.Write((uint)eventTransmitMask6);
-                b.Write((uint)eventTransmitMask7);
-                b.Write((uint)eventTransmitMask8);
-                b.Write((uint)eventTransmitMask9);
-                b.Write((uint)eventTransmitMask10);
-                b.Write((uint)eventTransmitMask11);
-                b.Write((uint)eventTransmitMask12);
-                b.Write((uint)eventTransmitMask13);
-                b.Write((uint)eventTransmitMask14);
-                b.Write((uint)eventTransmitMask15);
-                b.Write((uint)eventTransmitMask16);
-                b.Write((uint)eventTransmitMask17);
-                b.Write((uint)eventTransmitMask18);
-                b.Write((uint)eventTransmitMask19);
-                b.Write((uint)eventTransmitMask20);
+                b.Write(eventTransmitMask1);
+                b.Write(eventTransmitMask2);
+                b.Write(eventTransmitMask3);
+                b.Write(eventTransmitMask4);
+                b.Write(eventTransmitMask5);
+                b.Write(eventTransmitMask6);
+                b.Write(eventTransmitMask7);
+                b.Write(eventTransmitMask8);
+                b.Write(eventTransmitMask9);
+                b.Write(eventTransmitMask10);
+                b.Write(eventTransmitMask11);
+                b.Write(eventTransmitMask12);
+                b.Write(eventTransmitMask13);
+                b.Write(eventTransmitMask14);
+                b.Write(eventTransmitMask15);
+                b.Write(eventTransmitMask16);
+                b.Write(eventTransmitMask17);
+                b.Write(eventTransmitMask18);
+                b.Write(eventTransmitMask19);
+                b.Write(eventTransmitMask20);
 
                 //Protocol Layout >= 10
                 if (preamble.layout >= 10)
                 {
                     // The same layout >= 10 gate applies to transmit masks 21 to 32.
-                    b.Write((uint)eventTransmitMask21);
-                    b.Write((uint)eventTransmitMask22);
-                    b.Write((uint)eventTransmitMask23);
-                    b.Write((uint)eventTransmitMask24);
-                    b.Write((uint)eventTransmitMask25);
-                    b.Write((uint)eventTransmitMask26);
-                    b.Write((uint)eventTransmitMask27);
-                    b.Write((uint)eventTransmitMask28);
-                    b.Write((uint)eventTransmitMask29);
-                    b.Write((uint)eventTransmitMask30);
-                    b.Write((uint)eventTransmitMask31);
-                    b.Write((uint)eventTransmitMask32);
+                    b.Write(eventTransmitMask21);
+                    b.Write(eventTransmitMask22);
+                    b.Write(eventTransmitMask23);
+                    b.Write(eventTransmitMask24);
+                    b.Write(eventTransmitMask25);
+                    b.Write(eventTransmitMask26);
+                    b.Write(eventTransmitMask27);
+                    b.Write(eventTransmitMask28);
+                    b.Write(eventTransmitMask29);
+                    b.Write(eventTransmitMask30);
+                    b.Write(eventTransmitMask31);
+                    b.Write(eventTransmitMask32);
                 }
 
-                // Three 4-byte timing values. The casts fix the width written for each field.
-                b.Write((uint)dailyServerPingMinutes);
-                b.Write((uint)failedServerPingMinutes);
-                b.Write((uint)statusUpdateSeconds);
-                // The ushort cast writes exactly 2 bytes for the port, which matches ParseUInt16
-                // on the read side.
-                b.Write((ushort)serverPort);
+                // Three 4-byte timing values.
+                b.Write(dailyServerPingMinutes);
+                b.Write(failedServerPingMinutes);
+                b.Write(statusUpdateSeconds);
+                // The ushort port is written as exactly 2 bytes, which matches ParseUInt16 on the
+                // read side.
+                b.Write(serverPort);
                 // BinaryWriter writes each bool as a single byte, 1 or 0.
-                b.Write((bool)gpsEnabled);
-                b.Write((bool)cellularEnabled);
-                b.Write((bool)wdmsDebug);
-                b.Write((bool)filesysDebug);
-                b.Write((bool)serialDebug);
-                b.Write((bool)storeGps);
+                b.Write(gpsEnabled);
+                b.Write(cellularEnabled);
+                b.Write(wdmsDebug);
+                b.Write(filesysDebug);
+                b.Write(serialDebug);
+                b.Write(storeGps);
                 // The enum is written as one byte, so STANDARD becomes 25.
                 b.Write((byte)jpegCompressionRatio);
-                b.Write((bool)ledHeartbeatEnabled);
+                b.Write(ledHeartbeatEnabled);
                 // ImageSize is written as one byte holding 0, 1 or 2.
                 b.Write((byte)L250_imageSize);
-                b.Write((bool)imageFooterEnabled);
-                b.Write((bool)systemLogEnabled);
+                b.Write(imageFooterEnabled);
+                b.Write(systemLogEnabled);
 
                 // Protocol Layout >= 8
                 if (preamble.layout >= 8)
-                    b.Write((bool)roamingEnabled);
+                    b.Write(roamingEnabled);
 
                 // Protocol Layout >= 11
                 if (preamble.layout >= 11)

@@ -574,8 +574,7 @@ namespace L250_DLL
                 }
                 this.mapVersion = Encoding.ASCII.GetString(tempBuffer, 0,
                     Array.IndexOf(tempBuffer, (byte)0) >= 0 ? Array.IndexOf(tempBuffer, (byte)0) : tempBuffer.Length);
-                var val = ParseUInt32(ref pkt.block, ref startIndex);
-                this.plusSerialNumber = val.ToString();
+                this.plusSerialNumber = ParseUInt32(ref pkt.block, ref startIndex).ToString();
             }
             public override string ToString()
             {

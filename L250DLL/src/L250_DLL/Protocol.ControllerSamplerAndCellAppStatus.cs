@@ -298,7 +298,7 @@ namespace L250_DLL
                 // The length 54 matches the literal loop bound in GetFailureList. Because
                 // ParseBlock reads one flag per entry, this length also fixes how many flags that
                 // section of the block holds.
-                failures = new bool[54];
+                failures = new bool[(int)HandsetFailures.FAILED_NUMBER_HANDSET_ORDINALS];
                 currentDateTime = new DateTime250();
                 lastServiceDate = new DateTime250();
                 maxAttemptsResetDate = new DateTime250();
@@ -591,7 +591,7 @@ namespace L250_DLL
             {
                 List<HandsetFailures> lst = new List<HandsetFailures>();
 
-                for (int i = 0; i < 54; i++)
+                for (int i = 0; i < (int)HandsetFailures.FAILED_NUMBER_HANDSET_ORDINALS; i++)
                 {
                     if (failures[i])
                         lst.Add((HandsetFailures)i);

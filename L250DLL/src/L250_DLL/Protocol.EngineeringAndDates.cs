@@ -575,8 +575,8 @@ namespace L250_DLL
 				var otherNextAppointmentDate = dates.nextAppointmentDate;
 				if(dates.preamble.layout < 4)
 				{
-					this.nextAppointmentDate = new DateTime250((byte)0, (byte)0, (byte)0, (byte)0, (byte)0, (byte)0);
-					dates.nextAppointmentDate = new DateTime250((byte)0, (byte)0, (byte)0, (byte)0, (byte)0, (byte)0);
+					this.nextAppointmentDate = new DateTime250(0, 0, 0, 0, 0, 0);
+					dates.nextAppointmentDate = new DateTime250(0, 0, 0, 0, 0, 0);
 				}
 				bool same = this.ToString() == dates.ToString();
 				this.nextAppointmentDate = thisNextAppointmentDate;
@@ -669,15 +669,13 @@ namespace L250_DLL
 				try
 				{
 					var enc = Encoding.GetEncoding("utf-8", new EncoderExceptionFallback(), new DecoderReplacementFallback());
-					var result = enc.GetString(flexFieldBytesTrim);
-					return result;
+					return enc.GetString(flexFieldBytesTrim);
 				}
 				catch (Exception)
 				{
 					try
 					{
-						var result = Encoding.Default.GetString(flexFieldBytesTrim);
-						return result;
+						return Encoding.Default.GetString(flexFieldBytesTrim);
 					}
 					catch (Exception)
 					{

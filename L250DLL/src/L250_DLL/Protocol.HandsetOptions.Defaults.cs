@@ -121,9 +121,7 @@ namespace L250_DLL
                 vioProgramTestRefusedCountToOverall = true;
                 vioRandomTestFailedCountToOverall = true;
                 vioRandomTestRefusedCountToOverall = true;
-                // 17 is 16 + 1, so the mask has bits 0 and 4 set, one for each of the two lockout
-                // kinds named in the existing comment.
-                bankedLockoutMask = 17; // high bac and post test lockout
+                bankedLockoutMask = BANK_HIGH_BAC_LOCKOUT | BANK_NORMAL_LOCKOUT; // high bac and post test lockout
                 displayStallProtectTime = false;
                 clearRelayLog = false;
                 hornPulsOnBracFail = false;

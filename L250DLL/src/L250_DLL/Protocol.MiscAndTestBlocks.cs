@@ -568,7 +568,7 @@ namespace L250_DLL {
             }
 
             public DeviceType GetSourceDevice() {
-                var deviceEvent = (DeviceMask)((ushort)eventId & 0xC000);
+                var deviceEvent = (DeviceMask)((ushort)eventId & (ushort)DeviceMask.DEVICE);
                 if(deviceEvent == DeviceMask.HANDSET)
                     return DeviceType.PRO_FC250_HANDSET_DEVICE;
                 else if(deviceEvent == DeviceMask.RELAY)
@@ -609,7 +609,7 @@ namespace L250_DLL {
                         // Breath temp events send signed temp. -40 could be as high as 155.35,
                         // so all 16 bits are needed and we can't mask off the top bits,
                         // so we have to check if bit 16 is set and flip details to negative.
-                        if((rawDetail & (ushort)0x8000) == (ushort)0x8000) {
+                        if((rawDetail & 0x8000) == 0x8000) {
                             details = (rawDetail & ~(ushort)0x8000);
                             return (details / -100.0);
                         }

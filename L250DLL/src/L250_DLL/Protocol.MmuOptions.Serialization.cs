@@ -369,9 +369,9 @@ namespace L250_DLL
                         // its property line.
                         int k = 0;
 
-                        foreach (var prop in (System.Collections.IEnumerable)value)
+                        foreach (var item in (System.Collections.IEnumerable)value)
                         {
-                            sb.AppendLine((k++).ToString() + ": " + prop.ToString());
+                            sb.AppendLine((k++).ToString() + ": " + item.ToString());
                         }
                     }
 

@@ -403,9 +403,9 @@ namespace L250_DLL
                 this.eventTransmitMask31 = DEFAULT_TRANSMIT_MASK[0x1E];
                 this.eventTransmitMask32 = DEFAULT_TRANSMIT_MASK[0x1F];
 
-                this.dailyServerPingMinutes = (uint)0x5A0;
-                this.failedServerPingMinutes = (uint)0x10E0;
-                this.statusUpdateSeconds = (uint)0x1E;
+                this.dailyServerPingMinutes = 0x5A0;
+                this.failedServerPingMinutes = 0x10E0;
+                this.statusUpdateSeconds = 0x1E;
                 this.gpsEnabled = true;
                 this.cellularEnabled = true;
                 this.serverPort = 8585;
@@ -419,10 +419,10 @@ namespace L250_DLL
                 this.imageFooterEnabled = true;
                 this.systemLogEnabled = false;
                 this.roamingEnabled = true;
-                this.programTests = new ProgramTestTime[24];
+                this.programTests = new ProgramTestTime[NUM_PROGRAM_TESTS];
                 for (int i = 0; i < this.programTests.Length; i++)
                     this.programTests[i] = new ProgramTestTime();
-                this.randomTests = new RandomTestTime[24];
+                this.randomTests = new RandomTestTime[NUM_RANDOM_TESTS];
                 for (int i = 0; i < this.randomTests.Length; i++)
                     this.randomTests[i] = new RandomTestTime();
                 this.humanFaceDetection = false;
@@ -437,17 +437,17 @@ namespace L250_DLL
                 this.preamble = opt.preamble;
                 if (opt.preamble.layout < 0x4)
                 {
-                    this.programTests = new ProgramTestTime[6];
+                    this.programTests = new ProgramTestTime[NUM_LEGACY_PROGRAM_TESTS];
                     for (int i = 0; i < this.programTests.Length; i++)
                         this.programTests[i] = new ProgramTestTime();
                 }
                 else
                 {
-                    this.programTests = new ProgramTestTime[24];
+                    this.programTests = new ProgramTestTime[NUM_PROGRAM_TESTS];
                     for (int i = 0; i < this.programTests.Length; i++)
                         this.programTests[i] = new ProgramTestTime();
                 }
-                this.randomTests = new RandomTestTime[24];
+                this.randomTests = new RandomTestTime[NUM_RANDOM_TESTS];
                 for (int i = 0; i < this.randomTests.Length; i++)
                     this.randomTests[i] = new RandomTestTime();
 

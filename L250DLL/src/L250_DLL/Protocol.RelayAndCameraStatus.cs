@@ -333,13 +333,13 @@ public partial class Protocol
         public List<RelayFailures> GetFailureList()
         {
             List<RelayFailures> fList = new List<RelayFailures>();
-            for (int i = 0; i < 13; i++)
+            for (int i = 0; i < FAILED_NUMBER_RELAY_ORDINALS_1; i++)
             {
                 if (failures[i]) fList.Add((RelayFailures)i);
             }
-            for (int i = 0; i < 8; i++)
+            for (int i = 0; i < FAILED_NUMBER_RELAY_ORDINALS_2; i++)
             {
-                if (failures2[i]) fList.Add((RelayFailures)(i+13));
+                if (failures2[i]) fList.Add((RelayFailures)(i+FAILED_NUMBER_RELAY_ORDINALS_1));
             }
             return fList;
         }
@@ -355,8 +355,8 @@ public partial class Protocol
                 if (value is System.Collections.IEnumerable && !(value is string))
                 {
                     int i = 0;
-                    foreach (var asdf in value as System.Collections.IEnumerable)
-                        sb.AppendLine((i++).ToString() + ": " + asdf.ToString());
+                    foreach (var item in value as System.Collections.IEnumerable)
+                        sb.AppendLine((i++).ToString() + ": " + item.ToString());
                 };
             }
             sb.AppendLine("----------------------------------------------------------------------");

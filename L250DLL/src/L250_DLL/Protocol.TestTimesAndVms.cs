@@ -246,11 +246,11 @@ namespace L250_DLL
                 preamble.Parse(ref pkt.block, ref index);
                 deviceId = (VmsDeviceId)ParseByte(ref pkt.block, ref index);
 
-                var majorVerStr = ParseByte(ref pkt.block, ref index);
-                var minorVerStr = ParseByte(ref pkt.block, ref index);
-                var teriaryVerStr = ParseByte(ref pkt.block, ref index);
+                var verMajor = ParseByte(ref pkt.block, ref index);
+                var verMinor = ParseByte(ref pkt.block, ref index);
+                var revision = ParseByte(ref pkt.block, ref index);
 
-                version = majorVerStr + "." + minorVerStr + "." + teriaryVerStr;
+                version = verMajor + "." + verMinor + "." + revision;
 
                 needHello = ParseBool(ref pkt.block, ref index);
             }

@@ -41,7 +41,7 @@ namespace L250_DLL
 
                 byte configValue = (byte)inputSwitch1Function;
                 if (inputSwitch1Polarity == VmsInputSwitchPolarity.ACTIVE_HIGH)
-                    configValue |= (byte)0x80;
+                    configValue |= 0x80;
                 writer.Write(configValue);
 
                 configValue = 0;
@@ -81,7 +81,7 @@ namespace L250_DLL
 
                 configValue = (byte)inputSwitch2Function;
                 if (inputSwitch2Polarity == VmsInputSwitchPolarity.ACTIVE_HIGH)
-                    configValue |= (byte)0x80;
+                    configValue |= 0x80;
                 writer.Write(configValue);
 
                 writer.Write(speedLimitLostSpeedLimit);

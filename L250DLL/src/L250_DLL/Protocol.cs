@@ -185,7 +185,7 @@ namespace L250_DLL
             {
                 preamble = new BlockPreamble();
                 preamble.magicNumber = MagicNumber.PRO_MAGIC_NUMBER_HANDSET_STATUS;
-                failures = new bool[54];
+                failures = new bool[(int)HandsetFailures.FAILED_NUMBER_HANDSET_ORDINALS];
                 currentDateTime = new DateTime250();
                 lastServiceDate = new DateTime250();
                 maxAttemptsResetDate = new DateTime250();

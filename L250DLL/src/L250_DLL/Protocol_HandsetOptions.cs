@@ -257,7 +257,7 @@ namespace L250_DLL
 					timedHighBracFailStartupOnly = ParseBool(ref pkt.block, ref offset);
 				}
 
-				if (preamble.layout >= NUMBER_RESTRICTED_DAYS)
+				if (preamble.layout >= 14)
 				{
 					testRefusedEngineOffHornOff = ParseBool(ref pkt.block, ref offset);
 					engineRunRiseVolt = ParseFloat(ref pkt.block, ref offset);
