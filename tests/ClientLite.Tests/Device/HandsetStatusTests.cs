@@ -5,7 +5,7 @@ using static L250_DLL.Protocol.HandsetStatus;
 
 namespace ClientLite.Tests.Device
 {
-    /// <summary>Status blocks and checks shared by the handset-family tests of groups 1-5.</summary>
+    /// <summary>Status blocks and checks shared by the handset-family tests.</summary>
     internal static class HandsetFamily
     {
         /// <summary>
