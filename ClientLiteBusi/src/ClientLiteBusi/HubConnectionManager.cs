@@ -103,6 +103,15 @@ namespace ClientLiteBusi
             });
         }
 
+        /// <summary>The answer to the hub's serial request when no device can be paired.</summary>
+        private static cDeviceDetailModel NotConnectedDetail() => new cDeviceDetailModel
+        {
+            Serial = "Not Connected",
+            FirmwareRevionID = "Not Connected",
+            NextServiceDate = null,
+            ClientID = null
+        };
+
         private static async Task<cDeviceDetailModel> GetConnectedSerialAsync(CLContext ctx)
         {
             ctx.UpdateServiceDetailsUI("Received request for serial", true);
@@ -150,13 +159,7 @@ namespace ClientLiteBusi
                     if (!ctx.m_oDevice.isConnected)
                     {
                         ctx.UpdateServiceDetailsUI("Device not connected.", true);
-                        return new cDeviceDetailModel
-                        {
-                            Serial = "Not Connected",
-                            FirmwareRevionID = "Not Connected",
-                            NextServiceDate = null,
-                            ClientID = null
-                        };
+                        return NotConnectedDetail();
                     }
 
                     // ****** VMSM + ISAM getting firmware & serial logic for main serial pairing
@@ -172,13 +175,7 @@ namespace ClientLiteBusi
                             if (vms.serialNumber == "0000000" || vms.serialNumber == "Not Connected" || vms.serialNumber == null)
                             {
                                 ctx.UpdateServiceDetailsUI("FAILED to read serial from connected device. Check FW version and that device has been properly serialized by manufacturing team.", true);
-                                oDeviceDetailModel = new cDeviceDetailModel
-                                {
-                                    Serial = "Not Connected",
-                                    FirmwareRevionID = "Not Connected",
-                                    NextServiceDate = null,
-                                    ClientID = null
-                                };
+                                oDeviceDetailModel = NotConnectedDetail();
 
                                 MessageBox.Show("FAILED to read serial from connected device. Check FW version and that device has been properly serialized by manufacturing team.");
 
@@ -192,13 +189,7 @@ namespace ClientLiteBusi
                                     if (vms.serialNumberISAM == "0000000" || vms.serialNumberISAM == "Not Connected" || vms.serialNumberISAM == null)
                                     {
                                         ctx.UpdateServiceDetailsUI("FAILED to read serial from connected ISAM. Check FW version and that device has been properly serialized by manufacturing team.", true);
-                                        oDeviceDetailModel = new cDeviceDetailModel
-                                        {
-                                            Serial = "Not Connected",
-                                            FirmwareRevionID = "Not Connected",
-                                            NextServiceDate = null,
-                                            ClientID = null
-                                        };
+                                        oDeviceDetailModel = NotConnectedDetail();
 
                                         MessageBox.Show("FAILED to read serial from connected ISAM. Check FW version and that device has been properly serialized by manufacturing team.");
 
@@ -215,13 +206,7 @@ namespace ClientLiteBusi
                         ctx.UpdateServiceDetailsUI("Unable to read serial from device. Please ensure that device has been properly updated and built. Contact QUADETIA for further support with this device.", true);
                         MessageBox.Show("Unable to read serial from device. Please ensure that device has been properly updated and built. Contact QUADETIA for further support with this device.");
                         ctx.UpdateServiceDetailsUI(e.ToString(), true);
-                        return new cDeviceDetailModel
-                        {
-                            Serial = "Not Connected",
-                            FirmwareRevionID = "Not Connected",
-                            NextServiceDate = null,
-                            ClientID = null
-                        };
+                        return NotConnectedDetail();
 
                     }
 
@@ -259,13 +244,7 @@ namespace ClientLiteBusi
                     ClientID = ctx.m_oDevice.ClientID
                 };
             else
-                oDeviceDetailModel = new cDeviceDetailModel
-                {
-                    Serial = "Not Connected",
-                    FirmwareRevionID = "Not Connected",
-                    NextServiceDate = null,
-                    ClientID = null
-                };
+                oDeviceDetailModel = NotConnectedDetail();
 
             // Serialize with property names
             string json = System.Text.Json.JsonSerializer.Serialize(
