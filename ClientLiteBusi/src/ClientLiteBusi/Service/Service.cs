@@ -329,6 +329,7 @@ namespace ClientLiteBusi.Service
                 return;
             }
             _cancelService = false;
+            _cancelRequested = false;
             _gotPreServiceOverrideLimits = false;
             _gotPreServiceFlexField = false;
             _gotPreServiceConfiguration = false;
@@ -2022,6 +2023,7 @@ namespace ClientLiteBusi.Service
                 var beginTask = WaitForBeginBrakeCalibrationAsync();
                 var cancelTask = WaitForCancelAsync();
                 var completedTask = await Task.WhenAny(beginTask, cancelTask);
+                ResetBeginBrakeCalibrationGate();
 
                 if (completedTask == cancelTask || _cancelService)
                 {
@@ -2035,7 +2037,7 @@ namespace ClientLiteBusi.Service
                     await CancelServiceStep(eServiceStepMethod.ISABrakeCal);
                     return Task.CompletedTask;
                 }
-                if (!ConnectedDevice.isConnected || ((VMSManaged)ConnectedDevice).isTestService)
+                if (((VMSManaged)ConnectedDevice).isTestService)
                 {
                     //loop through testing
                     for (int percent = 0; percent <= 100; percent += 20)
@@ -2205,6 +2207,7 @@ namespace ClientLiteBusi.Service
                 var beginTask = WaitForBeginAcceleratorCalibrationAsync();
                 var cancelTask = WaitForCancelAsync();
                 var completedTask = await Task.WhenAny(beginTask, cancelTask);
+                ResetBeginAccelGate();
 
                 if (completedTask == cancelTask || _cancelService)
                 {
@@ -2219,7 +2222,7 @@ namespace ClientLiteBusi.Service
                     await CancelServiceStep(eServiceStepMethod.ISAAccelCal);
                     return Task.CompletedTask;
                 }
-                if (!ConnectedDevice.isConnected || ((VMSManaged)ConnectedDevice).isTestService)
+                if (((VMSManaged)ConnectedDevice).isTestService)
                 {
                     //loop through testing
                     for (int percent = 0; percent <= 100; percent += 10)
@@ -2350,7 +2353,7 @@ namespace ClientLiteBusi.Service
             await _deviceLock.WaitAsync();
             try
             {
-                if (!ConnectedDevice.isConnected || ((VMSManaged)ConnectedDevice).isTestService)
+                if (((VMSManaged)ConnectedDevice).isTestService)
                 {
                     //loop through testing
                     int[] progressPoints = new int[] { 0, 25, 50, 75, 100 };
@@ -2436,6 +2439,7 @@ namespace ClientLiteBusi.Service
 
                     SendStepProgress(oSSE0);
                     UpdateServiceDetails("SSE Sent - " + oSSE0.ToString(), false);
+                    return Task.CompletedTask;
                 }
 
                 await Task.Delay(2000);
@@ -2493,6 +2497,7 @@ namespace ClientLiteBusi.Service
 
                     SendStepProgress(oSSE0);
                     UpdateServiceDetails("SSE Sent - " + oSSE0.ToString(), false);
+                    return Task.CompletedTask;
                 }
 
                 ((VMSManaged)ConnectedDevice).VmsSetCalibrationStep(VmsCalibrationStep.VALIDATE_PEDAL_GOVERNING);
@@ -2549,6 +2554,7 @@ namespace ClientLiteBusi.Service
 
                     SendStepProgress(oSSE0);
                     UpdateServiceDetails("SSE Sent - " + oSSE0.ToString(), false);
+                    return Task.CompletedTask;
                 }
 
                 oCalStatus = ((VMSManaged)ConnectedDevice).VmsGetCalibration();
