@@ -328,7 +328,9 @@ namespace L250_DLL
             string versionText = headerString.Substring(headerString.IndexOf("Version") + 8, 4);   
 
             int intVersion = 0;
-            int.TryParse(versionText, out intVersion);
+            // A dotted version such as 1.07 stands for 1070, the form the version limits use.
+            if (!int.TryParse(versionText, out intVersion) && decimal.TryParse(versionText, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out decimal dottedVersion))
+                intVersion = (int)(dottedVersion * 1000);
             return intVersion;
         }
 

@@ -731,10 +731,10 @@ namespace L250_DLL
                         if (zeroCount++ < 3)
                         {                           
                             if (m_lastPhotoDevice == Protocol.DeviceType.PRO_FC250_HANDSET_DEVICE)
-                                SendCommand(m_rxPkt.pktPreamble.sourceDevice, Protocol.Commands.PRO_CMD_HS_ACK_LAST_PACKET,
+                                SendCommand(m_lastPhotoDevice, Protocol.Commands.PRO_CMD_HS_ACK_LAST_PACKET,
                                 true);
                             else
-                                SendCommand(m_rxPkt.pktPreamble.sourceDevice, Protocol.Commands.PRO_CAM_CMD_ACK_LAST_PACKET,
+                                SendCommand(m_lastPhotoDevice, Protocol.Commands.PRO_CAM_CMD_ACK_LAST_PACKET,
                                 true);
                         }
                         else

@@ -610,9 +610,6 @@ namespace L250_DLL
             pkt.pktPreamble.destSerial = (uint)handsetInfo.serial;
             pkt.pktPreamble.blockLength = binImage.BlockSize();
             pkt.pktPreamble.pktType = PacketType.PRO_PKT_TYPE_BINARY_IMAGE;
-            pkt.pktPreamble.expectMorePackets = 1;
-
-            binImage.isLastBlock = false;
 
             bwRemoteFwUpload.ReportProgress(0);
 
@@ -621,7 +618,10 @@ namespace L250_DLL
             {
                 restartUpload = false;
 
-                //Initialize binary packet
+                //Initialize binary packet; a restart after the last block begins again with full, non-final blocks
+                pkt.pktPreamble.expectMorePackets = 1;
+                binImage.isLastBlock = false;
+                binImage.binaryLength = 512;
                 binImage.address = m_remoteBinaryStartAddress;
 
 

@@ -109,9 +109,11 @@ namespace ClientLite.Tests.Device
             {
                 if (p.pktPreamble.destDevice != PAM || !IsCommand(p, Commands.PRO_CAM_CMD_DOWNLOAD_IMAGES))
                     return null;
-                // as bus master the controller then sends its status, which gives the host its turn to send what it queued
+                // as bus master the controller then sends its status, which gives the host its turn to send what it queued;
+                // the handset's status comes last, so the retry's acknowledgement must still go to the controller
                 var index = (int)PlayedDevice.CommandOf(p).detail1 - 7;
-                return index >= 0 && index < images.Count ? PamImagePackets(images[index]).Append(hs.Reply(PAM, PacketType.PRO_PKT_TYPE_MMU_STATUS, hs.BlockOf(PAM, PacketType.PRO_PKT_TYPE_MMU_STATUS))) : null;
+                return index >= 0 && index < images.Count ? PamImagePackets(images[index]).Append(hs.Reply(PAM, PacketType.PRO_PKT_TYPE_MMU_STATUS, hs.BlockOf(PAM, PacketType.PRO_PKT_TYPE_MMU_STATUS)))
+                    .Append(hs.Reply(HANDSET, PacketType.PRO_PKT_TYPE_HANDSET_STATUS, hs.BlockOf(HANDSET, PacketType.PRO_PKT_TYPE_HANDSET_STATUS))) : null;
             });
             using (hs.Device)
             {
@@ -134,6 +136,7 @@ namespace ClientLite.Tests.Device
                     .Select(p => PlayedDevice.CommandOf(p)).Select(c => (c.detail1, c.detail2)).ToList();
                 Assert.Equal(new[] { (7u, 2u), (8u, 0u) }, requests);
                 Assert.Contains(hs.Device.FromHost, p => p.pktPreamble.destDevice == PAM && IsCommand(p, Commands.PRO_CAM_CMD_ACK_LAST_PACKET));
+                Assert.All(hs.Device.FromHost.Where(p => IsCommand(p, Commands.PRO_CAM_CMD_ACK_LAST_PACKET)), p => Assert.Equal(PAM, p.pktPreamble.destDevice));
 
                 var photos = oL250.GetPhotos();
                 Assert.Equal(2, photos.Count);

@@ -78,7 +78,7 @@ namespace ClientLite.Tests.Device
                 oL250.FwUpdateProgress += (s, e) => { lock (progress) progress.Add(e.ProgressPercentage); };
                 oL250.FwUploadResult += (s, e) => result = e;
                 Assert.True(oL250.Connect("", true, false) > 0);
-                var image = Image("***** GARNOREN FC250 Handset FW Version 1100 Compiled", 1100);
+                var image = Image("***** GARNOREN FC250 Handset FW Version 1.10 Compiled", 1100);
 
                 Assert.Equal(1, oL250.StartFirmwareUpload(HANDSET, ref image));
                 PlayedDevice.WaitFor(() => result != null, 12000);
@@ -157,14 +157,21 @@ namespace ClientLite.Tests.Device
             }
         }
 
+        /// <summary>The first last block is acknowledged with a wrong sum, so the upload starts again from its first block.</summary>
         private static Func<GenericPkt, IEnumerable<GenericPkt>> AckBlocksWithTheirSum(PlayedHandset hs_in)
         {
+            var spoiled = false;
             return p =>
             {
                 if (p.pktPreamble.pktType != PacketType.PRO_PKT_TYPE_BINARY_IMAGE || p.pktPreamble.destDevice != HANDSET)
                     return null;
                 var bin = BinaryOf(p);
                 var ack = new CommandPacket { detail2 = (uint)bin.binary.Take(bin.binaryLength).Sum(b => b) };
+                if (bin.isLastBlock && !spoiled)
+                {
+                    spoiled = true;
+                    ack.detail2++;
+                }
                 return new[] { hs_in.Reply(HANDSET, PacketType.PRO_PKT_TYPE_COMMAND, ack.ToByteArray()) };
             };
         }
