@@ -667,6 +667,8 @@ namespace L250_DLL
                     }
 
                     Thread.Sleep(5);
+                    // the disconnect monitor replaces the device's info object, so it is read again each pass
+                    deviceInfo = status == m_PamV3SamplerStatus ? pamV3SamplerInfo : handsetInfo;
                 } while (deviceInfo.isConnected && HandsetIsTesting() && !m_forceShutdown);
             }
 

@@ -135,5 +135,39 @@ namespace ClientLite.Tests.Device
                 Assert.Equal(L250.CalibrationResults.SUCCESS, done.result);
             }
         }
+
+        [Fact]
+        public void Calibration_EndsCancelled_WhenTheHandsetStopsAnsweringMidway()
+        {
+            var hs = new PlayedHandset();
+            var status = new HsStatusBlock();
+            hs.Blocks[PacketType.PRO_PKT_TYPE_HANDSET_STATUS] = d => status.Build();
+            hs.Extra.Add(p =>
+            {
+                if (p.pktPreamble.pktType == PacketType.PRO_PKT_TYPE_COMMAND &&
+                    PlayedDevice.CommandOf(p).command == Commands.PRO_CMD_DO_WET_BATH_CALIBRATION)
+                {
+                    status.BasicState = HandsetStatus.HandsetBasicState.CLEARING;
+                    status.State = HandsetStatus.HandsetState.WAIT_FOR_TEST_INTERVAL_CAL;
+                    status.AcsmTimer = 3;
+                }
+                return null;
+            });
+            using (hs.Device)
+            {
+                var oL250 = new L250();
+                L250.CalibrationCompleteArgs done = null;
+                // the handset falls silent once it has counted down once
+                oL250.CalTimeUntilTest += (s, e) => hs.Device.Silent = true;
+                oL250.CalibrationComplete += (s, e) => done = e;
+                Assert.True(oL250.Connect("", true, false) > 0);
+
+                Assert.Equal(1, oL250.StartCalibration(L250.AlcoholType.DRY_GAS, 0.082, 30));
+                PlayedDevice.WaitFor(() => done != null, 45000);
+                oL250.Disconnect();
+
+                Assert.Equal(L250.CalibrationResults.CANCELLED, done?.result);
+            }
+        }
     }
 }
