@@ -752,8 +752,9 @@ namespace L250_DLL
             /// <param name="stat"></param>
             public PamV3ControllerStatus(PamV3ControllerStatus stat)
             {
-                // Assigns each property from the source; failures, ipAddress and the cell byte
-                // arrays are duplicated, so the new instance does not share them with stat.
+                // Assigns each property from the source; failures, ipAddress, the cell byte
+                // arrays, the dates, events and GPS fix are duplicated, so the new instance does not
+                // share them with stat.
                 preamble                    = stat.preamble;
                 statsAddrMatch              = stat.statsAddrMatch;
                 statsErrorMagicNumber       = stat.statsErrorMagicNumber;
@@ -777,11 +778,11 @@ namespace L250_DLL
                 handsetConnected            = stat.handsetConnected;
                 requestHandsetOptions       = stat.requestHandsetOptions;
                 handsetSerialNumber         = stat.handsetSerialNumber;
-                currentDateTime             = stat.currentDateTime;
-                localTime                   = stat.localTime;
-                nextTestStartTime           = stat.nextTestStartTime;
-                nextTestEndTime             = stat.nextTestEndTime;
-                lastTestFinishTime          = stat.lastTestFinishTime;
+                currentDateTime             = new DateTime250(stat.currentDateTime);
+                localTime                   = new DateTime250(stat.localTime);
+                nextTestStartTime           = new DateTime250(stat.nextTestStartTime);
+                nextTestEndTime             = new DateTime250(stat.nextTestEndTime);
+                lastTestFinishTime          = new DateTime250(stat.lastTestFinishTime);
                 dstActive                   = stat.dstActive;
                 nextTestHour                = stat.nextTestHour;
                 nextTestMin                 = stat.nextTestMin;
@@ -796,7 +797,7 @@ namespace L250_DLL
                 cellMode                    = stat.cellMode;
                 gpsState                    = stat.gpsState;
                 gpsAssist                   = stat.gpsAssist;
-                gpsData                     = stat.gpsData;
+                gpsData                     = new GpsData(stat.gpsData);
                 cellSignal                  = stat.cellSignal;
                 wdmsFailCount               = stat.wdmsFailCount;
                 lowCellSignalCount          = stat.lowCellSignalCount;
@@ -812,11 +813,11 @@ namespace L250_DLL
                 buttonPressed               = stat.buttonPressed;
                 cameraReady                 = stat.cameraReady;
                 savingImage                 = stat.savingImage;
-                lastEventSaved              = stat.lastEventSaved;
+                lastEventSaved              = new Event(stat.lastEventSaved);
                 nextUnsentImageToHandset    = stat.nextUnsentImageToHandset;
                 currentReferenceNumber      = stat.currentReferenceNumber;
-                newEventForHandset          = stat.newEventForHandset;
-                ackEventForHandset          = stat.ackEventForHandset;
+                newEventForHandset          = new Event(stat.newEventForHandset);
+                ackEventForHandset          = new Event(stat.ackEventForHandset);
                 numEvents                   = stat.numEvents;
                 numImages                   = stat.numImages;
                 programTestState            = stat.programTestState;

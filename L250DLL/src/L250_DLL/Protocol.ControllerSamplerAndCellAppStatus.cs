@@ -318,8 +318,9 @@ namespace L250_DLL
             }
 
             /// <summary>
-            /// Copies every property by plain assignment, except the failures array, which is
-            /// duplicated so a later ParseBlock on either object leaves the other's flags alone. It
+            /// Copies every property by plain assignment, except the failures array, the dates and
+            /// the events, which are duplicated so a later ParseBlock on either object leaves the
+            /// other's alone. It
             /// also carries over values that
             /// ParseBlock never reads, such as the start-attempt, lockout, retest and relay event
             /// fields.
@@ -382,17 +383,17 @@ namespace L250_DLL
                 this.drivingRestricted = stat.drivingRestricted;
                 this.immobilized = stat.immobilized;
                 this.dstActive = stat.dstActive;
-                this.currentDateTime = stat.currentDateTime;
-                this.lastServiceDate = stat.lastServiceDate;
-                this.maxAttemptsResetDate = stat.maxAttemptsResetDate;
-                this.tempLockoutDate = stat.tempLockoutDate;
-                this.bypassEndDate = stat.bypassEndDate;
-                this.lockoutForEventLogFullDate = stat.lockoutForEventLogFullDate;
-                this.lockoutForFailureDate = stat.lockoutForFailureDate;
-                this.lockoutForBypassDate = stat.lockoutForBypassDate;
-                this.lockoutForVioDate = stat.lockoutForVioDate;
-                this.lockoutForServiceDate = stat.lockoutForServiceDate;
-                this.lastEventFromRelay = stat.lastEventFromRelay;
+                this.currentDateTime = new DateTime250(stat.currentDateTime);
+                this.lastServiceDate = new DateTime250(stat.lastServiceDate);
+                this.maxAttemptsResetDate = new DateTime250(stat.maxAttemptsResetDate);
+                this.tempLockoutDate = new DateTime250(stat.tempLockoutDate);
+                this.bypassEndDate = new DateTime250(stat.bypassEndDate);
+                this.lockoutForEventLogFullDate = new DateTime250(stat.lockoutForEventLogFullDate);
+                this.lockoutForFailureDate = new DateTime250(stat.lockoutForFailureDate);
+                this.lockoutForBypassDate = new DateTime250(stat.lockoutForBypassDate);
+                this.lockoutForVioDate = new DateTime250(stat.lockoutForVioDate);
+                this.lockoutForServiceDate = new DateTime250(stat.lockoutForServiceDate);
+                this.lastEventFromRelay = new Event(stat.lastEventFromRelay);
                 this.lastEventLogged = stat.lastEventLogged;
                 this.fcBaseLatched = stat.fcBaseLatched;
                 this.fcBasePhysical = stat.fcBasePhysical;
@@ -431,10 +432,10 @@ namespace L250_DLL
                 this.blockRead = stat.blockRead;
                 this.numImages = stat.numImages;
                 this.numEvents = stat.numEvents;
-                this.newEventForRelay = stat.newEventForRelay;
-                this.ackEventForRelay = stat.ackEventForRelay;
-                this.newEventForCamera = stat.newEventForCamera;
-                this.ackEventForCamera = stat.ackEventForCamera;
+                this.newEventForRelay = new Event(stat.newEventForRelay);
+                this.ackEventForRelay = new Event(stat.ackEventForRelay);
+                this.newEventForCamera = new Event(stat.newEventForCamera);
+                this.ackEventForCamera = new Event(stat.ackEventForCamera);
                 this.newHandsetOptionsRelay = stat.newHandsetOptionsRelay;
                 this.newHandsetOptionsCamera = stat.newHandsetOptionsCamera;
                 this.newCameraOptionsRelay = stat.newCameraOptionsRelay;
@@ -457,7 +458,7 @@ namespace L250_DLL
                 this.blowWaitTime = stat.blowWaitTime;
                 this.numVioConsecutiveFails = stat.numVioConsecutiveFails;
                 this.numConsecutiveFails = stat.numConsecutiveFails;
-                this.localDateTime = stat.localDateTime;
+                this.localDateTime = new DateTime250(stat.localDateTime);
                 this.numVtcArrivalAtempts = stat.numVtcArrivalAtempts;
                 this.numVioWarnRetest = stat.numVioWarnRetest;
             }
@@ -778,8 +779,9 @@ namespace L250_DLL
                 this.macAddress = new Byte[6];
             }
             /// <summary>
-            /// Copies by plain assignment; the macAddress array is duplicated, so writing into one
-            /// object's address bytes, or parsing into it, leaves the other's alone.
+            /// Copies by plain assignment; the macAddress array, the dates, events and GPS fix are
+            /// duplicated, so writing into one object's values, or parsing into it, leaves the
+            /// other's alone.
             /// </summary>
             public CellAppStatus(Protocol.CellAppStatus stat)
             {
@@ -787,13 +789,13 @@ namespace L250_DLL
                 this.testState = stat.testState;
                 this.batteryLevel = stat.batteryLevel;
                 this.charging = stat.charging;
-                this.nextTestStart = stat.nextTestStart;
-                this.nextTestEnd = stat.nextTestEnd;
+                this.nextTestStart = new Protocol.DateTime250(stat.nextTestStart);
+                this.nextTestEnd = new Protocol.DateTime250(stat.nextTestEnd);
                 this.nextTestDayOfWeek = stat.nextTestDayOfWeek;
-                this.newEventForHs = stat.newEventForHs;
-                this.ackEventForHs = stat.ackEventForHs;
-                this.gps = stat.gps;
-                this.currentTime = stat.currentTime;
+                this.newEventForHs = new Protocol.Event(stat.newEventForHs);
+                this.ackEventForHs = new Protocol.Event(stat.ackEventForHs);
+                this.gps = new Protocol.GpsData(stat.gps);
+                this.currentTime = new Protocol.DateTime250(stat.currentTime);
                 this.macAddress = (byte[])stat.macAddress.Clone();
                 this.cameraReady = stat.cameraReady;
             }

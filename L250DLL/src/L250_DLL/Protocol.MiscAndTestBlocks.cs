@@ -524,6 +524,18 @@ namespace L250_DLL {
                 dateTime = new DateTime250();
             }
 
+            public Event(Event event_in) {
+                dateTime = new DateTime250(event_in.dateTime);
+                referenceNumber = event_in.referenceNumber;
+                eventId = event_in.eventId;
+                rawDetail = event_in.rawDetail;
+                parsedDetails = event_in.parsedDetails;
+                details = event_in.details;
+                crc = event_in.crc;
+                sourceDevice = event_in.sourceDevice;
+                testType = event_in.testType;
+            }
+
             public ushort CalculateCrc() {
                 ushort crc = 0;
                 byte[] data = ToByteArray(); // write buffer
@@ -669,6 +681,21 @@ namespace L250_DLL {
 
             public GpsData() {
                 fixTime = new DateTime250();
+            }
+
+            public GpsData(GpsData gps_in) {
+                latitude = gps_in.latitude;
+                longitude = gps_in.longitude;
+                fix = gps_in.fix;
+                numberOfSatellites = gps_in.numberOfSatellites;
+                latitudeWhole = gps_in.latitudeWhole;
+                latitudeFraction = gps_in.latitudeFraction;
+                longitudeWhole = gps_in.longitudeWhole;
+                longitudeFraction = gps_in.longitudeFraction;
+                fixTime = new DateTime250(gps_in.fixTime);
+                altitude = gps_in.altitude;
+                speedKM = gps_in.speedKM;
+                courseOverGround = gps_in.courseOverGround;
             }
 
             // Splits the lat and lon into whole and fraction parts

@@ -122,7 +122,7 @@ public partial class Protocol
             this.statsErrorSrcDeviceType = stat.statsErrorSrcDeviceType;
             this.statsErrorDestDeviceType = stat.statsErrorDestDeviceType;
             this.statsSizeofLastTxPacket = stat.statsSizeofLastTxPacket;
-            this.currentDateTime = stat.currentDateTime;
+            this.currentDateTime = new DateTime250(stat.currentDateTime);
 
             this.engineRunCondition = stat.engineRunCondition;
             this.starterRelayState = stat.starterRelayState;
@@ -140,14 +140,14 @@ public partial class Protocol
             this.requestHandsetOptions = stat.requestHandsetOptions;
 
             this.lastEventLogged = stat.lastEventLogged;
-            this.lastEventFromHandset = stat.lastEventFromHandset;
+            this.lastEventFromHandset = new Event(stat.lastEventFromHandset);
             this.tachFrequency = stat.tachFrequency;
             this.tachLevel = stat.tachLevel;
 
             this.relayPowerMode = stat.relayPowerMode;
             this.retestNumber = stat.retestNumber;
             this.clstStatus = stat.clstStatus;
-            this.lockoutForEventLogFullDate = stat.lockoutForEventLogFullDate;
+            this.lockoutForEventLogFullDate = new DateTime250(stat.lockoutForEventLogFullDate);
 
             this.vtcTimer = stat.vtcTimer;
             this.handsetSerialNumber = stat.handsetSerialNumber;
@@ -167,11 +167,11 @@ public partial class Protocol
             this.numEvents = stat.numEvents;
             this.falseStartup = stat.falseStartup;
             this.eventsToClear = stat.eventsToClear;
-            this.newEventForHandset = stat.newEventForHandset;
+            this.newEventForHandset = new Event(stat.newEventForHandset);
 
-            this.ackEventForHandset = stat.ackEventForHandset;
-            this.newEventForCamera = stat.newEventForCamera;
-            this.ackEventForCamera = stat.ackEventForCamera;
+            this.ackEventForHandset = new Event(stat.ackEventForHandset);
+            this.newEventForCamera = new Event(stat.newEventForCamera);
+            this.ackEventForCamera = new Event(stat.ackEventForCamera);
             this.lightRelayState = stat.lightRelayState;
 
             this.hearingImpairedState = stat.hearingImpairedState;
@@ -476,7 +476,7 @@ public partial class Protocol
             statsErrorSrcDeviceType = stat.statsErrorSrcDeviceType;
             statsErrorDestDeviceType = stat.statsErrorDestDeviceType;
             statsSizeofLastTxPacket = stat.statsSizeofLastTxPacket;
-            currentDateTime = stat.currentDateTime;
+            currentDateTime = new DateTime250(stat.currentDateTime);
             numImages = stat.numImages;
             requestHandsetOptions = stat.requestHandsetOptions;
             clientState = stat.clientState;
@@ -487,7 +487,7 @@ public partial class Protocol
             cellMode = stat.cellMode;
             gpsState = stat.gpsState;
             gpsAssist = stat.gpsAssist;
-            gpsData = stat.gpsData;
+            gpsData = new GpsData(stat.gpsData);
             cellSignal = stat.cellSignal;
             wdmsFailCount = stat.wdmsFailCount;
             lowCellSignalCount = stat.lowCellSignalCount;
@@ -510,10 +510,10 @@ public partial class Protocol
             nextUnsentImageToHandset = stat.nextUnsentImageToHandset;
             readyForPowerDown = stat.readyForPowerDown;
             currentReferenceNumber = stat.currentReferenceNumber;
-            newEventForRelay = stat.newEventForRelay;
-            ackEventForRelay = stat.ackEventForRelay;
-            newEventForHandset = stat.newEventForHandset;
-            ackEventForHandset = stat.ackEventForHandset;
+            newEventForRelay = new Event(stat.newEventForRelay);
+            ackEventForRelay = new Event(stat.ackEventForRelay);
+            newEventForHandset = new Event(stat.newEventForHandset);
+            ackEventForHandset = new Event(stat.ackEventForHandset);
             numEvents = stat.numEvents;
             requestCameraOptions = stat.requestCameraOptions;
             hwIdentifier = stat.hwIdentifier;

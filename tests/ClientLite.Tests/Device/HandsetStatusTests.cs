@@ -75,8 +75,8 @@ namespace ClientLite.Tests.Device
                 // camera: GPS fix at 79
                 hs.Blocks[PacketType.PRO_PKT_TYPE_CAMERA_250_STATUS] = d => HandsetFamily.Status(new CameraStatus().preamble, 300,
                     HandsetFamily.At(79, 1));
-                // controller: client state SEND_STATUS at 137, program test IDLE and random test IN_PROGRESS at 295, 296
-                hs.Blocks[PacketType.PRO_PKT_TYPE_MMU_STATUS] = d => HandsetFamily.Status(new PamV3ControllerStatus().preamble, 400,
+                // controller: year 24 of its current date at 101, client state SEND_STATUS at 137, program test IDLE and random test IN_PROGRESS at 295, 296
+                hs.Blocks[PacketType.PRO_PKT_TYPE_MMU_STATUS] = d => HandsetFamily.Status(new PamV3ControllerStatus().preamble, 400, HandsetFamily.At(101, 24),
                     HandsetFamily.At(137, (byte)PamV3ControllerStatus.eClientState.SEND_STATUS),
                     HandsetFamily.At(295, (byte)PamV3ControllerStatus.eProgramTestState.IDLE, (byte)PamV3ControllerStatus.eRandomTestState.IN_PROGRESS));
                 hs.Blocks[PacketType.PRO_PKT_TYPE_CELL_APP_STATUS] = d => new CellAppStatus { batteryLevel = 77, testState = CellAppStatus.CellAppTestState.IN_PROGRESS }.ToByteArray();
@@ -93,7 +93,8 @@ namespace ClientLite.Tests.Device
                 Assert.Equal(1, oL250.GetCameraStatus(true, 300).gpsData.fix);
                 Assert.True(oL250.GpsFixValid());
                 Assert.False(oL250.GpsFixValid(DeviceType.PRO_MMU_BASE_DEVICE));
-                Assert.Equal(PamV3ControllerStatus.eClientState.SEND_STATUS, oL250.GetPamv3ControllerStatus(true, 100).clientState);
+                var controller = oL250.GetPamv3ControllerStatus(true, 100);
+                Assert.Equal(PamV3ControllerStatus.eClientState.SEND_STATUS, controller.clientState);
                 Assert.Equal(L250.WirelessConnectionState.CONNECTED, oL250.GetWirelessConnectionState());
                 Assert.True(oL250.PamV3TestActive());
                 var sampler = oL250.GetPamv3SamplerStatus(true, 100);
@@ -107,10 +108,14 @@ namespace ClientLite.Tests.Device
                 Assert.False(oL250.HandsetDoneTesting());
                 Assert.False(oL250.HandsetAborted());
 
-                // a status read is a snapshot: the handset's next status, with its failure cleared, leaves it as it was
+                // a status read is a snapshot: the handset's next status, with its failure cleared, and the controller's, with
+                // its date cleared, leave them as they were
                 hs.Blocks[PacketType.PRO_PKT_TYPE_HANDSET_STATUS] = d => HandsetFamily.Status(new HandsetStatus().preamble, 300);
                 Assert.False(oL250.GetHandsetStatus(true, 300).failures[4]);
                 Assert.True(handset.failures[4]);
+                hs.Blocks[PacketType.PRO_PKT_TYPE_MMU_STATUS] = d => HandsetFamily.Status(new PamV3ControllerStatus().preamble, 400);
+                Assert.Equal((byte)0, oL250.GetPamv3ControllerStatus(true, 100).currentDateTime.year);
+                Assert.Equal((byte)24, controller.currentDateTime.year);
                 oL250.Disconnect();
             }
         }
