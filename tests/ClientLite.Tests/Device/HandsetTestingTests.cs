@@ -61,26 +61,32 @@ namespace ClientLite.Tests.Device
                 BitConverter.GetBytes(4321u), BitConverter.GetBytes(0.5f), BitConverter.GetBytes(brac_in / 1000f), BitConverter.GetBytes(brac_in), f, s, s);
         }
 
-        [Fact]
-        public void DryGasCalibration_RaisesTheEventsTheHandsetStatusCalls()
+        /// <summary>A played handset that reports <paramref name="status_in"/>, and begins the calibration when told, counting down from 3.</summary>
+        private static PlayedHandset CalibratingHandset(HsStatusBlock status_in)
         {
             var hs = new PlayedHandset();
-            var status = new HsStatusBlock();
-            hs.Blocks[PacketType.PRO_PKT_TYPE_HANDSET_STATUS] = d => status.Build();
-            hs.Blocks[PacketType.PRO_PKT_TYPE_BLOW] = d => BlowBlock(1234, 987);
-            hs.Blocks[PacketType.PRO_PKT_TYPE_FC_ANALYSIS] = d => FcBlock(82);
-            // the handset begins the calibration when told, then counts down to the blow
+            hs.Blocks[PacketType.PRO_PKT_TYPE_HANDSET_STATUS] = d => status_in.Build();
             hs.Extra.Add(p =>
             {
                 if (p.pktPreamble.pktType == PacketType.PRO_PKT_TYPE_COMMAND &&
                     PlayedDevice.CommandOf(p).command == Commands.PRO_CMD_DO_WET_BATH_CALIBRATION)
                 {
-                    status.BasicState = HandsetStatus.HandsetBasicState.CLEARING;
-                    status.State = HandsetStatus.HandsetState.WAIT_FOR_TEST_INTERVAL_CAL;
-                    status.AcsmTimer = 3;
+                    status_in.BasicState = HandsetStatus.HandsetBasicState.CLEARING;
+                    status_in.State = HandsetStatus.HandsetState.WAIT_FOR_TEST_INTERVAL_CAL;
+                    status_in.AcsmTimer = 3;
                 }
                 return null;
             });
+            return hs;
+        }
+
+        [Fact]
+        public void DryGasCalibration_RaisesTheEventsTheHandsetStatusCalls()
+        {
+            var status = new HsStatusBlock();
+            var hs = CalibratingHandset(status);
+            hs.Blocks[PacketType.PRO_PKT_TYPE_BLOW] = d => BlowBlock(1234, 987);
+            hs.Blocks[PacketType.PRO_PKT_TYPE_FC_ANALYSIS] = d => FcBlock(82);
             using (hs.Device)
             {
                 var oL250 = new L250();
@@ -139,20 +145,7 @@ namespace ClientLite.Tests.Device
         [Fact]
         public void Calibration_EndsCancelled_WhenTheHandsetStopsAnsweringMidway()
         {
-            var hs = new PlayedHandset();
-            var status = new HsStatusBlock();
-            hs.Blocks[PacketType.PRO_PKT_TYPE_HANDSET_STATUS] = d => status.Build();
-            hs.Extra.Add(p =>
-            {
-                if (p.pktPreamble.pktType == PacketType.PRO_PKT_TYPE_COMMAND &&
-                    PlayedDevice.CommandOf(p).command == Commands.PRO_CMD_DO_WET_BATH_CALIBRATION)
-                {
-                    status.BasicState = HandsetStatus.HandsetBasicState.CLEARING;
-                    status.State = HandsetStatus.HandsetState.WAIT_FOR_TEST_INTERVAL_CAL;
-                    status.AcsmTimer = 3;
-                }
-                return null;
-            });
+            var hs = CalibratingHandset(new HsStatusBlock());
             using (hs.Device)
             {
                 var oL250 = new L250();
